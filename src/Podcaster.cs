@@ -13,12 +13,10 @@ using System.Windows.Threading;
 using GongSolutions.Wpf.DragDrop;
 
 using Evvinor.Interface.Framework;
-using Evvinor.Interface.Framework.LogUtil;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Util;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.Podcast;
-using Evvinor.Interface.Multimedia.Playlist;
 using Evvinor.Plugin.Podcaster.View;
 using Evvinor.Plugin.Podcaster.ViewModel;
 using Evvinor.Util;
@@ -26,7 +24,6 @@ using Evvinor.Locale.Resources;
 
 using System.Collections.ObjectModel;
 using Evvinor.UI.Controls;
-using Evvinor.Plugin.Podcaster.Util.EventArguments;
 
 namespace Evvinor.Plugin.Podcaster
 {
@@ -253,7 +250,7 @@ namespace Evvinor.Plugin.Podcaster
                 {
                     AddResult result = _mainVM.UpdateChannel(channelMsg.FeedUri, channelMsg.IsSubscription, episodeList);
 
-                    if (result != AddResult.Added)
+                    if (result != AddResult.None)
                     {
                         if (result == AddResult.InUpdating)
                         {

@@ -7,7 +7,6 @@ using Evvinor.Interface.Multimedia.Podcast;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Plugin.Podcaster.Util;
 using Evvinor.Plugin.Podcaster.ViewModel;
-using Evvinor.Common.Multimedia.Util;
 using Evvinor.Common.Util;
 using System.Windows.Media.Imaging;
 using System.Net;
@@ -16,7 +15,6 @@ using Evvinor.Plugin.Podcaster.Common;
 using System.Data;
 using System.Net.NetworkInformation;
 using Evvinor.Interface.Util;
-using Evvinor.Plugin.Podcaster.FileParser;
 using Evvinor.Interface.Database;
 
 namespace Evvinor.Plugin.Podcaster.Common
@@ -302,7 +300,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                         }
                         catch (WebException)
                         {
-                            THNRLogger.Log("Image Download-FAIL!", LOG_LEVEL.FATAL);
+                            THNRLogger.Log("Image Download-FAIL!", LogLevel.FATAL);
                             try
                             {
                                 // If the download fails, the bundled default thumbnail is written
@@ -579,7 +577,7 @@ namespace Evvinor.Plugin.Podcaster.Common
             : base()
         {
             Media = new MediaInfo();
-            Status = PodcastPostItemStatus.NOT_DOWNLOADED;
+            Status = PodcastPostItemStatus.NotDownloaded;
         }
         /// <summary>
         /// Init episode item from xml string info.
@@ -706,7 +704,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                 PostGuid = episodeRow[EpisodePostGuidColumnName] as string;
 
                 // Fill Parent info.
-                DataRow parentRow = episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_POST].RelationName);
+                DataRow parentRow = episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                 // Channel fields from the parent row override the ChannelURL read from the episode
                 // row itself.
                 if (parentRow != null)
@@ -769,7 +767,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                 {
                     EMediaType mediaType = fmInfo.MediaType;
 
-                    if ((mediaType & EMediaType.AUDIO_MASK) > 0)
+                    if ((mediaType & EMediaType.ET_POSITIVELY_PODCAST) > 0)
                     {
                         if (typeAttribute == null || typeAttribute.Contains("video"))
                         {
@@ -777,7 +775,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                             return;
                         }
                     }
-                    if ((mediaType & EMediaType.VIDEO_MASK) > 0)
+                    if ((mediaType & EMediaType.ET_POSITIVELY_VIDEO) > 0)
                     {
                         if (typeAttribute == null || typeAttribute.Contains("audio"))
                         {
@@ -788,12 +786,12 @@ namespace Evvinor.Plugin.Podcaster.Common
                     // An attribute that agrees with the extension but lacks the audio or video
                     // word gets the matching prefix added. For example, "mpeg" on an .mp3 file
                     // becomes "audio/mpeg".
-                    if ((mediaType & EMediaType.AUDIO_MASK) > 0 && typeAttribute != null && !typeAttribute.Contains("audio"))
+                    if ((mediaType & EMediaType.ET_POSITIVELY_PODCAST) > 0 && typeAttribute != null && !typeAttribute.Contains("audio"))
                     {
                         Type = "audio/" + typeAttribute;
                         return;
                     }
-                    else if ((mediaType & EMediaType.VIDEO_MASK) > 0 && typeAttribute != null && !typeAttribute.Contains("video"))
+                    else if ((mediaType & EMediaType.ET_POSITIVELY_VIDEO) > 0 && typeAttribute != null && !typeAttribute.Contains("video"))
                     {
                         Type = "video/" + typeAttribute;
                         return;

@@ -68,9 +68,9 @@ namespace Evvinor.Plugin.Podcaster.Converters
                 // Expects the status name as a string; null or an unknown name throws, is logged,
                 // and yields false.
                 PodcastPostItemStatus status = (PodcastPostItemStatus)Enum.Parse(typeof(PodcastPostItemStatus), value as string);
-                if (status == PodcastPostItemStatus.DOWNLOAD_COMPLETED ||
-                   status == PodcastPostItemStatus.DOWNLOAD_IN_PROGRESS ||
-                    status == PodcastPostItemStatus.DOWNLOAD_FAILED)
+                if (status == PodcastPostItemStatus.New ||
+                   status == PodcastPostItemStatus.Downloading ||
+                    status == PodcastPostItemStatus.DownloadFail)
                 {
                     bVal = true;
                    

@@ -7,12 +7,10 @@ using System.Data;
 
 using Evvinor.UI.Dialogs;
 using Evvinor.Interface.Database;
-using Evvinor.UI.MessageBoxEx;
 using Evvinor.UI.Controls;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.Metadata;
 using Evvinor.Interface.Device;
-using Evvinor.Interface.Multimedia.Importer;
 
 namespace Evvinor.Plugin.Podcaster.Popup
 {
@@ -90,10 +88,10 @@ namespace Evvinor.Plugin.Podcaster.Popup
             }
 
             // get episode, channel OriginData
-            DataRow channelRow = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.RELATION_EPISODE_CHANNEL].RelationName);
+            DataRow channelRow = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
             if (channelRow != null)
             {
-                this._channelInfo = channelRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.RELATION_PODCAST_ROOT].RelationName);
+                this._channelInfo = channelRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
             }
        
             InitializeComponent();
@@ -116,7 +114,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
             this.DialogResult = true;
             if (this._mediaInfo != null)
             {
-                DataRow channelRow = this._mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.RELATION_EPISODE_CHANNEL].RelationName);
+                DataRow channelRow = this._mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
                 if (channelRow != null)
                 {
                     // Writes only when the checkbox differs from the stored flag, so an unchanged
@@ -215,7 +213,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
                 lastPlayed = dtLastPlayed.ToString();
             }
 
-            EMediaType eMediaType = EMediaType.UNKNOWN;
+            EMediaType eMediaType = EMediaType.ET_INVALID_TYPE;
             string detailMediaType = mediaInfo["DetailMediaType"] as string;
             if (!String.IsNullOrEmpty(detailMediaType))
             {
@@ -225,13 +223,13 @@ namespace Evvinor.Plugin.Podcaster.Popup
             }
 
             // Music is tested first, so a value carrying both flags is treated as audio.
-            if ((eMediaType & EMediaType.MUSIC_CONTENT) > 0)
+            if ((eMediaType & EMediaType.ET_POSITIVELY_PODCAST) > 0)
             {
                 AudioMetadata metaData;
                 ViewModel.PodcasterMainVM.MetadataManager.GetAudioMetadata(filePath, out metaData);
                 _mediaMetaData = metaData;
             }
-            else if ((eMediaType & EMediaType.VIDEO_CONTENT) > 0)
+            else if ((eMediaType & EMediaType.ET_POSITIVELY_VIDEO) > 0)
             {
                 VideoMetadata metaData;
                 ViewModel.PodcasterMainVM.MetadataManager.GetVideoMetadata(filePath, out metaData);
@@ -245,7 +243,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
             // shown as stored.
             this.ui_tbkDRM.Text = (drmProperty == EMediaProperty.ALLOW.ToString()) ? Locale.Resources.Res.MNU_NotUse : drmProperty;
 
-            DataRow channelRow = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.RELATION_EPISODE_CHANNEL].RelationName);
+            DataRow channelRow = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
             // The indexer returns DBNull rather than null for an empty cell, so this check does
             // not catch DBNull and Convert.ToBoolean would throw on it.
             if (channelRow["IsLastPlayedContinue"] != null)
@@ -342,12 +340,12 @@ namespace Evvinor.Plugin.Podcaster.Popup
             {
                 // Despite the name, this is the channel row, the same relation as above. With no
                 // metadata, the fields come from the database and every editor is locked.
-                DataRow episodeRow = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.RELATION_EPISODE_CHANNEL].RelationName);
+                DataRow episodeRow = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
                 if (episodeRow != null)
                 {
                     Title = episodeRow["Title"].ToString();
                     Publisher = episodeRow["Author"].ToString();
-                    DataRow podcastRootRow = episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.RELATION_PODCAST_ROOT].RelationName);
+                    DataRow podcastRootRow = episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                     PodcastName = podcastRootRow["Title"].ToString();
                     Category = podcastRootRow["Category"].ToString();
                     DateTime publishDate = DateTime.Now;

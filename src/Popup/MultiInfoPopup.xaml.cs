@@ -88,7 +88,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
             {
                 // Only the first child row is read, so an episode with several attachments is
                 // counted by its first one.
-                childRows = item.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_PODCAST].RelationName);
+                childRows = item.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
                 if (childRows == null || childRows.Length == 0)
                     continue;

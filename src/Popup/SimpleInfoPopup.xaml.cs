@@ -54,7 +54,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
                 if (channelImage != null)
                     this.channelImage.Source = channelImage;
 
-                DataRow[] childRows = infoRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PODCAST_CHANNEL_POSTS].RelationName);
+                DataRow[] childRows = infoRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                 // A channel with no posts reports zero for all three counts.
                 int podcastEpisodeCount = childRows == null ? 0 : childRows.Length;
                 int newEpisodeCount = 0;
@@ -66,10 +66,10 @@ namespace Evvinor.Plugin.Podcaster.Popup
                         // Status is compared as enum text. Normal counts as new and ReadyDownload
                         // as waiting; any other status adds only to the total.
                         if (post["Status"].ToString()
-                            == PodcastPostItemStatus.Normal.ToString())
+                            == PodcastPostItemStatus.New.ToString())
                             newEpisodeCount++;
                         else if (post["Status"].ToString()
-                            == PodcastPostItemStatus.ReadyDownload.ToString())
+                            == PodcastPostItemStatus.WaitForDownloading.ToString())
                             waitingEpisodeCount++;
                     }
 
@@ -88,7 +88,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
                 IsInfoView = true;
                 // The parent channel must exist; a post with no channel row throws on the next
                 // line.
-                DataRow channelRow = infoRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PODCAST_CHANNEL_POSTS].RelationName);
+                DataRow channelRow = infoRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                 Title = channelRow.Field<string>("Title");
                 episodeTitle = infoRow.Field<string>("Title");
                 Description = infoRow.Field<string>("Description");

@@ -6,10 +6,7 @@ using Evvinor.Plugin.Podcaster.Common;
 using Evvinor.Plugin.Podcaster.Util;
 using Evvinor.Plugin.Podcaster.ViewModel;
 using Evvinor.UI;
-using Evvinor.UI.Control;
-using Evvinor.UI.Event;
 using Evvinor.Common.Util;
-using Evvinor.Common.Multimedia;
 
 namespace Evvinor.Plugin.Podcaster.Popup
 {

@@ -20,7 +20,6 @@ using Evvinor.Interface.Multimedia.Podcast;
 using Evvinor.Locale.Resources;
 using Evvinor.Plugin.ContentsManagerLib;
 
-using PodcastTab = Evvinor.Plugin.Podcaster.PodcastTabPlugin;
 
 namespace Evvinor.Plugin.Podcaster.Popup
 {
@@ -170,7 +169,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
 
                         // Tracks that are neither video nor audio, or that have no channel URL,
                         // are skipped without notice.
-                        if ((filetype & EMediaType.Video) == EMediaType.Video)
+                        if ((filetype & EMediaType.ET_POSITIVELY_VIDEO) == EMediaType.ET_POSITIVELY_VIDEO)
                         {    
                             VideoInfo videoInfo = new VideoInfo(track.Location);
                             
@@ -202,7 +201,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
                                 }
                             }
                         }
-                        else if ((filetype & EMediaType.Audio) == EMediaType.Audio)
+                        else if ((filetype & EMediaType.ET_POSITIVELY_PODCAST) == EMediaType.ET_POSITIVELY_PODCAST)
                         {
                             MusicInfo musicInfo = new MusicInfo(track.Location);
 

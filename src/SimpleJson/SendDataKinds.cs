@@ -1,18 +1,13 @@
 using System.Windows;
 using System.Security.Cryptography;
-using Evvinor.Plugin.ContentsManagerLib.Common;
 using Evvinor.Plugin.Podcaster.ViewModel;
-using Evvinor.Plugin.Podcaster.UserDataLogger;
 using Evvinor.Plugin.ContentsManagerLib;
 using Evvinor.Common.Util;
-using Evvinor.Common.CommonModule;
 using Evvinor.Locale;
 using System.Web;
 using System.Windows.Controls;
 using System.Runtime.Serialization.Json;
-using Evvinor.Common.Multimedia;
 using Evvinor.Plugin.Podcaster.Common;
-using Evvinor.Common.Multimedia.FeedService;
 
 namespace SimpleJson
 {

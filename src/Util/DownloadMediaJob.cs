@@ -61,18 +61,18 @@ namespace Evvinor.Plugin.Podcaster.Util
             _mediaRow = mediaRow;
             OnComplete = callBack;
             DownloadURL = mediaRow[URLColumnName] as string;
-            _episodeRow = mediaRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PostItemMedia].RelationName);
+            _episodeRow = mediaRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
             if (_episodeRow != null)
             {
-                _channelRow = _episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.ChannelPostItem].RelationName);
+                _channelRow = _episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
             }
             _downloadTitle = _episodeRow[EpisodeTitleColumnName] as string;
             // The path is fixed here, at queue time, so the file name's date part is the queue
             // date, not the finish date.
             SetDownloadPath(downloadRootFolder, _downloadTitle);
             _episodeRow[EpisodeProgressColumnName] = 0;
-            _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.StandBy.ToString();
-            _channelRow[EpisodeStatusColumnName] = ChannelStatus.DOWNLOADING.ToString();
+            _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.WaitForDownloading.ToString();
+            _channelRow[EpisodeStatusColumnName] = ChannelStatus.Downloading.ToString();
             
             UnitFormat = "%";
             IsIndeterminate = true;
@@ -81,16 +81,16 @@ namespace Evvinor.Plugin.Podcaster.Util
 
         public void Start()
         {
-            _channelRow[EpisodeStatusColumnName] = ChannelStatus.DOWNLOADING.ToString();
-            _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.OnDownload.ToString();
+            _channelRow[EpisodeStatusColumnName] = ChannelStatus.Downloading.ToString();
+            _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.Downloading.ToString();
             IsIndeterminate = false;
             Title = string.Format(Res.MSG_ProcessDownload, _downloadTitle);
         }
 
         public void Success()
         {
-            _channelRow[EpisodeStatusColumnName] = ChannelStatus.IDLE.ToString();
-            _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.None.ToString();
+            _channelRow[EpisodeStatusColumnName] = ChannelStatus.Normal.ToString();
+            _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.New.ToString();
             Title = string.Format("{0} - {1}", _downloadTitle, Res.MSG_DownloaderCompletion);
             OnComplete(ConvertRowToMediaInfo(), JobFrom);
         }
@@ -102,13 +102,13 @@ namespace Evvinor.Plugin.Podcaster.Util
             // been removed.
             if (_channelRow != null && _channelRow.RowState != DataRowState.Deleted && _channelRow.RowState != DataRowState.Detached)
             {
-                _channelRow[EpisodeStatusColumnName] = ChannelStatus.ERROR.ToString();
+                _channelRow[EpisodeStatusColumnName] = ChannelStatus.DownloadFail.ToString();
             }
             
 
             if (_episodeRow != null && _episodeRow.RowState != DataRowState.Deleted && _episodeRow.RowState != DataRowState.Detached)
             {
-                _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.Download_fail.ToString();
+                _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.DownloadFail.ToString();
             }
 
             if (Status == CurrentJobStatus.isAuthFail)
@@ -221,7 +221,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                             }
                             catch (Exception e)
                             {
-                                Evvinor.Interface.Util.EvvinorLogger.Log(e.ToString());
+                                Evvinor.Common.Util.THNRLogger.Log(e.ToString());
                             }
                             // LastIndexOf matches only the final "_copy", the one SetDownloadPath
                             // added just before the extension. For example "Talk
@@ -315,12 +315,12 @@ namespace Evvinor.Plugin.Podcaster.Util
             // then passes null to OnComplete, the same value Cancel passes.
             if (!File.Exists(tempMediaInfo.FilePath))
             {
-                _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.Download_fail;
+                _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.DownloadFail;
                 return null;
             }
             else
             {
-                _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.Download_Complet;
+                _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.New;
                 return tempMediaInfo;
             }
         }
@@ -328,7 +328,7 @@ namespace Evvinor.Plugin.Podcaster.Util
         private void SetDownloadPath(string downloadRootFolder, string title)
         {
             string destFile = Path.GetFullPath(downloadRootFolder);
-            DataRow _channelRow = _episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.ChannelPostItem].RelationName);
+            DataRow _channelRow = _episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
             string podcastFolderName = ConvertAvailableFileName(_channelRow["Title"] as string);
             // The folder name is capped at 50 characters. Trailing dots are trimmed because
             // Windows drops them from folder names, which would make the path here differ from the

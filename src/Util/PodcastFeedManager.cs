@@ -244,7 +244,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             if (!IsNetworkAvailable())
             {
                 job.JobResult = FeedFailReason.NetworkFail;
-                newChannel.ChannelState = ChannelStatus.DownloadFAIL;
+                newChannel.ChannelState = ChannelStatus.DownloadFail;
                 return;
             }
 
@@ -253,7 +253,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             
             if (job.JobResult != FeedFailReason.None)
             {
-                newChannel.ChannelState = ChannelStatus.DownloadFAIL;
+                newChannel.ChannelState = ChannelStatus.DownloadFail;
                 return;
             }
 
@@ -261,7 +261,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             {
                 Log(string.Format("LoadXML - FAILED"));
                 job.JobResult = FeedFailReason.InValid;
-                newChannel.ChannelState = ChannelStatus.BadXML;
+                newChannel.ChannelState = ChannelStatus.ConnectionFail;
                 return;
             }
 
@@ -273,9 +273,9 @@ namespace Evvinor.Plugin.Podcaster.Util
             job.JobResult = FeedFailReason.None;
 
             if (job.JobType == FeedJobType.AddChannel)
-                newChannel.ChannelState = ChannelStatus.Org;
+                newChannel.ChannelState = ChannelStatus.Normal;
             else
-                newChannel.ChannelState = ChannelStatus.Update;
+                newChannel.ChannelState = ChannelStatus.Normal;
 
 
             Log(string.Format("LoadXML - SUCCESS"));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using Evvinor.Core;
 using Evvinor.Interface;
 using Evvinor.Interface.Database;
 using Evvinor.Interface.Framework;
@@ -258,8 +257,8 @@ namespace Evvinor.Plugin.Podcaster.Util
                         DataRowView dtv = _playListProvider.GetDataView(_playListProvider.Current);
                         ShowDisplay(dtv);
 
-                        this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Played);
-                        this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Played);
+                        this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Default);
+                        this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Play);
                     }
                 }
                 else if ((_player.MediaType & EMediaType.VideoPlayer) == EMediaType.VideoPlayer)
@@ -270,8 +269,8 @@ namespace Evvinor.Plugin.Podcaster.Util
                         if (_playListProvider.Current != null && _playListProvider.Current != string.Empty)
                         {                            
                             ShowDisplay(dtv);
-                            this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Played);
-                            this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Played);
+                            this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Default);
+                            this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Play);
                         }
                     }
                 }
@@ -320,8 +319,8 @@ namespace Evvinor.Plugin.Podcaster.Util
                         {
                             ShowDisplay(dtv);
 
-                            this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Played);
-                            this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Played);
+                            this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Default);
+                            this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Play);
                             return;
                         }
                         else 
@@ -337,8 +336,8 @@ namespace Evvinor.Plugin.Podcaster.Util
                     {
                         DataRowView dtv = _playListProvider.GetDataView(arg2);
                         ShowDisplay(dtv);
-                        this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Played);
-                        this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Played);
+                        this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Default);
+                        this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Play);
                     }
                 }               
             }
@@ -363,8 +362,8 @@ namespace Evvinor.Plugin.Podcaster.Util
                         {
                             ShowDisplay(dtv);
 
-                            this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Played);
-                            this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Played);
+                            this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Default);
+                            this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Play);
                             return;
                         }
                         else
@@ -379,8 +378,8 @@ namespace Evvinor.Plugin.Podcaster.Util
                     {
                         DataRowView dtv = _playListProvider.GetDataView(arg2);
                         ShowDisplay(dtv);
-                        this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Played);
-                        this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Played);
+                        this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Default);
+                        this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Play);
                     }
                 }
             }
@@ -430,7 +429,7 @@ namespace Evvinor.Plugin.Podcaster.Util
         public void PlayEpisode(DataRow episodeRow, PageType currentView)
         {
             // The parent row returned here is discarded; this call only reads the relation.
-            episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_POST].RelationName);
+            episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
             if (currentView.Equals(PageType.Detail))
             {
@@ -617,7 +616,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                         {
                             if (channelRow.RowState != DataRowState.Deleted && channelRow.RowState != DataRowState.Detached)
                             {
-                                if (channelRow[PodcastMedias.PlayStatus] as string == PostPlayStatus.Played.ToString())
+                                if (channelRow[PodcastMedias.PlayStatus] as string == PostPlayStatus.Play.ToString())
                                 {
                                     DataRow[] postRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
@@ -652,7 +651,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                                     if (postRow[PodcastMedias.Status] as string != status.ToString())
                                     {
                                         postRow[PodcastMedias.PlayStatus] = status.ToString();
-                                        DataRow[] channelRows = postRow.GetParentRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_POST].RelationName);
+                                        DataRow[] channelRows = postRow.GetParentRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
                                         if (channelRows != null && channelRows.Length > 0)
                                         {
@@ -979,13 +978,13 @@ namespace Evvinor.Plugin.Podcaster.Util
                 if (data.Row.Table.TableName == PodcastMedias.TABLE_NAME)
                 {
                     DataRow postRow = data.Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
-                    channelRow = postRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_POST].RelationName);
+                    channelRow = postRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                     postTitle = postRow[PodcastPosts.Title].ToString();
                 }
                 else
                 {
                     postTitle = data.Row.Field<string>(PodcastPosts.Title);
-                    channelRow = data.Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_POST].RelationName);
+                    channelRow = data.Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                 }
 
                 channelTitle = channelRow.Field<string>(PodcastChannels.Title);
@@ -1022,9 +1021,9 @@ namespace Evvinor.Plugin.Podcaster.Util
 
         private void Log(string message)
         {
-            if (Plugin.EvvinorLogger != null)
+            if (Plugin.PluginHost.EvvinorLogger != null)
             {
-                Plugin.EvvinorLogger.Log(string.Format("[NEW Podcaster] : {0}", message), LogLevel.ERROR);
+                Plugin.PluginHost.EvvinorLogger.Log(string.Format("[NEW Podcaster] : {0}", message), LogLevel.ERROR);
             }
         }
 

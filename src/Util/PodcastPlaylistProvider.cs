@@ -141,7 +141,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                         if (parentRow != null)
                         {
                             // Walks media to post to channel to reach the stored image bytes.
-                            var chanelRow = parentRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_POST].RelationName);
+                            var chanelRow = parentRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                             byte[] value = chanelRow[imageColumn] as byte[];
 
                             if (value != null)

@@ -558,7 +558,7 @@ namespace Evvinor.Plugin.Podcaster.View
             }
             else if (e.Key == Key.Space)
             {
-                if (Podcaster.Plugin.PluginHost.Player.CurrentPlayState == PlayStates.PLAY)
+                if (Podcaster.Plugin.PluginHost.Player.CurrentPlayState == PlayStates.Playing)
                 {
                     Podcaster.Plugin.PluginHost.Player.Pause();
                 }

@@ -79,12 +79,12 @@ namespace Evvinor.Plugin.Podcaster.View
            vm = this.DataContext as PodcasterMainVM;
            if(vm != null)
             {
-               // On the first load the page type is None, so the list view is forced and the
+               // On the first load the page type is Empty, so the list view is forced and the
                // plugin name is set. On a later load, a Detail page falls back to Thumbnail.
-               if (vm.CurrentPageType == PageType.None)
+               if (vm.CurrentPageType == PageType.Empty)
                {
                    vm.ViewChangeCommand.Execute(PageType.List);
-                   vm.PluginName = Plugin.PluginName;
+                   vm.PluginName = Podcaster.Plugin.PluginName;
                }
                else if (vm.CurrentPageType == PageType.Detail)
                    vm.ViewChangeCommand.Execute(PageType.Thumbnail);

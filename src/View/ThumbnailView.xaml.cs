@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using Evvinor.Common.Multimedia.Podcast;
 using Evvinor.Common.Util;
 using Evvinor.Interface.Database;
 using Evvinor.Interface.Multimedia.Podcast;
@@ -247,24 +246,24 @@ namespace Evvinor.Plugin.Podcaster.View
                         continue;
                     }
 
-                    var episodes = ((DataRowView)removeItem).Row.GetChildRows(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.ChannelEpisode].RelationName);
+                    var episodes = ((DataRowView)removeItem).Row.GetChildRows(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
-                    this.mainView.ListTypeView.Deselect(row: ((DataRowView)removeItem).Row);
+                    this.mainView.ListTypeView.Deselect(item: ((DataRowView)removeItem).Row);
                     foreach (DataRow episode in episodes)
                     {
-                        this.mainView.ListTypeView.Deselect(row: episode);
+                        this.mainView.ListTypeView.Deselect(item: episode);
                     }
                 }
             }
 
             foreach (var item in this.ui_lsvChannels.SelectedItems)
             {
-                var episodes = ((DataRowView)item).Row.GetChildRows(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.ChannelEpisode].RelationName);
+                var episodes = ((DataRowView)item).Row.GetChildRows(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
-                this.mainView.ListTypeView.Select(row: ((DataRowView)item).Row);
+                this.mainView.ListTypeView.Select(item: ((DataRowView)item).Row);
                 foreach (DataRow episode in episodes)
                 {
-                    this.mainView.ListTypeView.Select(row: episode);
+                    this.mainView.ListTypeView.Select(item: episode);
                 }
             }
 
@@ -372,11 +371,11 @@ namespace Evvinor.Plugin.Podcaster.View
 
             if (this.ui_lsvChannels.SelectedItems.Contains(value: item.DataContext))
             {
-                var episodes = ((DataRowView)item.DataContext).Row.GetChildRows(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.ChannelEpisode].RelationName);
+                var episodes = ((DataRowView)item.DataContext).Row.GetChildRows(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
                 foreach (DataRow episode in episodes)
                 {
-                    this.mainView.ListTypeView.Select(row: episode);
+                    this.mainView.ListTypeView.Select(item: episode);
                 }
             }
 
@@ -836,7 +835,7 @@ namespace Evvinor.Plugin.Podcaster.View
                             var dataView = dataRow as DataRowView;
                             if (dataView != null)
                             {
-                                var childRows = dataView.Row.GetChildRows(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.ChannelEpisode].RelationName);
+                                var childRows = dataView.Row.GetChildRows(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                                 // The first episode found playing makes the entry Pause. Otherwise
                                 // the entry stays visible only if the scan hits an episode that is
                                 // ready to decode or ready to download. An episode with neither
@@ -850,7 +849,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                         break;
                                     }
 
-                                    if ((childRow["Status"] as string == PodcastPostItemStatus.ReadyToDecoding.ToString()) || (childRow["Status"] as string == PodcastPostItemStatus.ReadyToDownload.ToString()))
+                                    if ((childRow["Status"] as string == PodcastPostItemStatus.Default.ToString()) || (childRow["Status"] as string == PodcastPostItemStatus.New.ToString()))
                                     {
                                         item.Visibility = Visibility.Visible;
                                         isButtonVisible = true;
@@ -1150,7 +1149,7 @@ namespace Evvinor.Plugin.Podcaster.View
                 // Episodes whose parent is not in Items add nothing.
                 foreach (DataRow episode in this.mainView.ListTypeView.SelectedItems)
                 {
-                    var channel = episode.GetParentRow(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.ChannelEpisode].RelationName);
+                    var channel = episode.GetParentRow(relationName: PodcastTableRelation.RelationColumnName[key: PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
                     foreach (DataRowView item in this.ui_lsvChannels.Items)
                     {

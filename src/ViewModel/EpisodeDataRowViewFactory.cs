@@ -109,7 +109,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 {
                     // When a filter leaves any episodes visible, that channel is expanded so the
                     // matches can be seen.
-                    DataRow channelRow = view[0].Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_TO_EPISODE].RelationName);
+                    DataRow channelRow = view[0].Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
                     if (channelRow != null)
                     {

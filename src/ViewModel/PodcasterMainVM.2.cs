@@ -49,11 +49,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                          selectedRowView.Row.RowState != DataRowState.Detached &&
                         selectedRowView.Row.Table == _episodeTable)
                     {
-                        var relationTable = selectedRowView.Row.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EpisodeToEpmedia].RelationName);
+                        var relationTable = selectedRowView.Row.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
                         // An episode whose Status is Success is downloaded instead of played. Any
                         // other status goes on to check the media file before playback.
-                        if (selectedRowView.Row["Status"] as string != PodcastPostItemStatus.Success.ToString())
+                        if (selectedRowView.Row["Status"] as string != PodcastPostItemStatus.NotDownloaded.ToString())
                         {
                             if (relationTable != null && relationTable.Length > 0)
                             {
@@ -250,12 +250,12 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // if selected item is 'Channel'
             if (selectedRowView.Row.Table == _channelTable)
             {
-                SimpleInfoPopup popupDialog = new SimpleInfoPopup(SimpleInfoPopup.InfoType.Channel, selectedRowView.Row);
+                SimpleInfoPopup popupDialog = new SimpleInfoPopup(SimpleInfoPopup.InfoType.Channel, selectedRowView.Row, true);
                 EvvinorPopupFrame.Show(Application.Current.MainWindow, popupDialog, Res.MNU_Information);
             }
             if (selectedRowView.Row.Table == _episodeTable)
             {
-                SimpleInfoPopup popupDialog = new SimpleInfoPopup(SimpleInfoPopup.InfoType.Episode, selectedRowView.Row);
+                SimpleInfoPopup popupDialog = new SimpleInfoPopup(SimpleInfoPopup.InfoType.Episode, selectedRowView.Row, true);
                 EvvinorPopupFrame.Show(Application.Current.MainWindow, popupDialog, Res.MNU_Information);
             }
         }
@@ -543,7 +543,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     {
                         // For an episode row, the refresh applies to its parent channel. A channel
                         // reached through several selected episodes is refreshed once per episode.
-                        DataRow parentItemRow = selectedItemRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.ChannelToEpisode].RelationName);
+                        DataRow parentItemRow = selectedItemRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                         if (parentItemRow != null)
                         {
                             this.UpdateChannel(parentItemRow, (bool)(parentItemRow["SubscriptChannel"]));
@@ -587,7 +587,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                              selectedItemRow.RowState != DataRowState.Detached &&
                              selectedItemRow.Table == _episodeTable)
                     {
-                        DataRow parentItemRow = selectedItemRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.ChannelToEpisode].RelationName);
+                        DataRow parentItemRow = selectedItemRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                         if (parentItemRow != null)
                         {
                             this.UpdateChannel(parentItemRow, (bool)(parentItemRow["SubscriptChannel"]), true);
@@ -638,7 +638,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                                 selectedItemRowView.Row.RowState != DataRowState.Detached &&
                                 selectedItemRowView.Row.Table == _episodeTable)
                         {
-                            DataRow parentItemRow = selectedItemRowView.Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.ChannelToEpisode].RelationName);
+                            DataRow parentItemRow = selectedItemRowView.Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                             if (parentItemRow != null)
                             {
                                 this.UpdateChannel(parentItemRow, (bool)(parentItemRow["SubscriptChannel"]));
@@ -769,7 +769,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 else if (item.RowState != DataRowState.Deleted && item.RowState != DataRowState.Detached &&
                          item.Table == _episodeTable)
                 {
-                    DataRow parentRow = item.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.ChannelToEpisode].RelationName);
+                    DataRow parentRow = item.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
                     if (parentRow == null)
                     {
@@ -832,7 +832,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     {
                         // For an episode row, the parent channel is downloaded as a whole. The
                         // parent may be null if the relation finds none.
-                        DataRow parentRow = selectedRowView.Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.ChannelToEpisode].RelationName);
+                        DataRow parentRow = selectedRowView.Row.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                         ChannelDownload(parentRow);
                     }
                 }
@@ -937,7 +937,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
                         // The detail popup is built from the episode's first media row. Without a
                         // media row, nothing is shown.
-                        var relationTable = selectedRowView.Row.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EpisodeToEpmedia].RelationName);
+                        var relationTable = selectedRowView.Row.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
                         
                         if (relationTable != null && relationTable.Length > 0)
                         {

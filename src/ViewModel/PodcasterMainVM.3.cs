@@ -56,7 +56,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // next start.
             if (Settings.Default.UpgradeRequired)
             {
-                EvvinorLogger.Log("Podcaster Update User information");
+                Evvinor.Common.Util.THNRLogger.Log("Podcaster Update User information");
 
                 Settings.Default.Upgrade();
                 Settings.Default.UpgradeRequired = false;
@@ -240,9 +240,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                         // Info is shown only for episodes that are downloaded or downloading,
                         // because only those have a media child row to display.
                         if (row["Status"] as string !=
-                            PodcastPostItemStatus.Downloaded.ToString() &&
+                            PodcastPostItemStatus.New.ToString() &&
                             row["Status"] as string !=
-                            PodcastPostItemStatus.Downloading.ToString())
+                            PodcastPostItemStatus.Default.ToString())
                         {
                             return;
                         }
@@ -484,7 +484,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                             // An episode has no feed URL of its own, so the URL comes from its
                             // parent channel through the channel-post relation.
                             DataRow row = view.Row.GetParentRow(
-                                PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_POST].RelationName);
+                                PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
                             if (row != null)
                             {

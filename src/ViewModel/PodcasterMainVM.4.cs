@@ -18,7 +18,7 @@ using Evvinor.Interface.Database;
 using Evvinor.Interface.Device;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.Multimedia;
-using Evvinor.Interface.Multimedia.MetaData;
+using Evvinor.Interface.Multimedia.Metadata;
 using Evvinor.Interface.Multimedia.Podcast;
 using Evvinor.Interface.MainUI;
 using Evvinor.Interface.Sync;
@@ -30,10 +30,7 @@ using Evvinor.Plugin.Podcaster.Common;
 using Evvinor.Plugin.Podcaster.Util;
 using Evvinor.Plugin.Podcaster.View;
 using Evvinor.UI.Dialogs;
-using Evvinor.Utility.CommandLine;
 using Evvinor.Plugin.Podcaster.PodcastJsonObject;
-using Evvinor.Utility.Utility;
-using Evvinor.Utility.FileUtility;
 
 namespace Evvinor.Plugin.Podcaster.ViewModel
 {
@@ -68,8 +65,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                         // Channels already updating, with or without the image, are skipped so a
                         // refresh is not started twice.
                         if ((bool)sourceRow[PodcastChannel.COLUMN_NAME_SUBSCRIPTCHANNEL]
-                            && sourceRow[PodcastChannel.COLUMN_NAME_STATUS].ToString() != ChannelStatus.UpdatingExcludeImage.ToString()
-                            && sourceRow[PodcastChannel.COLUMN_NAME_STATUS].ToString() != ChannelStatus.Updating.ToString())
+                            && sourceRow[PodcastChannel.COLUMN_NAME_STATUS].ToString() != ChannelStatus.Connecting.ToString()
+                            && sourceRow[PodcastChannel.COLUMN_NAME_STATUS].ToString() != ChannelStatus.Connecting.ToString())
                         {
                             UpdateChannel(sourceRow, true);
                         }
@@ -356,7 +353,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
         {
             // The channel is the parent row through the user-episode relation. An episode without
             // a parent changes no counts.
-            DataRow parentRow = episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PODCAST_USER_EPISODE].RelationName);
+            DataRow parentRow = episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
             if (parentRow != null)
             {
@@ -408,7 +405,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             channelRow[PodcastUserChannel.COLUMN_NAME_MAINTAINEDPOSTCOUNT] = 0;
             channelRow[PodcastUserChannel.COLUMN_NAME_UNREADCOUNT] = 0;
 
-            DataRow[] postRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PODCAST_USER_EPISODE].RelationName);
+            DataRow[] postRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
             if (postRows == null || postRows.Length == 0)
                 return;
@@ -426,18 +423,18 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     // NotDownload, StopDownload and Download episodes mark the channel as having
                     // items not yet downloaded. AlreadyDownload and Updated episodes make it
                     // playable, and only Updated ones count as unread.
-                    if (postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.NotDownload.ToString()
-                        || postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.StopDownload.ToString()
-                        || postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.Download.ToString())
+                    if (postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.NotDownloaded.ToString()
+                        || postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.DownloadFail.ToString()
+                        || postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.Downloading.ToString())
                     {
                         IsExistNotUpdatedPostItem = true;
                     }
-                    else if (postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.AlreadyDownload.ToString()
-                            || postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.Updated.ToString())
+                    else if (postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.Default.ToString()
+                            || postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.New.ToString())
                     {
                         isPlayEnabled = true;
 
-                        if (postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.Updated.ToString())
+                        if (postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.New.ToString())
                         {
                             totalUnreadCount++;
                         }
@@ -607,7 +604,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // the space budget.
             deviceHelper.GetMemorySize(deviceConInfo, ref totalMultimediaSize, ref phoneMemorySize);
 
-            // Zero or negative free space stops the send here, before ba(true), so the device is
+            // Zero or negative free space stops the send here, before _callDevicePodcast(true), so the device is
             // never shown as busy.
             if (totalMultimediaSize <= 0)
             {
@@ -617,9 +614,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             // Marks the device as busy. In the Syncml branch, the error path, the final callback
             // chain or the no-transfer path clears it again.
-            if (ba != null)
+            if (_callDevicePodcast != null)
             {
-                ba(true, deviceHelper.DeviceName);
+                _callDevicePodcast(true, deviceHelper.DeviceName);
             }
 
             bool bSupportedVideo = deviceHelper.CheckSupportApp(DeviceServiceEnum.VideoPlayer);
@@ -710,9 +707,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                             // Audio needs podcast-player support and video needs video-player
                             // support. NEUTRAL media is classified from the file itself by
                             // FormatManager.
-                            if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.AUDIO && bSupportPodcast == true)
+                            if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.Audio && bSupportPodcast == true)
                                 bAddflag = true;
-                            else if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.VIDEO && bSupportedVideo == true)
+                            else if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.Video && bSupportedVideo == true)
                                 bAddflag = true;
                             else if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.NEUTRAL)
                             {
@@ -831,9 +828,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                                 // on until ExecCallbackForXml has counted down all XML transfers.
                                 if (info.Error != CallError.NONE)
                                 {
-                                    if (ba != null)
+                                    if (_callDevicePodcast != null)
                                     {
-                                        ba(false, deviceHelper.DeviceName);
+                                        _callDevicePodcast(false, deviceHelper.DeviceName);
                                     }
                                     Log("Transfer Post Error : " + info.Error.ToString());
                                 }
@@ -879,9 +876,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     }));
                 }
 
-                if (ba != null)
+                if (_callDevicePodcast != null)
                 {
-                    ba(false, deviceHelper.DeviceName);
+                    _callDevicePodcast(false, deviceHelper.DeviceName);
                 }
 
             }
@@ -890,7 +887,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             #region [ SYNCML 파일 전송하지 않음.]
             else
             {
-                // Non-Syncml devices get plain media files with no XML and no space check. ba is
+                // Non-Syncml devices get plain media files with no XML and no space check. _callDevicePodcast is
                 // not cleared on this path.
                 Log("The device does not support the Podcast!!");
                 List<string> transferList = new List<string>();
@@ -898,9 +895,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 EMediaType ctype = EMediaType.ET_INVALID_TYPE;
                 foreach (EpisodeInfo tmpItem in requestItems)
                 {
-                    if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.AUDIO && bSupportPodcast == true)
+                    if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.Audio && bSupportPodcast == true)
                         transferList.Add(tmpItem.Media.FilePath);
-                    else if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.VIDEO && bSupportedVideo == true)
+                    else if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.Video && bSupportedVideo == true)
                         transferList.Add(tmpItem.Media.FilePath);
                     else if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.NEUTRAL)
                     {
@@ -952,9 +949,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     IDeviceHelper deviceHelper = _pluginHost.DeviceCenter.GetDeviceHelper(info.FileInfo.ConInfo.Parent);
                     if (deviceHelper != null)
                     {
-                        if (ba != null)
+                        if (_callDevicePodcast != null)
                         {
-                            ba(false, deviceHelper.DeviceName);
+                            _callDevicePodcast(false, deviceHelper.DeviceName);
                         }
                     }
                     _xmlItemToSendCount = 0;

@@ -18,7 +18,6 @@ using System.Data;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface;
 using Evvinor.Interface.Util;
-using Evvinor.UI.Interface;
 using Evvinor.UI.Controls;
 using Evvinor.MVVM;
 using Evvinor.UI.Dialogs;
@@ -30,15 +29,10 @@ using Evvinor.Plugin.Podcaster.Common;
 using Evvinor.Plugin.Podcaster.Popup;
 using Evvinor.Plugin.Podcaster.Util;
 using Evvinor.Locale;
-using Evvinor.Utility.Logger;
-using Evvinor.Controls;
 using Evvinor.Plugin.Podcaster.View;
-using Podcaster.iTunesRss;
 using Convert = System.Convert;
 using Evvinor.Locale.Resources;
 using Microsoft.Win32;
-using Evvinor.Common.Multimedia;
-using Evvinor.Plugin.Podcaster.Server;
 using GongSolutions.Wpf.DragDrop;
 using Evvinor.Plugin.Podcaster.Properties;
 using Enumerable = System.Linq.Enumerable;
@@ -63,8 +57,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             {
                 IDeviceHelper deviceHelper = _pluginHost.DeviceCenter.GetDeviceHelper(selectDevice.Parent);
 
-                bool isSupportAudio = deviceHelper.CheckSupportApp(DeviceServiceEnum.MediaSync);
-                bool isSupportVideo = deviceHelper.CheckSupportApp(DeviceServiceEnum.VideoSync);
+                bool isSupportAudio = deviceHelper.CheckSupportApp(DeviceServiceEnum.PodcastPlayer);
+                bool isSupportVideo = deviceHelper.CheckSupportApp(DeviceServiceEnum.VideoPlayer);
 
                 // An operator code of "skt" on a device that reports phone info turns off audio
                 // transfer even when the device reports MediaSync support. The operator check
@@ -98,7 +92,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                             {
                                 DataRow[] childRows =
                                     row.GetChildRows(
-                                        PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.ChannelEpisode].
+                                        PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].
                                             RelationName);
 
                                 if (childRows != null)
@@ -243,8 +237,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                                 row.Table == _episodeTable)
                             {
                                 // When pod file is not downloaded yet, 'Sent to Device' action migth be happened ignoring it
-                                if (row["Status"] as string == PodcastPostItemStatus.DownloadComplete.ToString() ||
-                                    row["Status"] as string == PodcastPostItemStatus.Playing.ToString())
+                                if (row["Status"] as string == PodcastPostItemStatus.New.ToString() ||
+                                    row["Status"] as string == PodcastPostItemStatus.Default.ToString())
                                 {
                                     isCanExecute = true;
                                     break;
@@ -282,8 +276,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                                 row.Table == _episodeTable)
                             {
                                 // When pod file is not downloaded yet, 'Sent to Device' action migth be happened ignoring it
-                                if (row["Status"] as string == PodcastPostItemStatus.DownloadComplete.ToString() ||
-                                    row["Status"] as string == PodcastPostItemStatus.Playing.ToString())
+                                if (row["Status"] as string == PodcastPostItemStatus.New.ToString() ||
+                                    row["Status"] as string == PodcastPostItemStatus.Default.ToString())
                                 {
                                     isCanExecute = true;
                                     break;
@@ -443,7 +437,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // Until the feed answers, the URL doubles as the title so the new row has something to
             // display.
             ci.Title = channelURL;
-            ci.ChannelState = ChannelStatus.UpdateInProgress;
+            ci.ChannelState = ChannelStatus.Connecting;
             ci.SubscriptChannel = isSubscript;
             _podcastDB.AddChannel(ci);
 
@@ -481,7 +475,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
         {
             ChannelInfo newChannel = result.ResultParam as ChannelInfo;
 
-            if (result.JobResult != FeedFailReason.Success)
+            if (result.JobResult != FeedFailReason.None)
             {
                 #region error handling
 
@@ -499,23 +493,23 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 {
                     case FeedFailReason.TimeOut:
                         buf = string.Format("{0}\n{1}", Res.MSG_UnstableConnection, Res.MSG_TryAgain);
-                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.ErrorFeed;
+                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.ConnectionFail;
                         break;
                     case FeedFailReason.NetworkFail:
                         buf = string.Format("{0}\n{1}", Res.MSG_UnstableConnection, Res.MSG_TryAgain);
-                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.SomethingFailure;
+                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.DownloadFail;
                         break;
                     case FeedFailReason.InValid:
                         buf = string.Format("{0}\n{1}", Res.MSG_InvalidRssError, Res.MSG_InputRightURL);
-                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.ErrorFeed;
+                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.ConnectionFail;
                         break;
                     case FeedFailReason.Unknown:
                         buf = Res.MSG_Unknown;
-                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.SomethingFailure;
+                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.DownloadFail;
                         break;
                     case FeedFailReason.AuthFail:
                         buf = Res.MSG_ToWebPasswordError1;
-                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.ErrorFeed;
+                        (result.ResultParam as ChannelInfo).ChannelState = ChannelStatus.ConnectionFail;
                         break;
                 }
 
@@ -576,7 +570,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // For imports from the media library, only episodes matched to a local file are
             // stored. Each is marked as already downloaded with the local file's path, size and
             // duration, and the general episode handling below is skipped.
-            if (result.JobFrom == JobFrom.itunes && result.JobResult == FeedFailReason.Success)
+            if (result.JobFrom == JobFrom.itunes && result.JobResult == FeedFailReason.None)
             {
                 #region itunes
                 if (importEpisode)
@@ -602,12 +596,12 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                                     // Single quotes are doubled so the GUID can be used inside the
                                     // DataTable filter string.
                                     DataRow[] dr = _episodeTable.Select(string.Format("{0} = '{1}'", "Guid", (data.Guid ?? string.Empty).Replace("'", "''")));
-                                    dr[0]["Status"] = PodcastPostItemStatus.DownloadComplete.ToString();
+                                    dr[0]["Status"] = PodcastPostItemStatus.New.ToString();
                                     dr[0]["Duration"] = e.playtime;
                                     dr[0]["Length"] = e.fileSize;
                                     dr[0]["DetailMediaType"] = e.mediaType;
 
-                                    DataRow[] mdr = dr[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.MediaFile].RelationName); ;
+                                    DataRow[] mdr = dr[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName); ;
                                     mdr[0]["FilePath"] = e.episodeFilepath;
                                     mdr[0]["Duration"] = e.playtime;
                                     mdr[0]["DownloadDate"] = DateTime.Now;
@@ -641,7 +635,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 // 채널 구독기능 로그
                 if (result.JobFrom == JobFrom.PC)
                 {
-                    if (subChannel && result.JobResult == FeedFailReason.Success)
+                    if (subChannel && result.JobResult == FeedFailReason.None)
                     {
                         SimpleJsonLogData<ChannelRecord> _records = new SimpleJsonLogData<ChannelRecord>();
                         _records.Add(new ChannelRecord()
@@ -649,7 +643,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                             ChannelID = null,
                             FeedUrl = newChannel.ChannelURL,
                         });
-                        string _javaoscript = SimpleJsonLogHelper.ParseToJson<ChannelRecord>(_records);
+                        string _javaoscript = SimpleJsonLogHelper.ParseToJson(_records);
                         string sendData_Url = SimpleJsonLogHelper.GetUri(SendDataKinds.ChannelSubscripte);
                         SimpleJsonLogHelper.SendDataToServer(sendData_Url, _javaoscript);
                     }
@@ -694,7 +688,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // A subscribed channel auto-downloads its newest episodes, up to the channel's own
             // count or the default count. For example, with a setting of 3 and 10 items, the 3
             // newest are downloaded.
-            if (subChannel && result.JobResult == FeedFailReason.Success)
+            if (subChannel && result.JobResult == FeedFailReason.None)
             {
                 #region subscription channel
 
@@ -721,7 +715,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             
             if (toAddMedias != null)
             {
-                if (result.JobResult == FeedFailReason.Success)
+                if (result.JobResult == FeedFailReason.None)
                 {
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                     {
@@ -732,7 +726,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             // After a successful refresh the channel row is collapsed again. The collapse is
             // dispatched, so it runs before the queued downloads do.
-            if (duplicatedChannelRows != null && duplicatedChannelRows.Length > 0 && result.JobResult == FeedFailReason.Success)
+            if (duplicatedChannelRows != null && duplicatedChannelRows.Length > 0 && result.JobResult == FeedFailReason.None)
             {
                 duplicatedChannelRows[0]["IsExpanded"] = false;
             }

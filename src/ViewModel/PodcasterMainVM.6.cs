@@ -10,7 +10,7 @@ using Evvinor.Locale.Resources;
 using Evvinor.MVVM;
 using Evvinor.Plugin.Podcaster.Common;
 using Evvinor.Plugin.Podcaster.Properties;
-using Evvinor.Plugin.Podcaster.SimpleJson;
+using SimpleJson;
 using Evvinor.Plugin.Podcaster.Util;
 using Evvinor.Plugin.Podcaster.View;
 using Evvinor.UI.Dialogs;
@@ -42,8 +42,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // reported as InUpdating, and any other status returns Unknown without touching the
             // row.
             if (channelRow["Status"].ToString() != ChannelStatus.UpdateFail.ToString() &&
-                channelRow["Status"].ToString() != ChannelStatus.Updating.ToString() &&
-                channelRow["Status"].ToString() != ChannelStatus.Downloaded.ToString() &&
+                channelRow["Status"].ToString() != ChannelStatus.Normal.ToString() &&
+                channelRow["Status"].ToString() != ChannelStatus.Normal.ToString() &&
                 channelRow["Status"].ToString() != ChannelStatus.ConnectionFail.ToString() &&
                 channelRow["Status"].ToString() != ChannelStatus.DownloadFail.ToString() &&
                 channelRow["Status"].ToString() != ChannelStatus.Downloading.ToString())
@@ -132,7 +132,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
         void OnReponseUpdateChannel(FeedJob result)
         {
             ChannelInfo newChannel = result.ResultParam as ChannelInfo;
-            if (result.JobResult != FeedFailReason.Success)
+            if (result.JobResult != FeedFailReason.None)
             {
                 string channelName = string.IsNullOrEmpty(newChannel.Title) ? newChannel.ChannelURL : newChannel.Title;
                 if (channelName.Length > MaxPathNameLength)
@@ -199,12 +199,12 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
                 // A failed job keeps the title already stored for the channel, so the update below
                 // does not overwrite it with the empty or partial title from the failed response.
-                if (result.JobResult != FeedFailReason.Success)
+                if (result.JobResult != FeedFailReason.None)
                 {
                     newChannel.Title = channelInfo[0]["Title"] as string;
                 }
 
-                DataRow[] postRow = channelInfo[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_CHANNEL_POST].RelationName);
+                DataRow[] postRow = channelInfo[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                 oldMaxPostCount = postRow.Length;
                 // Stored episodes that are no longer in the feed are removed only if their
                 // download had failed. Downloaded or pending ones stay in the table.
@@ -306,7 +306,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             }
 
             if (isSubscriptChannel &&
-                result.JobResult == FeedFailReason.Success)
+                result.JobResult == FeedFailReason.None)
             {
                 // Auto-download is posted to the UI dispatcher so it runs after this handler
                 // finishes and the new post rows exist. It only happens for subscribed channels
@@ -346,7 +346,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             }
 
             // PC download가 성공적이었을 경우 download after add 된 파일들을 다운로드 시도
-            if (toAddMedias != null && result.JobResult == FeedFailReason.Success)
+            if (toAddMedias != null && result.JobResult == FeedFailReason.None)
             {
                 // Requested media are downloaded only after a successful fetch, and again through
                 // the dispatcher, so their rows are in the media table by the time
@@ -359,7 +359,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             if (channelInfo != null && channelInfo.Length > 0)
             {
-                DataRow[] postRow = channelInfo[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_CHANNEL_POST].RelationName);
+                DataRow[] postRow = channelInfo[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                 // A changed episode count collapses the channel's tree node, so the expanded list
                 // is not shown with stale rows.
                 if (oldMaxPostCount != postRow.Length)
@@ -451,7 +451,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     if (mediaInfo.RowState != DataRowState.Detached && mediaInfo.RowState != DataRowState.Deleted &&
                         eachURL == mediaInfo["Url"] as string)
                     {
-                        DataRow podcastInfo = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_POST_MEDIA].RelationName);
+                        DataRow podcastInfo = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
                         if (podcastInfo != null)
                         {
                             // Downloads started here are tagged ChannelService, so the completion
@@ -491,8 +491,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     // unsupported item stops the whole batch, and nothing is sent, not even items
                     // already collected.
                     IDeviceHelper deviceHelper = _pluginHost.DeviceCenter.GetDeviceHelper(devInfo.Parent);
-                    bool enableAudio = deviceHelper.CheckSupportApp(DeviceServiceEnum.AUDIO);
-                    bool enableVideo = deviceHelper.CheckSupportApp(DeviceServiceEnum.VIDEO);
+                    bool enableAudio = deviceHelper.CheckSupportApp(DeviceServiceEnum.PodcastPlayer);
+                    bool enableVideo = deviceHelper.CheckSupportApp(DeviceServiceEnum.VideoPlayer);
 
                     List<EpisodeInfo> sendPodcasts = new List<EpisodeInfo>();
 
@@ -513,7 +513,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                             if (mediaInfo.RowState != DataRowState.Detached && mediaInfo.RowState != DataRowState.Deleted &&
                                 eachURL == mediaInfo["Url"] as string)
                             {
-                                DataRow podcastInfo = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_POST_MEDIA].RelationName);
+                                DataRow podcastInfo = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
                                 if (podcastInfo == null)
                                 {
@@ -572,14 +572,14 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     if (mediaInfo.RowState != DataRowState.Detached && mediaInfo.RowState != DataRowState.Deleted &&
                         sendItem.mediaURL == mediaInfo["Url"] as string)
                     {
-                        DataRow podcastInfo = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_POST_MEDIA].RelationName);
+                        DataRow podcastInfo = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
                         if (podcastInfo == null)
                         {
                             continue;
                         }
 
-                        if (podcastInfo["Status"] as string == PodcastPostItemStatus.OK.ToString() ||
-                            podcastInfo["Status"] as string == PodcastPostItemStatus.Played.ToString())
+                        if (podcastInfo["Status"] as string == PodcastPostItemStatus.New.ToString() ||
+                            podcastInfo["Status"] as string == PodcastPostItemStatus.Default.ToString())
                         {
                             // send to device
                             EpisodeInfo episode = new EpisodeInfo();
@@ -626,8 +626,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             }
 
             // 이미 OK 또는 Play인 상태
-            if (episodeRow["Status"] as string == PodcastPostItemStatus.OK.ToString() ||
-                episodeRow["Status"] as string == PodcastPostItemStatus.Played.ToString())
+            if (episodeRow["Status"] as string == PodcastPostItemStatus.New.ToString() ||
+                episodeRow["Status"] as string == PodcastPostItemStatus.Default.ToString())
             {
                 return MediaDownloadResult.AlreadyDownloaded;
             }
@@ -639,7 +639,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return MediaDownloadResult.AlreadyDownloading;
             }
 
-            DataRow[] childRows = episodeRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_POST_MEDIA].RelationName);
+            DataRow[] childRows = episodeRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
             List<MediaDownloadResult> issueLists = new List<MediaDownloadResult>();
             if (childRows != null && childRows.Length > 0)
@@ -659,7 +659,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             foreach (MediaDownloadResult eachResult in issueLists)
             {
-                if (eachResult != MediaDownloadResult.RequestSuccess)
+                if (eachResult != MediaDownloadResult.None)
                 {
                     episodeRow["Status"] = PodcastPostItemStatus.DownloadFail.ToString();
                     return eachResult;
@@ -685,7 +685,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
                 if (postRow != null && postRow.Length > 0)
                 {
-                    DataRow channelRow = postRow[0].GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_CHANNEL_POST].RelationName);
+                    DataRow channelRow = postRow[0].GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                     UpdateChannelPostItemCount(channelRow);
                 }
 
@@ -731,7 +731,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
         {
             // Only media of posts that are downloading or waiting are collected, and they are
             // cancelled in one batch call.
-            DataRow[] postRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_CHANNEL_POST].RelationName);
+            DataRow[] postRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
             if(postRows != null && postRows.Length > 0)
             {
                 List<DataRow> mediaList = new List<DataRow>();
@@ -741,7 +741,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     if(eachRow["Status"] as string == PodcastPostItemStatus.Downloading.ToString() ||
                         eachRow["Status"] as string == PodcastPostItemStatus.WaitForDownloading.ToString())
                     {
-                        DataRow[] mediaRow = eachRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_POST_MEDIA].RelationName);
+                        DataRow[] mediaRow = eachRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
                         foreach (DataRow evMedia in mediaRow)
                         {
                             mediaList.Add(evMedia);
@@ -765,7 +765,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return;
             }
 
-            DataRow[] mediaRow = episodeRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_POST_MEDIA].RelationName);
+            DataRow[] mediaRow = episodeRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
             if (mediaRow != null && mediaRow.Length > 0)
             {
@@ -803,7 +803,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 CredManager.Instance.RemoveCred(channelURL);
             }
 
-            bool ret = _podcastDB.RemoveChannel(selectedChannel[PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_CHANNEL_POST].ParentColummn] as string);
+            bool ret = _podcastDB.RemoveChannel(selectedChannel[PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].ParentColummn] as string);
 
             SetSideTreeNewCount();
 
@@ -848,7 +848,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                         EpisodeDownloadCancel(selectedEpisode);
                     }
 
-                    DataRow[] mediaRow = selectedEpisode.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_POST_MEDIA].RelationName);
+                    DataRow[] mediaRow = selectedEpisode.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
                     string oldFile = string.Empty;
 
@@ -861,13 +861,13 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     // can drop the file from playback.
                     _podcastPlayer.OnDelMedia(oldFile);
 
-                    DataRow parent = selectedEpisode.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_CHANNEL_POST].RelationName);
+                    DataRow parent = selectedEpisode.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                     if (parent != null && !updateChannelRows.Contains(parent))
                     {
                         updateChannelRows.Add(parent);
                     }
 
-                    string oldRemoveID = (selectedEpisode as DataRow)[PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.PodcastRELATIONTYPE_POST_MEDIA].ParentColummn] as string;
+                    string oldRemoveID = (selectedEpisode as DataRow)[PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].ParentColummn] as string;
                     if (!string.IsNullOrEmpty(oldRemoveID))
                     {
                         if (!removeids.Contains(oldRemoveID))

@@ -14,12 +14,10 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Evvinor.Common.Metadata;
-using Evvinor.Common.Multimedia;
 using Evvinor.Common.Util;
 using Evvinor.Interface;
 using Evvinor.Interface.Database;
 using Evvinor.Interface.Device;
-using Evvinor.Interface.Error;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.Podcast;
@@ -28,11 +26,8 @@ using Evvinor.Interface.Util;
 using Evvinor.Locale.Resources;
 using Evvinor.Plugin.Podcaster.Util;
 using Evvinor.Plugin.Podcaster.View;
-using Evvinor.Plugin.ContentsManagerLib.XmlAbstraction.Podcast;
 using Evvinor.MVVM;
-using Evvinor.Plugin.ContentsManagerLib.Util.Podcast;
 using Evvinor.UI.Dialogs;
-using Evvinor.UI.Views;
 
 using GongSolutions.Wpf.DragDrop;
 
@@ -77,13 +72,13 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             // An episode still downloading or converting has its transfer cancelled before its row
             // and file are removed.
-            if (selectedEpisode[PodcastPostItemColumnName.Status] as string == PodcastPostItemStatus.DOWNLOADING.ToString()
+            if (selectedEpisode[PodcastPostItemColumnName.Status] as string == PodcastPostItemStatus.Downloading.ToString()
                 || selectedEpisode[PodcastPostItemColumnName.Status] as string == PodcastPostItemStatus.CONVERTING.ToString())
             {
                 EpisodeDownloadCancel(selectedEpisode);
             }
 
-            DataRow[] childRows = selectedEpisode.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_TO_MEDIA].RelationName);
+            DataRow[] childRows = selectedEpisode.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
             string filePath = string.Empty;
 
             // Only the first media child is used; with no media row the path stays empty and that
@@ -96,11 +91,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // The parent channel is fetched before removal, because once the episode row is gone
             // its relation to the channel can no longer be followed.
             DataRow channelRow =
-               selectedEpisode.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_TO_EPISODE].RelationName);
+               selectedEpisode.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
             bool result = _podcastDB.RemoveEpisode(
                 selectedEpisode[
-                    PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_TO_MEDIA].ParentColummn] as string);
+                    PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].ParentColummn] as string);
 
             _podcastPlayer.OnDelMedia(filePath);
             _podcastPlayer.RefreshPlaylistProvider();
@@ -158,8 +153,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
         /// </summary>
         public static event CallDevicePodcast CallDevicePodcastCompleted
         {
-            add { ba += value; }
-            remove { ba -= value; }
+            add { _callDevicePodcast += value; }
+            remove { _callDevicePodcast -= value; }
         }
 
         /// <summary>
@@ -191,7 +186,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             {
                 return;
             }
-            DataRow[] childRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_TO_EPISODE].RelationName);
+            DataRow[] childRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
             if (childRows == null || childRows.Length == 0)
             {
                 return;
@@ -222,7 +217,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 _pluginHost.EvvinorLogger != null)
             {
                 _pluginHost.EvvinorLogger.Log(string.Format("[NEW Podcaster] : {0}", log),
-                                           Logtype.DEBUG);
+                                           LogLevel.DEBUG);
             }
         }
 
@@ -249,7 +244,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return;
             }
 
-            DataRow[] childRows = targetChannel.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_TO_EPISODE].RelationName);
+            DataRow[] childRows = targetChannel.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
             if (childRows == null || childRows.Length == 0)
             {
@@ -498,7 +493,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             newDataObject.EpisodeGUID = episodeRow[PodcastPostItemColumnName.PostGuid] as string;
 
             DataRow channelRow =
-               episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_TO_EPISODE].RelationName);
+               episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
             if (channelRow == null)
             {
                 return null;
@@ -512,7 +507,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             }
             newDataObject.ChannelTitle = channelRow[ChannelColumnName.Title] as String;
 
-            DataRow[] childRows = episodeRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_TO_MEDIA].RelationName);
+            DataRow[] childRows = episodeRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
             if (childRows == null || childRows.Length == 0)
             {
                 return null;
@@ -540,7 +535,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
         {
             List<PodcastDataObjectItem> resultList = new List<PodcastDataObjectItem>();
 
-            DataRow[] childRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.CHANNEL_TO_EPISODE].RelationName);
+            DataRow[] childRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
             //channel 자체가 drag 되었을때 
 
             if (childRows != null && childRows.Length > 0)
@@ -714,7 +709,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             StringCollection pathCollection = drop.GetFileDropList();
 
-            EMediaType type = EMediaType.INVALID;
+            EMediaType type = EMediaType.ET_INVALID_TYPE;
 
             bool isCapableDBFile = false;
 
@@ -724,7 +719,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 // is not enough.
                 type = FormatManager.RetrieveFileMediaType(path);
 
-                if ((type & EMediaType.AUDIO_ALL_MASK) == EMediaType.AUDIO_ALL_MASK)
+                if ((type & EMediaType.ET_POSITIVELY_PODCAST) == EMediaType.ET_POSITIVELY_PODCAST)
                 {
                     MusicInfo newMusicInfo = new MusicInfo(path);
 

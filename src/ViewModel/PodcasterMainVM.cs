@@ -16,13 +16,9 @@ using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Multimedia.Podcast;
 using Evvinor.Plugin.Podcaster.Util;
 using Evvinor.Interface.Database;
-using Evvinor.Plugin.Podcaster.Menu;
 using Evvinor.Plugin.Podcaster.View;
 using Evvinor.Plugin.Podcaster.Popup;
 using Evvinor.Interface.Device;
-using Evvinor.Plugin.Podcaster.ComponentEx;
-using Evvinor.Common.Multimedia;
-using Evvinor.Common.Util.WpfLocalizationExtension.Markup;
 using Evvinor.Interface.Multimedia.Metadata;
 
 using Evvinor.UI.Dialogs;
@@ -30,8 +26,6 @@ using Evvinor.Util;
 using Microsoft.Win32;
 using GongSolutions.Wpf.DragDrop;
 using Evvinor.Plugin.ContentsManagerLib;
-using Evvinor.Plugin.Podcaster.Interface;
-using Evvinor.Plugin.Podcaster.PodcastProtocol;
 
 namespace Evvinor.Plugin.Podcaster.ViewModel
 {
@@ -774,8 +768,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                         // name of Downloaded or Played. The check compares strings, so the stored
                         // value must match the enum name exactly.
                         if (row.RowState != DataRowState.Deleted && row.RowState != DataRowState.Detached && row.Table == _episodeTable &&
-                            (row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Downloaded.ToString() ||
-                             row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Played.ToString()))
+                            (row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.New.ToString() ||
+                             row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Default.ToString()))
                         {
                             canSend = true;
                             break;
@@ -806,8 +800,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                         }
 
                         if (row.RowState != DataRowState.Deleted && row.RowState != DataRowState.Detached && row.Table == _episodeTable &&
-                            (row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Downloaded.ToString() ||
-                             row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Played.ToString()))
+                            (row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.New.ToString() ||
+                             row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Default.ToString()))
                         {
                             canSend = true;
                             break;
@@ -934,8 +928,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // Downloaded nor Played.
             foreach (DataRow dr in SelectedItems)
             {
-                if (dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Downloaded.ToString() ||
-                    dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Played.ToString())
+                if (dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.New.ToString() ||
+                    dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Default.ToString())
                 {
                     count++;
                     flag = true;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Data;
-using Evvinor.Locale.Plugin.Podcaster;
 
 namespace Evvinor.Plugin.Podcaster.View.Selector
 {

@@ -1,0 +1,68 @@
+// Stands in for the host program: its logging, settings and small helpers.
+namespace Evvinor.Interface.Util
+{
+    public enum LogLevel
+    {
+        DEBUG,
+        ERROR,
+        FATAL
+    }
+
+    public interface ILogger
+    {
+        void Log(string message, LogLevel level = LogLevel.DEBUG);
+
+        void Log(string message, int level);
+    }
+
+    /// <summary>
+    /// Where the host keeps its files and which region it runs in.
+    /// </summary>
+    public interface IEnvironVar
+    {
+        string DefaultFolder { get; }
+
+        string DefaultPodcastFolder { get; }
+
+        string Region { get; }
+    }
+}
+
+namespace Evvinor.Common.Util
+{
+    /// <summary>
+    /// The host's static log, written to the trace listeners.
+    /// </summary>
+    public static class THNRLogger
+    {
+        public static void Log(string value, Evvinor.Interface.Util.LogLevel level = Evvinor.Interface.Util.LogLevel.DEBUG)
+        {
+            System.Diagnostics.Trace.WriteLine(string.Format("[{0}] {1}", level, value));
+        }
+    }
+}
+
+namespace Evvinor.Common.Util
+{
+    public static class RegistryManager
+    {
+        /// <summary>
+        /// The two-letter region of this machine.
+        /// </summary>
+        public static string GetRegionTwoLetter()
+        {
+            return System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
+        }
+    }
+}
+
+namespace Evvinor.Util
+{
+    /// <summary>
+    /// Settings that the host's dialogs share between plug-ins.
+    /// </summary>
+    public static class CommonSettings
+    {
+        public static bool DoNotAskLater { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.IO;
+
+namespace Podcaster.Tests
+{
+    /// <summary>
+    /// Points HOME (and XDG_DATA_HOME, which Mono reads for settings) at a temporary folder, so
+    /// the plug-in's settings are saved there.
+    /// </summary>
+    internal static class TestHome
+    {
+        public static readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "podcaster-tests-" + Guid.NewGuid().ToString("N"));
+
+        public static void Use()
+        {
+            Directory.CreateDirectory(Path);
+            Environment.SetEnvironmentVariable("HOME", Path);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path);
+        }
+    }
+}
