@@ -63,7 +63,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
                 if (childRows != null)
                     foreach (var post in childRows)
                     {
-                        // Status is compared as enum text. Normal counts as new and ReadyDownload
+                        // Status is compared as enum text. New counts as new and WaitForDownloading
                         // as waiting; any other status adds only to the total.
                         if (post["Status"].ToString()
                             == PodcastPostItemStatus.New.ToString())

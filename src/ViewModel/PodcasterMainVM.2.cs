@@ -51,7 +51,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     {
                         var relationTable = selectedRowView.Row.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
-                        // An episode whose Status is Success is downloaded instead of played. Any
+                        // An episode whose Status is NotDownloaded is downloaded instead of played. Any
                         // other status goes on to check the media file before playback.
                         if (selectedRowView.Row["Status"] as string != PodcastPostItemStatus.NotDownloaded.ToString())
                         {

@@ -420,9 +420,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
                 if (postRow.RowState != DataRowState.Detached && postRow.RowState != DataRowState.Deleted)
                 {
-                    // NotDownload, StopDownload and Download episodes mark the channel as having
-                    // items not yet downloaded. AlreadyDownload and Updated episodes make it
-                    // playable, and only Updated ones count as unread.
+                    // NotDownloaded, DownloadFail and Downloading episodes mark the channel as having
+                    // items not yet downloaded. Default and New episodes make it
+                    // playable, and only New ones count as unread.
                     if (postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.NotDownloaded.ToString()
                         || postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.DownloadFail.ToString()
                         || postRow[PodcastUserEpisode.COLUMN_NAME_STATUS] as string == PodcastPostItemStatus.Downloading.ToString())

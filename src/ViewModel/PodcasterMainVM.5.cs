@@ -61,7 +61,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 bool isSupportVideo = deviceHelper.CheckSupportApp(DeviceServiceEnum.VideoPlayer);
 
                 // An operator code of "skt" on a device that reports phone info turns off audio
-                // transfer even when the device reports MediaSync support. The operator check
+                // transfer even when the device reports PodcastPlayer support. The operator check
                 // ignores case.
                 if (selectDevice.Parent != null &&
                     selectDevice.Parent.Operator != null &&

@@ -765,7 +765,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                         }
 
                         // An episode row counts as sendable only when its Status text equals the
-                        // name of Downloaded or Played. The check compares strings, so the stored
+                        // name of New or Default. The check compares strings, so the stored
                         // value must match the enum name exactly.
                         if (row.RowState != DataRowState.Deleted && row.RowState != DataRowState.Detached && row.Table == _episodeTable &&
                             (row[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.New.ToString() ||
@@ -925,7 +925,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             bool flag = false;
             // Every selected item is cast to DataRow here, so a selection holding anything else
             // throws instead of being skipped. The loop stops at the first row that is neither
-            // Downloaded nor Played.
+            // New nor Default.
             foreach (DataRow dr in SelectedItems)
             {
                 if (dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.New.ToString() ||
