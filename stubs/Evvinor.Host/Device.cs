@@ -1,8 +1,6 @@
 // Stands in for the host program: connected devices, the helpers that copy files to them, and
 // the data that a podcast sync carries.
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Windows.Controls;
 using System.Windows.Input;
 using Evvinor.Interface.Multimedia;
 using Evvinor.Interface.Sync;
@@ -141,7 +139,11 @@ namespace Evvinor.Interface.Device
 
         IDeviceHelper GetDeviceHelper(IDevice device);
 
-        ObservableCollection<MenuItem> GetConnectedDeviceMenuItems(DeviceServiceEnum service, ICommand selectCommand);
+        /// <summary>
+        /// A menu item per connected device with the service, whose command sends to it; the WPF
+        /// collection is built by the extension GetConnectedDeviceMenuItems.
+        /// </summary>
+        System.Collections.IEnumerable GetConnectedDeviceItems(DeviceServiceEnum service, ICommand selectCommand);
     }
 }
 

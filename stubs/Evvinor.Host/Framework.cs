@@ -20,12 +20,6 @@ namespace Evvinor.Interface.Framework
     public interface IPlugin
     {
         IPluginHost PluginHost { get; }
-
-        string PluginName { get; set; }
-
-        FrameworkElement MainView { get; set; }
-
-        string StatusBarMessage { get; set; }
     }
 
     public interface IPluginHost
@@ -112,6 +106,27 @@ namespace Evvinor.Interface.Framework
 
         public virtual void Dispose()
         {
+        }
+    }
+
+    public static class HostMenuExtensions
+    {
+        public static System.Windows.Controls.MenuItem GetCategorySubMenu(this IMainMenu mainMenu, string category, string header)
+        {
+            return (System.Windows.Controls.MenuItem)mainMenu.GetMenuItem(category, header);
+        }
+
+        public static System.Collections.ObjectModel.ObservableCollection<System.Windows.Controls.MenuItem> GetConnectedDeviceMenuItems(
+            this IDeviceCenter deviceCenter, DeviceServiceEnum service, System.Windows.Input.ICommand selectCommand)
+        {
+            System.Collections.ObjectModel.ObservableCollection<System.Windows.Controls.MenuItem> items =
+                new System.Collections.ObjectModel.ObservableCollection<System.Windows.Controls.MenuItem>();
+            foreach (object item in deviceCenter.GetConnectedDeviceItems(service, selectCommand))
+            {
+                items.Add((System.Windows.Controls.MenuItem)item);
+            }
+
+            return items;
         }
     }
 

@@ -1,6 +1,5 @@
 // Stands in for the host program: the main window's menu and its progress list of tasks.
 using System;
-using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace Evvinor.Interface.MainUI
@@ -59,10 +58,11 @@ namespace Evvinor.Interface.MainUI
 
     /// <summary>
     /// The host's main menu: categories (File, Edit, View) holding commands by their header.
+    /// Members that hand out WPF items are extension methods, so a menu loads where WPF is absent.
     /// </summary>
     public interface IMainMenu
     {
-        MenuItem GetCategorySubMenu(string category, string header);
+        object GetMenuItem(string category, string header);
 
         void SetMenuCommand(string category, string header, ICommand command);
 

@@ -94,11 +94,35 @@ namespace Evvinor.Common.Metadata
         public string EpisodeURL { get; set; }
     }
 
+    /// <summary>
+    /// Reads an audio file's size, length, album and podcast URLs; false when the file cannot be
+    /// read as audio.
+    /// </summary>
     public class MP3FileInfo : IDisposable
     {
         public bool GetFileInfo(ref MusicInfo info)
         {
-            return false;
+            TagLib.File file = Evvinor.Core.MetadataManager.Open(info.FilePath);
+            if (file == null)
+            {
+                return false;
+            }
+
+            using (file)
+            {
+                if ((file.Properties.MediaTypes & TagLib.MediaTypes.Audio) != TagLib.MediaTypes.Audio)
+                {
+                    return false;
+                }
+
+                info.FileSize = new System.IO.FileInfo(info.FilePath).Length;
+                info.PlayLength = file.Properties.Duration.TotalSeconds;
+                info.Album = file.Tag.Album;
+                info.ITunesPodcastURL = Evvinor.Core.PodcastTags.GetFeedUrl(file);
+                info.EpisodeDownloadURL = Evvinor.Core.PodcastTags.GetEpisodeUrl(file);
+            }
+
+            return true;
         }
 
         public void Dispose()
@@ -106,11 +130,32 @@ namespace Evvinor.Common.Metadata
         }
     }
 
+    /// <summary>
+    /// Reads a video file's size, length, album and podcast URLs.
+    /// </summary>
     public class VideoFileInfo
     {
         public bool GetFileInfo(ref VideoInfo info, bool readImage, bool readTags)
         {
-            return false;
+            TagLib.File file = Evvinor.Core.MetadataManager.Open(info.FilePath);
+            if (file == null)
+            {
+                return false;
+            }
+
+            using (file)
+            {
+                info.FileSize = new System.IO.FileInfo(info.FilePath).Length;
+                info.PlayLength = file.Properties.Duration.TotalSeconds;
+                if (readTags)
+                {
+                    info.Album = file.Tag.Album;
+                    info.ChannelURL = Evvinor.Core.PodcastTags.GetFeedUrl(file);
+                    info.EpisodeURL = Evvinor.Core.PodcastTags.GetEpisodeUrl(file);
+                }
+            }
+
+            return true;
         }
     }
 }
@@ -134,7 +179,13 @@ namespace Evvinor.Common.Metadata
     {
         public bool GetImageMetadata(string filePath, ref ImageMetadata metadata)
         {
-            return false;
+            if (string.IsNullOrEmpty(filePath) || !System.IO.File.Exists(filePath))
+            {
+                return false;
+            }
+
+            metadata.Image = System.IO.File.ReadAllBytes(filePath);
+            return true;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Evvinor.Locale.Resources
         public static string MNU_CnacelSubscriber { get { return "Unsubscribe"; } }
         public static string MNU_CopyPodcast { get { return "Copy"; } }
         public static string MNU_Delete { get { return "Delete"; } }
-        public static string MNU_Description { get { return "Description"; } }
+        public static string MNU_Description { get { return "Show description"; } }
         public static string MNU_Deselect { get { return "Deselect"; } }
         public static string MNU_DeselectAll { get { return "Deselect all"; } }
         public static string MNU_DeviceCreateMusicPlayList { get { return "Create music playlist on device"; } }
@@ -55,7 +55,7 @@ namespace Evvinor.Locale.Resources
         public static string MNU_PodcastSubscription { get { return "Subscribe"; } }
         public static string MNU_PodcastUpdate { get { return "Update"; } }
         public static string MNU_ReleaseDate { get { return "Release date"; } }
-        public static string MNU_RippingInfo { get { return "File info"; } }
+        public static string MNU_RippingInfo { get { return "File properties"; } }
         public static string MNU_SelectAll { get { return "Select all"; } }
         public static string MNU_ThumbnailSort { get { return "Sort thumbnails"; } }
         public static string MNU_ThumbnailView { get { return "Thumbnails"; } }

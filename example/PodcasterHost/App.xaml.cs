@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PodcasterHost
+{
+    public partial class App : Application
+    {
+    }
+}

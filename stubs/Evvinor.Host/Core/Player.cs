@@ -1,0 +1,205 @@
+// Stands in for the host program: its shared media player. It plays nothing aloud; it keeps the
+// playlist, the item, the state and the position it is given, and raises the player's events as
+// the real player does.
+using System;
+using Evvinor.Interface.Framework;
+using Evvinor.Interface.Multimedia;
+using Evvinor.Interface.Multimedia.MediaPlay;
+using Evvinor.Interface.Multimedia.Metadata;
+
+namespace Evvinor.Core
+{
+    public class Player : IPlayerControl, IMediaPlayControl, IPlayListControl
+    {
+        private readonly IFileFormatManager _formats;
+        private readonly IMetadataManager _metadata;
+        private RepeatTypeEnum _repeatType = RepeatTypeEnum.RepeatAll;
+
+        public Player(IFileFormatManager formats, IMetadataManager metadata)
+        {
+            _formats = formats;
+            _metadata = metadata;
+        }
+
+        public event Action<IMediaPlayControl> Played;
+        public event Action<IMediaPlayControl> Ended;
+        public event Action<IMediaPlayControl> Stopped;
+        public event Action<IMediaPlayControl> Paused;
+        public event Action<IMediaPlayControl> PlayStopped;
+        public event Action<IMediaPlayControl> PlayStarted;
+        public event Action<IPlayListControl, string> NextItemPlayed;
+        public event Action<IPlayListControl, string> PrevItemPlayed;
+        public event Action PlayButtonClicked;
+        public event Action<IPlayerControl, RepeatTypeEnum> RepeatTypeChanged;
+
+        private string _source;
+
+        public string Source
+        {
+            get { return _source; }
+            set
+            {
+                _source = value;
+                AudioMetadata audio;
+                Total = TimeSpan.Zero;
+                MediaType = _formats.RetrieveFileMediaType(value) & (EMediaType.MusicPlayer | EMediaType.VideoPlayer);
+                if (!string.IsNullOrEmpty(value) && _metadata.GetAudioMetadata(false, value, out audio))
+                {
+                    Total = TimeSpan.FromSeconds(audio.Duration);
+                }
+            }
+        }
+
+        public TimeSpan Current { get; private set; }
+        public TimeSpan Total { get; private set; }
+        public IMediaPlayControl CurrentPlayControl { get { return this; } }
+        public PlayStates CurrentPlayState { get; private set; }
+        public EMediaType MediaType { get; private set; }
+        public IPlugin OwnerPlugin { get; set; }
+        public PlaylistProviderBase PlayListProvider { get; set; }
+        public string DisplayMessageMain { get; set; }
+        public string DisplayMessageSub { get; set; }
+        public bool IsEnableNextButton { get; set; }
+        public bool IsEnablePrevButton { get; set; }
+
+        public bool IsPlaying
+        {
+            get { return CurrentPlayState != PlayStates.STOP; }
+        }
+
+        public RepeatTypeEnum RepeatType
+        {
+            get { return _repeatType; }
+            set
+            {
+                _repeatType = value;
+                RepeatTypeChanged?.Invoke(this, value);
+            }
+        }
+
+        /// <summary>
+        /// The player's own play button: plays the current item, or the playlist's.
+        /// </summary>
+        public void ClickPlayButton()
+        {
+            PlayButtonClicked?.Invoke();
+            if (string.IsNullOrEmpty(Source) && PlayListProvider != null)
+            {
+                Source = PlayListProvider.Current;
+            }
+
+            Play();
+        }
+
+        public void Play()
+        {
+            bool starting = CurrentPlayState == PlayStates.STOP;
+            CurrentPlayState = PlayStates.Playing;
+            if (starting)
+            {
+                PlayStarted?.Invoke(this);
+            }
+
+            Played?.Invoke(this);
+        }
+
+        public bool PlayAt(int index, IPlugin owner)
+        {
+            if (PlayListProvider == null || index < PlayListProvider.FirstIndex || index > PlayListProvider.LastIndex)
+            {
+                return false;
+            }
+
+            PlayListProvider.CurrentIndex = index;
+            OwnerPlugin = owner;
+            Source = PlayListProvider.Current;
+            Current = TimeSpan.Zero;
+            CurrentPlayState = PlayStates.STOP;
+            Play();
+            return true;
+        }
+
+        public void PlayNext()
+        {
+            MoveTo(1);
+        }
+
+        public void PlayPrev()
+        {
+            MoveTo(-1);
+        }
+
+        public void Pause()
+        {
+            CurrentPlayState = PlayStates.PAUSE;
+            Paused?.Invoke(this);
+        }
+
+        public void Stop()
+        {
+            if (CurrentPlayState == PlayStates.STOP)
+            {
+                return;
+            }
+
+            PlayStopped?.Invoke(this);
+            CurrentPlayState = PlayStates.STOP;
+            Current = TimeSpan.Zero;
+            Stopped?.Invoke(this);
+        }
+
+        /// <summary>
+        /// The current item played to its end.
+        /// </summary>
+        public void End()
+        {
+            Current = Total;
+            Ended?.Invoke(this);
+            CurrentPlayState = PlayStates.STOP;
+            Current = TimeSpan.Zero;
+        }
+
+        public void Seek(TimeSpan position)
+        {
+            Current = position;
+        }
+
+        public void Close()
+        {
+            CurrentPlayState = PlayStates.STOP;
+            Current = TimeSpan.Zero;
+        }
+
+        public void CloseHandle()
+        {
+        }
+
+        public void ResetMediaPlayControl()
+        {
+            Current = TimeSpan.Zero;
+        }
+
+        private void MoveTo(int step)
+        {
+            if (PlayListProvider == null)
+            {
+                return;
+            }
+
+            int index = PlayListProvider.CurrentIndex + step;
+            if (index < PlayListProvider.FirstIndex || index > PlayListProvider.LastIndex)
+            {
+                return;
+            }
+
+            PlayListProvider.CurrentIndex = index;
+            Source = PlayListProvider.Current;
+            Current = TimeSpan.Zero;
+            CurrentPlayState = PlayStates.Playing;
+            if (step > 0)
+                NextItemPlayed?.Invoke(this, Source);
+            else
+                PrevItemPlayed?.Invoke(this, Source);
+        }
+    }
+}
