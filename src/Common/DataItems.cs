@@ -355,8 +355,8 @@ namespace Evvinor.Plugin.Podcaster.Common
             DateTime resultTime;
 
             // A numeric offset is only recognised in the " +hhmm" form. The text from the space
-            // onward is parsed as an integer and divided by 100 to give whole hours. For example,
-            // "Tue, 10 Jun 2014 04:00:00 +0900" yields 900, so the offset is 9 hours.
+            // onward is parsed as an integer, whose hundreds are the hours and the rest the
+            // minutes. For example, "+0900" is 9 hours and "+0530" is 5.5 hours.
             int timeZonePos = RFCString.IndexOf(" +");
             double timeZoneConvertingValue = 0;
             string dateStringWithoutTimezone;
@@ -366,7 +366,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                 string timeZoneString = RFCString.Substring(timeZonePos);
                 int timeZone = 0;
                 Int32.TryParse(timeZoneString, out timeZone);
-                timeZoneConvertingValue = timeZone / 100;
+                timeZoneConvertingValue = timeZone / 100 + (timeZone % 100) / 60.0;
             }
             else
             {
@@ -469,7 +469,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                     dateStringWithoutTimezone = RFCString.Remove(timeZoneStringIndex);
                     timeZoneConvertingValue = -10;
                 }
-                else if ((timeZoneStringIndex = RFCString.IndexOf(" HADT")) > 0)
+                else if ((timeZoneStringIndex = RFCString.IndexOf(" HAST")) > 0)
                 {
                     dateStringWithoutTimezone = RFCString.Remove(timeZoneStringIndex);
                     timeZoneConvertingValue = -10;

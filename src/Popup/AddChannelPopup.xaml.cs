@@ -108,6 +108,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
             if (e.Key == Key.Return)
             {
                 DialogResult = true;
+                URLPath = ui_txtURL.Text.Trim();
                 Close();
             }
         }
@@ -126,6 +127,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
         private void ui_btnAdd_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
+            URLPath = ui_txtURL.Text.Trim();
             Close();
         }
         #endregion

@@ -19,7 +19,7 @@ namespace Podcaster.Tests
             Assert.Equal("secret", info.UserPW);
 
             Settings.Default.Reload();
-            Assert.Equal(1, Settings.Default.CredURLs.Count);
+            Assert.Single(Settings.Default.CredURLs);
             Assert.NotEqual("feeds.test", Settings.Default.CredURLs[0]);
             Assert.NotEqual("secret", Settings.Default.CredUserPWDs[0]);
             Assert.True(Directory.GetFiles(TestHome.Path, "user.config", SearchOption.AllDirectories).Length > 0);
@@ -27,7 +27,7 @@ namespace Podcaster.Tests
             CredManager.Instance.RemoveCred("http://feeds.test/private/rss.xml");
             Assert.Null(CredManager.Instance.GetCredInfo("http://feeds.test/private/rss.xml"));
             Settings.Default.Reload();
-            Assert.Equal(0, Settings.Default.CredURLs.Count);
+            Assert.Empty(Settings.Default.CredURLs);
         }
     }
 }

@@ -166,7 +166,7 @@ namespace Evvinor.Core
             post["Link"] = episode.Link;
             post["Category"] = episode.Category;
             post["Rating"] = (long)episode.Rating;
-            post["PublishDate"] = episode.PublishDate.ToString("r");
+            post["PublishDate"] = episode.PublishDate.ToUniversalTime().ToString("r");
             post["PublishDateFormat"] = episode.PublishDate;
             if (episode.Media != null)
             {
@@ -391,7 +391,7 @@ namespace Evvinor.Core
             row["ImageUrl"] = channel.ImageUrl;
             row["LocalImagePath"] = channel.LocalImagePath;
             row["ChannelImage"] = (object)channel.ThumbnailImage ?? DBNull.Value;
-            row["LastBuildDate"] = channel.LastBuildDate.ToString("r");
+            row["LastBuildDate"] = channel.LastBuildDate.ToUniversalTime().ToString("r");
             row["LastBuildDateFormat"] = channel.LastBuildDate;
             row["Status"] = channel.ChannelState.ToString();
             row["SubscriptChannel"] = channel.SubscriptChannel;
