@@ -76,7 +76,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             
             UnitFormat = "%";
             IsIndeterminate = true;
-            Title = string.Format(Res.MSG_PodcastStandby + " : " + _downloadTitle);
+            Title = string.Format("{0} : {1}", Res.MSG_PodcastStandby, _downloadTitle);
         }
 
         public void Start()

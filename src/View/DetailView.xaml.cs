@@ -1252,7 +1252,18 @@ namespace Evvinor.Plugin.Podcaster.View
             PodcasterMainVM vm = this.DataContext as PodcasterMainVM;
             if (null != vm)
             {
-                vm.DetailViewContextDownLoadCommand.Execute(this.ui_lsvPost.SelectedItems);
+                // The Opened handler turns the item into Cancel for a row being downloaded.
+                if ((sender as MenuItem).Header.ToString().Equals(Res.MNU_CancleGetAll))
+                {
+                    foreach (object row in new System.Collections.ArrayList(this.ui_lsvPost.SelectedItems))
+                    {
+                        vm.CancelDownloadCommand.Execute(row);
+                    }
+                }
+                else
+                {
+                    vm.DetailViewContextDownLoadCommand.Execute(this.ui_lsvPost.SelectedItems);
+                }
             }
         }
 

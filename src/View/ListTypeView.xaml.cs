@@ -2260,6 +2260,11 @@ namespace Evvinor.Plugin.Podcaster.View
             {
                 return;
             }
+
+            if (this.DataContext is PodcasterMainVM)
+            {
+                (this.DataContext as PodcasterMainVM).SelectedItem = item;
+            }
             
             if (!this.ui_tlvMainListView.IsCtrlKeyPressed)
             {
@@ -2328,6 +2333,11 @@ namespace Evvinor.Plugin.Podcaster.View
             TreeListViewItem item = sender as TreeListViewItem;
             if (item == null)
                 return;
+
+            if (this.DataContext is PodcasterMainVM)
+            {
+                (this.DataContext as PodcasterMainVM).SelectedItem = item;
+            }
 
             item.IsClickedByUser = true;
             this.SelectChannel(item);

@@ -416,11 +416,11 @@ namespace Evvinor.Plugin.Podcaster.View
         }
 
         /// <summary>
-        /// This acts on the selected item of the list, not on the row whose button was clicked.
+        /// This acts on the tile whose button was clicked.
         /// </summary>
         private void btnDownloadCancel_Click(object sender, RoutedEventArgs e)
         {
-            var selectedItem = this.ui_lsvChannels.SelectedItem;
+            var selectedItem = ((FrameworkElement)sender).DataContext;
 
             if (selectedItem == null)
             {

@@ -377,8 +377,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
         }
 
         /// <summary>
-        /// Returns one result per live episode row in the channel's view. A null row yields a
-        /// single WrongUrl, and a missing view yields an empty list.
+        /// Returns one result per live episode row of the channel. A null row yields a single
+        /// WrongUrl.
         /// </summary>
         private List<MediaDownloadResult> ChannelDownload(DataRow channelRow)
         {
@@ -387,22 +387,17 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return new List<MediaDownloadResult>() { MediaDownloadResult.WrongUrl };
             }
 
-            DataView episodeView = EpisodeDataRowViewFactory.GetCreatedView(channelRow);
+            DataRow[] episodeRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
             List<MediaDownloadResult> result = new List<MediaDownloadResult>();
 
-            if (episodeView != null)
+            foreach (DataRow eachEpisode in episodeRows)
             {
-                foreach (DataRowView eachEpisode in episodeView)
+                // Deleted or detached rows cannot be read.
+                if (eachEpisode.RowState != DataRowState.Deleted &&
+                    eachEpisode.RowState != DataRowState.Detached)
                 {
-                    // Rows deleted or detached from the table can still appear in a DataView, and
-                    // their columns cannot be read.
-                    if (eachEpisode.Row != null &&
-                        eachEpisode.Row.RowState != DataRowState.Deleted &&
-                        eachEpisode.Row.RowState != DataRowState.Detached)
-                    {
-                        result.Add(EpisodeDownload(eachEpisode.Row));
-                    }
+                    result.Add(EpisodeDownload(eachEpisode));
                 }
             }
 

@@ -44,6 +44,7 @@ namespace Podcaster.Tests
 
         internal static FeedFailReason ReadRemoteRSS(string url, ref string data)
         {
+            TestHome.Use();
             PluginHost host = new PluginHost(Path.GetTempPath(), "GB", null);
             PodcastFeedManager manager = new PodcastFeedManager(host.EvvinorLogger, host.ProgressManager);
             object[] arguments = { url, data };
