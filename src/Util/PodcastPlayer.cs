@@ -648,7 +648,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                             {
                                 if (postRow.RowState != DataRowState.Deleted && postRow.RowState != DataRowState.Detached)
                                 {                         
-                                    if (postRow[PodcastMedias.Status] as string != status.ToString())
+                                    if (postRow[PodcastMedias.PlayStatus] as string != status.ToString())
                                     {
                                         postRow[PodcastMedias.PlayStatus] = status.ToString();
                                         DataRow[] channelRows = postRow.GetParentRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);

@@ -1180,7 +1180,11 @@ namespace Evvinor.Plugin.Podcaster.View
             PodcasterMainVM vm = this.DataContext as PodcasterMainVM;
             if (null != vm)
             {
-                vm.PlayThumbnailPlayCommand.Execute(this.ui_lsvPost.SelectedItem);
+                // The Opened handler turns the item into Pause for the row playing now.
+                if ((sender as MenuItem).Header.ToString().Equals(Res.MNU_Pause))
+                    vm.PlayThumbnaiPauseCommand.Execute(this.ui_lsvPost.SelectedItem);
+                else
+                    vm.PlayThumbnailPlayCommand.Execute(this.ui_lsvPost.SelectedItem);
             }
         }
 

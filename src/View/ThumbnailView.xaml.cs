@@ -455,7 +455,7 @@ namespace Evvinor.Plugin.Podcaster.View
 
         /// <summary>
         /// IsChecked is read after the toggle has flipped. False means play and true means pause,
-        /// and both act on the list's SelectedItem.
+        /// and both act on the toggle's own tile.
         /// </summary>
         private void PlayButton_Click(object sender, RoutedEventArgs e)
         {
@@ -471,7 +471,7 @@ namespace Evvinor.Plugin.Podcaster.View
                 var mainVM = this.DataContext as PodcasterMainVM;
                 if (mainVM != null)
                 {
-                    mainVM.PlayThumbnailPlayCommand.Execute(parameter: this.ui_lsvChannels.SelectedItem);
+                    mainVM.PlayThumbnailPlayCommand.Execute(parameter: play.DataContext);
                 }
             }
             else
@@ -479,7 +479,7 @@ namespace Evvinor.Plugin.Podcaster.View
                 var mainVM = this.DataContext as PodcasterMainVM;
                 if (mainVM != null)
                 {
-                    mainVM.PlayThumbnaiPauseCommand.Execute(parameter: this.ui_lsvChannels.SelectedItem);
+                    mainVM.PlayThumbnaiPauseCommand.Execute(parameter: play.DataContext);
                 }
             }
         }
@@ -637,7 +637,11 @@ namespace Evvinor.Plugin.Podcaster.View
             var mainVM = this.DataContext as PodcasterMainVM;
             if (mainVM != null)
             {
-                mainVM.PlayThumbnailPlayCommand.Execute(parameter: this.ui_lsvChannels.SelectedItem);
+                // The Opened handler turns the item into Pause for the channel playing now.
+                if ((sender as MenuItem).Header.ToString().Equals(value: Evvinor.Locale.Resources.Res.MNU_Pause))
+                    mainVM.PlayThumbnaiPauseCommand.Execute(parameter: this.ui_lsvChannels.SelectedItem);
+                else
+                    mainVM.PlayThumbnailPlayCommand.Execute(parameter: this.ui_lsvChannels.SelectedItem);
             }
         }
 
