@@ -1150,10 +1150,14 @@ namespace Evvinor.Plugin.Podcaster.View
                 return;
 
             // An unsorted column is treated as DOWN, so the first click shows the up arrow. After
-            // that each click alternates: NONE→UP, UP→DOWN, DOWN→UP. Only the arrow template and
-            // MySortedType change here.
+            // that each click alternates: NONE→UP, UP→DOWN, DOWN→UP. The view model flips the
+            // episode sort with each click, as the list page does.
             if (sortableColumn.MySortedType.Equals(SortedType.NONE))
                 sortableColumn.MySortedType = SortedType.DOWN;
+
+            PodcasterMainVM vm = this.DataContext as PodcasterMainVM;
+            if (vm != null)
+                vm.SortingTreeListViewCommand.Execute(null);
 
             if(sortableColumn.MySortedType == SortedType.DOWN)
             {
@@ -1238,7 +1242,7 @@ namespace Evvinor.Plugin.Podcaster.View
             PodcasterMainVM vm = this.DataContext as PodcasterMainVM;
             if (null != vm)
             {
-                vm.ThumbnailWindowExploereCommand.Execute(this.ui_lsvPost.SelectedItem);
+                vm.ContextMenuOpenExplorerCommand.Execute(this.ui_lsvPost.SelectedItem);
             }
         }
 
@@ -1247,7 +1251,7 @@ namespace Evvinor.Plugin.Podcaster.View
             PodcasterMainVM vm = this.DataContext as PodcasterMainVM;
             if (null != vm)
             {
-                vm.TumbnailCopyURLCommand.Execute(this.ui_lsvPost.SelectedItem);
+                vm.ContextMenuCopyURLCommand.Execute(this.ui_lsvPost.SelectedItem);
             }
         }
 

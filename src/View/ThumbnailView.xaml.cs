@@ -1201,8 +1201,8 @@ namespace Evvinor.Plugin.Podcaster.View
         /// <summary>
         /// This clears the grouping and sorting every time and then rebuilds them. Podcast gives an
         /// unsorted-group wrap layout sorted by Title. Category gives a stack layout with group
-        /// headers, sorted by Category and then Title. None leaves the list flat, unsorted, and on
-        /// whatever panel and group style it already had.
+        /// headers, sorted by Category and then Title. None leaves the list flat and unsorted, on
+        /// whatever panel it already had.
         /// </summary>
         private void GroupingChanging(GroupingKind type)
         {
@@ -1230,6 +1230,7 @@ namespace Evvinor.Plugin.Podcaster.View
 
             if (type == GroupingKind.None)
             {
+                this.ui_lsvChannels.GroupStyle.Clear();
                 return;
             }
 

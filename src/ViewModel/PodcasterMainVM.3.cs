@@ -374,11 +374,14 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             return false;
         }
 
+        /// <summary>
+        /// The episode is the parameter (the Detail page's) or else the list's selected item.
+        /// </summary>
         private void ContextMenuOpenExplorerCommand_Execute(object param)
         {
-            if (SelectedItem is TreeViewItem)
+            if (param is DataRowView || SelectedItem is TreeViewItem)
             {
-                DataRowView view = (SelectedItem as TreeViewItem).DataContext as DataRowView;
+                DataRowView view = param as DataRowView ?? (SelectedItem as TreeViewItem).DataContext as DataRowView;
                 if (view != null)
                 {
                     if (view.Row.RowState != DataRowState.Deleted && view.Row.RowState != DataRowState.Detached &&
@@ -455,11 +458,14 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             }
         }
 
+        /// <summary>
+        /// The row is the parameter (the Detail page's) or else the list's selected item.
+        /// </summary>
         private void ContextMenuCopyURLCommand_Execute(object param)
         {
-            if (SelectedItem is TreeViewItem)
+            if (param is DataRowView || SelectedItem is TreeViewItem)
             {
-                DataRowView view = (SelectedItem as TreeViewItem).DataContext as DataRowView;
+                DataRowView view = param as DataRowView ?? (SelectedItem as TreeViewItem).DataContext as DataRowView;
 
                 if (view != null)
                 {

@@ -141,6 +141,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             get { return _channelTable; }
         }
 
+        public DataView ChannelView
+        {
+            get { return _channelTable == null ? null : _channelTable.DefaultView; }
+        }
+
         public object SelectedItem
         {
             get { return _SelectedItem; }

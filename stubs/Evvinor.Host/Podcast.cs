@@ -165,7 +165,7 @@ namespace Evvinor.Interface.Multimedia.Podcast
     /// </summary>
     public class PodcastDataObject
     {
-        public const string DataObjectKey = "PodcastDataObject";
+        public const string DataObjectKey = "Evvinor.Podcast";
 
         public PodcastDataObject()
         {

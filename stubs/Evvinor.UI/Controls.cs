@@ -66,8 +66,36 @@ namespace Evvinor.UI.Controls
     {
     }
 
+    /// <summary>
+    /// Opens and closes its row: checked while the row is expanded, hidden for a row without
+    /// children.
+    /// </summary>
     public class TreeListViewExpander : ToggleButton
     {
+        static TreeListViewExpander()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(TreeListViewExpander), new FrameworkPropertyMetadata(typeof(TreeListViewExpander)));
+        }
+
+        public TreeListViewExpander()
+        {
+            System.Windows.Data.RelativeSource row = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(TreeListViewItem), 1);
+            SetBinding(IsCheckedProperty, new System.Windows.Data.Binding("IsExpanded") { RelativeSource = row, Mode = System.Windows.Data.BindingMode.TwoWay });
+            SetBinding(VisibilityProperty, new System.Windows.Data.Binding("HasItems") { RelativeSource = row, Converter = new VisibleWhenTrue() });
+        }
+
+        private class VisibleWhenTrue : System.Windows.Data.IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            {
+                return true.Equals(value) ? Visibility.Visible : Visibility.Hidden;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            {
+                throw new NotSupportedException();
+            }
+        }
     }
 
     /// <summary>
@@ -82,6 +110,11 @@ namespace Evvinor.UI.Controls
 
         private object _afterSelectedItem;
         private TreeListViewItem _mouseDownItem;
+
+        static TreeListView()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(TreeListView), new FrameworkPropertyMetadata(typeof(TreeListView)));
+        }
 
         public event RoutedEventHandler SelectedItemRangeChanged
         {
@@ -237,6 +270,11 @@ namespace Evvinor.UI.Controls
     {
         public static readonly RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent(
             "Click", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(TreeListViewItem));
+
+        static TreeListViewItem()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(TreeListViewItem), new FrameworkPropertyMetadata(typeof(TreeListViewItem)));
+        }
 
         /// <summary>
         /// Set by the view when the user, not code, clicked the row.
