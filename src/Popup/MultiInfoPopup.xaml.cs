@@ -37,6 +37,7 @@ namespace Evvinor.Plugin.Podcaster.Popup
             InitializeComponent();
 
             SetDisplayString(_multiItems, _podcastDB);
+            DataContext = this;
         }
 
         void ui_btnConfirm_Click(object sender, RoutedEventArgs e)

@@ -98,6 +98,8 @@ namespace Evvinor.Plugin.Podcaster.Popup
                 ui_EpisodeInfo.Visibility = Visibility.Visible;
             }
 
+            DataContext = this;
+
             // Both branches make the image area visible, even after the episode branch collapsed
             // it.
             if (IsInfoView)

@@ -36,6 +36,8 @@ namespace Evvinor.Plugin.Podcaster.Popup
                     item["Status"].ToString().Equals("Normal"))
                     ChannelList.Add(new ChannelUpdateDataVM(item));
             }
+
+            DataContext = this;
         }
         void UpdateSettingPopup_Loaded(object sender, RoutedEventArgs e)
         {

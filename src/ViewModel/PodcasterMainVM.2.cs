@@ -908,7 +908,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                             // multi-item popup.
                             if ((this.SelectedItems.Count - 1).ToString() == firstItemRow["MaintainedPostCount"].ToString())
                             {
-                                SimpleInfoPopup popupDialog = new SimpleInfoPopup(SimpleInfoPopup.InfoType.Channel, selectedRowView.Row, false);
+                                SimpleInfoPopup popupDialog = new SimpleInfoPopup(SimpleInfoPopup.InfoType.Channel, firstItemRow, false);
                                 EvvinorPopupFrame.Show(Application.Current.MainWindow, popupDialog, Res.MNU_RippingInfo);
                             }
                             else

@@ -223,7 +223,13 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
                     if (list.Count > 1)
                     {
-                        view = new MultiInfoPopup(list as IList<object>, _podcastDB);
+                        List<object> rows = new List<object>();
+                        foreach (DataRowView rowView in list)
+                        {
+                            rows.Add(rowView.Row);
+                        }
+
+                        view = new MultiInfoPopup(rows, _podcastDB);
                         EvvinorPopupFrame.Show(Application.Current.MainWindow, view, Res.MNU_RippingInfo, true);
                     }
                     else

@@ -593,9 +593,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                                         return;
                                     }
 
-                                    // Single quotes are doubled so the GUID can be used inside the
-                                    // DataTable filter string.
-                                    DataRow[] dr = _episodeTable.Select(string.Format("{0} = '{1}'", "Guid", (data.Guid ?? string.Empty).Replace("'", "''")));
+                                    DataRow[] dr = { _podcastDB.GetPostRow(data.PostGuid) };
                                     dr[0]["Status"] = PodcastPostItemStatus.New.ToString();
                                     dr[0]["Duration"] = e.playtime;
                                     dr[0]["Length"] = e.fileSize;

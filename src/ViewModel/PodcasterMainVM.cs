@@ -672,7 +672,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return;
 
             UpdateSettingPopup settingPopup = new UpdateSettingPopup(_channelTable.Rows);
-            EvvinorPopupFrame.Show(Application.Current.MainWindow, settingPopup, Res.MNU_PodcastSettingUpdate, true);
+            if (EvvinorPopupFrame.Show(Application.Current.MainWindow, settingPopup, Res.MNU_PodcastSettingUpdate, true))
+                _podcastDB.UpdateChannelsTable();
 
             // The database table is refreshed only when the dialog reports success. The popup
             // receives the live row collection of the channel table.

@@ -59,10 +59,32 @@ namespace Evvinor.Common.Util
 namespace Evvinor.Util
 {
     /// <summary>
-    /// Settings that the host's dialogs share between plug-ins.
+    /// Settings that the host's dialogs share between plug-ins, kept between runs in the user's
+    /// settings.
     /// </summary>
     public static class CommonSettings
     {
-        public static bool DoNotAskLater { get; set; }
+        public static bool DoNotAskLater
+        {
+            get { return Store.Default.DoNotAskLater; }
+            set
+            {
+                Store.Default.DoNotAskLater = value;
+                Store.Default.Save();
+            }
+        }
+
+        private sealed class Store : System.Configuration.ApplicationSettingsBase
+        {
+            public static readonly Store Default = (Store)Synchronized(new Store());
+
+            [System.Configuration.UserScopedSetting]
+            [System.Configuration.DefaultSettingValue("False")]
+            public bool DoNotAskLater
+            {
+                get { return (bool)this["DoNotAskLater"]; }
+                set { this["DoNotAskLater"] = value; }
+            }
+        }
     }
 }
