@@ -613,7 +613,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             }
 
             // Marks the device as busy. In the Syncml branch, the error path, the final callback
-            // chain or the no-transfer path clears it again.
+            // chain or the no-transfer path clears it again; otherwise ExecCallback does.
             if (_callDevicePodcast != null)
             {
                 _callDevicePodcast(true, deviceHelper.DeviceName);
@@ -887,8 +887,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             #region [ SYNCML 파일 전송하지 않음.]
             else
             {
-                // Non-Syncml devices get plain media files with no XML and no space check. _callDevicePodcast is
-                // not cleared on this path.
+                // Non-Syncml devices get plain media files with no XML and no space check.
+                // ExecCallback clears _callDevicePodcast when the transfer is done.
                 Log("The device does not support the Podcast!!");
                 List<string> transferList = new List<string>();
 
@@ -929,8 +929,20 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
         }
 
+        /// <summary>
+        /// Clears the busy indicator when the transfer of plain media files is done.
+        /// </summary>
         private bool ExecCallback(CallbackInfo info)
         {
+            if (info.Status == CallStatus.DONE && _callDevicePodcast != null)
+            {
+                IDeviceHelper deviceHelper = _pluginHost.DeviceCenter.GetDeviceHelper(info.FileInfo.ConInfo.Parent);
+                if (deviceHelper != null)
+                {
+                    _callDevicePodcast(false, deviceHelper.DeviceName);
+                }
+            }
+
             return true;
         }
 

@@ -76,9 +76,16 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 // twice.
                 List<EpisodeInfo> selectEpisodeInfos = new List<EpisodeInfo>();
 
-                if (SelectedItems != null)
+                // The Detail page's selection is its post list's, as in CanExecute.
+                IList<object> selection = SelectedItems;
+                if (CurrentPageType.Equals(PageType.Detail) && _mainView != null)
                 {
-                    foreach (object item in SelectedItems)
+                    selection = _mainView.DetailView.ui_lsvPost.SelectedItems.Cast<DataRowView>().Select(rowView => (object)rowView.Row).ToList();
+                }
+
+                if (selection != null)
+                {
+                    foreach (object item in selection)
                     {
                         DataRow row = item as DataRow;
 

@@ -32,7 +32,8 @@ namespace Evvinor.Interface.Device
 
     public enum CallError
     {
-        NONE
+        NONE,
+        FAIL
     }
 
     public enum TransferDeviceSyncFlag

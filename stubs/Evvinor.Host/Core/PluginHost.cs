@@ -47,7 +47,7 @@ namespace Evvinor.Core
             Player = new Player(FileFormatManager, MetadataManager);
             PluginTree = new PluginTree();
             MainMenu = new MainMenu();
-            DeviceCenter = new DeviceCenter();
+            DeviceCenter = new DeviceCenter(Setting("DeviceFolder", null));
             ProgressManager = new ProgressManager();
             EvvinorLogger = new Logger();
             CoreDBManager = new CoreDBManager();
@@ -330,22 +330,32 @@ namespace Evvinor.Core
     }
 
     /// <summary>
-    /// No device is connected to this stand-in.
+    /// The connected devices: the folder device when a folder is named, else none.
     /// </summary>
     public class DeviceCenter : IDeviceCenter
     {
+        private readonly FolderDevice _device;
+
+        public DeviceCenter(string deviceFolder)
+        {
+            _device = string.IsNullOrEmpty(deviceFolder) ? null : new FolderDevice(deviceFolder);
+        }
+
         public event DeviceEventHandler OnDeviceConnected;
 
         public event DeviceEventHandler OnDeviceDisconnected;
 
         public IDeviceHelper GetDeviceHelper(IDevice device)
         {
-            return null;
+            return device is FolderDevice ? new FolderDeviceHelper((FolderDevice)device) : null;
         }
 
+        /// <summary>
+        /// One menu item per device, whose command is given the device's connection.
+        /// </summary>
         public System.Collections.IEnumerable GetConnectedDeviceItems(DeviceServiceEnum service, ICommand selectCommand)
         {
-            return new object[0];
+            return _device == null ? new object[0] : new object[] { new MenuItem { Header = _device.DisplayName, Command = selectCommand, CommandParameter = _device } };
         }
     }
 }
