@@ -84,7 +84,8 @@ namespace Evvinor.Core
 
         /// <summary>
         /// Writes each channel's podcast XML, the episodes already on the device and the ones
-        /// added, to a temporary file named after the channel, for the caller to transfer.
+        /// added, to a temporary file named after the channel (made file-safe), for the caller to
+        /// transfer.
         /// </summary>
         public List<string> GetPodcastXmlFileList(IDeviceConnectionInfo conInfo, Dictionary<string, List<PostItemInfo>> channelMergeInfo, bool fromMDG)
         {
@@ -98,7 +99,7 @@ namespace Evvinor.Core
                     continue;
                 }
 
-                string title = channel.Value[0].PodcastTitle;
+                string title = string.Join("_", channel.Value[0].PodcastTitle.Split(Path.GetInvalidFileNameChars()));
                 string onDevice = Path.Combine(GetDefaultFolderFromMediaType(conInfo, EMediaType.ET_PODCAST_CHANNEL, VolumeInfo.PRIMARY), title, title + ".xml");
                 XElement podcast = File.Exists(onDevice) ? XElement.Load(onDevice) : new XElement("podcast", new XAttribute("title", title));
                 foreach (PostItemInfo post in channel.Value)
