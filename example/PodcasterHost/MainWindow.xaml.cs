@@ -35,6 +35,25 @@ namespace PodcasterHost
             ui_pluginView.Content = _plugin.MainView;
         }
 
+        /// <summary>
+        /// Data dragged over the plug-in's entry is offered to the plug-in.
+        /// </summary>
+        private void PluginTree_DragOver(object sender, DragEventArgs e)
+        {
+            GongSolutions.Wpf.DragDrop.DropInfo info = new GongSolutions.Wpf.DragDrop.DropInfo(e.Data, true);
+            _plugin.DragOver(info);
+            e.Effects = info.Effects;
+            e.Handled = true;
+        }
+
+        private void PluginTree_Drop(object sender, DragEventArgs e)
+        {
+            GongSolutions.Wpf.DragDrop.DropInfo info = new GongSolutions.Wpf.DragDrop.DropInfo(e.Data, false);
+            _plugin.Drop(info);
+            e.Effects = info.Effects;
+            e.Handled = true;
+        }
+
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             if (!_plugin.IsReadyToClose())

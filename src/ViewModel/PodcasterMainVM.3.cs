@@ -616,8 +616,12 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             e.Handled = true;
         }
 
+        /// <summary>
+        /// Takes in what the clipboard holds, as a drop of it would.
+        /// </summary>
         public void ContextMenuPasteCommand_Execute(object sender, ExecutedRoutedEventArgs e)
         {
+            Drop(new DropInfo(Clipboard.GetDataObject(), false));
         }
 
         public void ContextMenuPasteCommandCanExecute(object sender, CanExecuteRoutedEventArgs e)

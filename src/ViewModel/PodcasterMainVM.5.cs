@@ -308,7 +308,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return;
 
             // The position of each gesture matters: index 0 is Add, 1 is Remove, 2 is Select All,
-            // 3 is Unselect All and 4 is Copy. Ctrl+V at index 5 is never attached here.
+            // 3 is Unselect All, 4 is Copy and 5 is Paste.
             InputGestureCollection shortcuts = new InputGestureCollection();
             shortcuts.Add(new KeyGesture(Key.L, ModifierKeys.Control, "Ctrl+ L"));
             shortcuts.Add(new KeyGesture(Key.Delete, ModifierKeys.None, "Delete"));
@@ -398,6 +398,12 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 ContextMenuCopyCommand_Execute,
                 ContextMenuCopyCommandCanExecute));
             ContextMenuCopyCommand.InputGestures.Add(shortcuts[4]);
+
+            _mainView.CommandBindings.Add(new CommandBinding(
+                ContextMenuPasteCommand,
+                ContextMenuPasteCommand_Execute,
+                ContextMenuPasteCommandCanExecute));
+            ContextMenuPasteCommand.InputGestures.Add(shortcuts[5]);
 
             _mainView.CommandBindings.Add(new CommandBinding(
                                             DefaultViewPreKeyDownCommand,

@@ -344,9 +344,57 @@ namespace Evvinor.Core
             }
         }
 
+        /// <summary>
+        /// Stores a local audio file as a downloaded episode: of the channel its podcast tags
+        /// name, or else of a channel for its folder.
+        /// </summary>
         public bool AddItem(string filePath)
         {
-            return false;
+            Evvinor.Common.Metadata.MusicInfo info = new Evvinor.Common.Metadata.MusicInfo(filePath);
+            using (Evvinor.Common.Metadata.MP3FileInfo reader = new Evvinor.Common.Metadata.MP3FileInfo())
+            {
+                if (!reader.GetFileInfo(ref info))
+                {
+                    return false;
+                }
+            }
+
+            string folder = Path.GetDirectoryName(Path.GetFullPath(filePath));
+            string channelURL = string.IsNullOrEmpty(info.ITunesPodcastURL) ? new Uri(folder).AbsoluteUri : info.ITunesPodcastURL;
+            if (GetChannelRow(channelURL) == null)
+            {
+                AddChannel(new PodcastChannel
+                {
+                    ChannelURL = channelURL,
+                    Title = string.IsNullOrEmpty(info.Album) ? Path.GetFileName(folder) : info.Album,
+                    ChannelState = ChannelStatus.Normal,
+                    UseDefaultSetting = true,
+                    AutoDownloadPostCount = 1,
+                    LastBuildDate = DateTime.Now,
+                });
+            }
+
+            string episodeURL = string.IsNullOrEmpty(info.EpisodeDownloadURL) ? new Uri(Path.GetFullPath(filePath)).AbsoluteUri : info.EpisodeDownloadURL;
+            PodcastEpisode episode = new PodcastEpisode
+            {
+                ChannelURL = channelURL,
+                PostGuid = channelURL + episodeURL,
+                Title = Path.GetFileNameWithoutExtension(filePath),
+                PublishDate = File.GetLastWriteTime(filePath),
+                Status = PodcastPostItemStatus.New,
+                Media = new PodcastMedia { URL = episodeURL, Type = "audio/" + Path.GetExtension(filePath).TrimStart('.').ToLowerInvariant() },
+            };
+            if (IsExistPost(episode.PostGuid) || !UpdateEpisodeData(episode))
+            {
+                return false;
+            }
+
+            episode.Media.PostGuid = episode.PostGuid;
+            episode.Media.FilePath = Path.GetFullPath(filePath);
+            episode.Media.Length = info.FileSize;
+            episode.Media.Duration = TimeSpan.FromSeconds(info.PlayLength);
+            episode.Media.DownloadDate = DateTime.Now;
+            return UpdateMediaData(episode.Media) && UpdateTable();
         }
 
         private static string ChannelRelation
