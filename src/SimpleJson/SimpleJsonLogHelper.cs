@@ -136,7 +136,11 @@ namespace SimpleJson
 
     class SimpleJsonLogHelper
     {
-        private const string serviceUri = "http://logs.example/kiescast/rest";
+        /// <summary>
+        /// The log service, named by the host program's "LogService" setting; by default this
+        /// machine.
+        /// </summary>
+        private static readonly string serviceUri = System.Configuration.ConfigurationManager.AppSettings["LogService"] ?? "http://localhost/log";
 
         private class SendInfo
         {

@@ -353,14 +353,16 @@ namespace Evvinor.Plugin.Podcaster.Util
                             }
                             catch (WebException webEx)
                             {
-                                if (pException.StatusCode == HttpStatusCode.Unauthorized && webEx.Status == WebExceptionStatus.ProtocolError)
+                                // Only a retry refused with 401 drops the login and asks again.
+                                HttpWebResponse retryResponse = webEx.Response as HttpWebResponse;
+                                if (retryResponse != null && retryResponse.StatusCode == HttpStatusCode.Unauthorized && webEx.Status == WebExceptionStatus.ProtocolError)
                                 {
                                     CredManager.Instance.RemoveCred(URLPath);
                                     continue;
                                 }
                                 else
                                 {
-                                    throw webE;
+                                    throw webEx;
                                 }
                             }
                             catch (Exception ex)

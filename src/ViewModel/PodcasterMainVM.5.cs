@@ -569,7 +569,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 // is swallowed so it never blocks the add.
                 if (IsUserRegisrerChecked)
                 {
-                    string reqBodyUrl = "http://podcast-directory.example/kiescast/rest/Channel/" + SetVCountyId() + "/Submit?feedUrl=" + SimpleJsonLogHelper.UrlEncode(newChannel.Link) + "&categoryId=01000000&checkOnly=0";
+                    string reqBodyUrl = DirectoryService + "/Channel/" + SetVCountyId() + "/Submit?feedUrl=" + SimpleJsonLogHelper.UrlEncode(newChannel.Link) + "&categoryId=01000000&checkOnly=0";
                     if (!Uri.IsWellFormedUriString(reqBodyUrl, UriKind.RelativeOrAbsolute))
                         throw new ArgumentException();
                     using (WebClient reqClient = GetWebFormClient())
@@ -748,6 +748,15 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
         }
 
         /// <summary>
+        /// The podcast directory, named by the host program's "PodcastDirectory" setting; by
+        /// default this machine.
+        /// </summary>
+        private static string DirectoryService
+        {
+            get { return System.Configuration.ConfigurationManager.AppSettings["PodcastDirectory"] ?? "http://localhost/directory"; }
+        }
+
+        /// <summary>
         /// Returns the country code for directory requests. It reads Region from the registry,
         /// falling back to "GB", and keeps that code only if the server's country list contains it;
         /// otherwise it returns "GB".
@@ -775,7 +784,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 // With no list at all, the result becomes "GB".
                 try
                 {// 국가 리스트 구하기
-                    string baseUrl = "http://podcast-directory.example/kiescast/rest";
+                    string baseUrl = DirectoryService;
                     HttpClientHeler client = new HttpClientHeler(10);
                     client.Encoding = UTF8Encoding.UTF8;
                     client.Headers["User-Agent"] = "QUAVILOR_EVVINOR";

@@ -5,6 +5,11 @@ using System.Windows.Input;
 
 namespace Evvinor.MVVM
 {
+    /// <summary>
+    /// A data contract without members, so a view model that is itself a data contract can be
+    /// read from JSON.
+    /// </summary>
+    [System.Runtime.Serialization.DataContract]
     public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
     {
         public void Dispose()

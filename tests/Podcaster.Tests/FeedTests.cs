@@ -42,6 +42,37 @@ namespace Podcaster.Tests
             }
         }
 
+        [Fact]
+        public void AProtectedFeedIsFetchedWithTheKeptLoginWhichOnlyARefusalDrops()
+        {
+            TestHome.Use();
+            string login = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("alice:secret"));
+            bool serverFails = false;
+            using (TestServer server = new TestServer(context =>
+            {
+                if (context.Request.Headers["Authorization"] != login)
+                {
+                    context.Response.StatusCode = 401;
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"feeds\"");
+                    return string.Empty;
+                }
+
+                context.Response.StatusCode = serverFails ? 500 : 200;
+                return "<rss><channel><title>Private</title></channel></rss>";
+            }))
+            {
+                CredManager.Instance.SetCredInfo(server.Url, "alice", "secret");
+                string data = null;
+                Assert.Equal(FeedFailReason.None, ReadRemoteRSS(server.Url + "private.xml", ref data));
+                Assert.Equal("<rss><channel><title>Private</title></channel></rss>", data);
+
+                serverFails = true;
+                Assert.Equal(FeedFailReason.NetworkFail, ReadRemoteRSS(server.Url + "private.xml", ref data));
+                Assert.NotNull(CredManager.Instance.GetCredInfo(server.Url));
+                CredManager.Instance.RemoveCred(server.Url);
+            }
+        }
+
         internal static FeedFailReason ReadRemoteRSS(string url, ref string data)
         {
             TestHome.Use();
