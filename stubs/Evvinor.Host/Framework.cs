@@ -74,16 +74,12 @@ namespace Evvinor.Interface.Framework
 
         public string StatusBarMessage { get; set; }
 
-        public bool IsLoaded { get; private set; }
-
         public virtual void LoadPlugin()
         {
-            IsLoaded = true;
         }
 
         public virtual void UnloadPlugin()
         {
-            IsLoaded = false;
         }
 
         public virtual bool OnReceivePluginMessage(object param)

@@ -23,13 +23,6 @@ namespace GongSolutions.Wpf.DragDrop
     /// </summary>
     public class DragInfo
     {
-        public DragInfo(object visualSource)
-        {
-            VisualSource = visualSource;
-        }
-
-        public object VisualSource { get; private set; }
-
         public object Data { get; set; }
 
         public DragDropEffects Effects { get; set; }
@@ -133,7 +126,7 @@ namespace GongSolutions.Wpf.DragDrop
                 return;
             }
 
-            DragInfo dragInfo = new DragInfo(element);
+            DragInfo dragInfo = new DragInfo();
             handler.StartDrag(dragInfo);
             if (dragInfo.Data != null && dragInfo.Effects != DragDropEffects.None)
             {

@@ -100,7 +100,10 @@ namespace Podcaster.Tests
         public TestServer(Func<HttpListenerContext, object> handler)
         {
             _handler = handler;
-            Url = "http://127.0.0.1:" + UsageLogTests.FreePort() + "/";
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
             _listener.Prefixes.Add(Url);
             _listener.Start();
             _thread = new Thread(Serve) { IsBackground = true };

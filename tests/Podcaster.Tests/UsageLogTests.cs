@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Threading.Tasks;
 using SimpleJson;
 using Xunit;
@@ -26,34 +25,23 @@ namespace Podcaster.Tests
         [Fact]
         public async Task SendDataToServerPostsTheJson()
         {
-            int port = FreePort();
-            using (HttpListener listener = new HttpListener())
+            TaskCompletionSource<Tuple<string, string, string, string>> received = new TaskCompletionSource<Tuple<string, string, string, string>>();
+            using (TestServer server = new TestServer(context =>
             {
-                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                listener.Start();
-                Task<HttpListenerContext> received = listener.GetContextAsync();
-
-                SimpleJsonLogHelper.SendDataToServer("http://127.0.0.1:" + port + "/Logger/GB/UserAccess", "{\"record\":[]}");
-
-                Assert.Same(received, await Task.WhenAny(received, Task.Delay(10000)));
-                HttpListenerContext context = await received;
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                context.Response.Close();
+                received.TrySetResult(Tuple.Create(context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.ContentType, body));
+                return string.Empty;
+            }))
+            {
+                SimpleJsonLogHelper.SendDataToServer(server.Url + "Logger/GB/UserAccess", "{\"record\":[]}");
 
-                Assert.Equal("POST", context.Request.HttpMethod);
-                Assert.Equal("/Logger/GB/UserAccess", context.Request.Url.AbsolutePath);
-                Assert.StartsWith("application/json", context.Request.ContentType);
-                Assert.Equal("{\"record\":[]}", body);
+                Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(10000)));
+                Tuple<string, string, string, string> request = await received.Task;
+                Assert.Equal("POST", request.Item1);
+                Assert.Equal("/Logger/GB/UserAccess", request.Item2);
+                Assert.StartsWith("application/json", request.Item3);
+                Assert.Equal("{\"record\":[]}", request.Item4);
             }
-        }
-
-        internal static int FreePort()
-        {
-            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }

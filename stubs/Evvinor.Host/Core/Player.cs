@@ -1,6 +1,6 @@
 // Stands in for the host program: its shared media player. It plays nothing aloud; it keeps the
-// playlist, the item, the state and the position it is given, and raises the player's events as
-// the real player does.
+// playlist, the item, the state and the position it is given, and raises the player's events for
+// what it is asked to do.
 using System;
 using Evvinor.Interface.Framework;
 using Evvinor.Interface.Multimedia;
@@ -13,7 +13,6 @@ namespace Evvinor.Core
     {
         private readonly IFileFormatManager _formats;
         private readonly IMetadataManager _metadata;
-        private RepeatTypeEnum _repeatType = RepeatTypeEnum.RepeatAll;
 
         public Player(IFileFormatManager formats, IMetadataManager metadata)
         {
@@ -67,30 +66,6 @@ namespace Evvinor.Core
             get { return CurrentPlayState != PlayStates.STOP; }
         }
 
-        public RepeatTypeEnum RepeatType
-        {
-            get { return _repeatType; }
-            set
-            {
-                _repeatType = value;
-                RepeatTypeChanged?.Invoke(this, value);
-            }
-        }
-
-        /// <summary>
-        /// The player's own play button: plays the current item, or the playlist's.
-        /// </summary>
-        public void ClickPlayButton()
-        {
-            PlayButtonClicked?.Invoke();
-            if (string.IsNullOrEmpty(Source) && PlayListProvider != null)
-            {
-                Source = PlayListProvider.Current;
-            }
-
-            Play();
-        }
-
         public void Play()
         {
             bool starting = CurrentPlayState == PlayStates.STOP;
@@ -121,12 +96,16 @@ namespace Evvinor.Core
 
         public void PlayNext()
         {
-            MoveTo(1);
-        }
+            if (PlayListProvider == null || PlayListProvider.CurrentIndex >= PlayListProvider.LastIndex)
+            {
+                return;
+            }
 
-        public void PlayPrev()
-        {
-            MoveTo(-1);
+            PlayListProvider.CurrentIndex++;
+            Source = PlayListProvider.Current;
+            Current = TimeSpan.Zero;
+            CurrentPlayState = PlayStates.Playing;
+            NextItemPlayed?.Invoke(this, Source);
         }
 
         public void Pause()
@@ -148,17 +127,6 @@ namespace Evvinor.Core
             Stopped?.Invoke(this);
         }
 
-        /// <summary>
-        /// The current item played to its end.
-        /// </summary>
-        public void End()
-        {
-            Current = Total;
-            Ended?.Invoke(this);
-            CurrentPlayState = PlayStates.STOP;
-            Current = TimeSpan.Zero;
-        }
-
         public void Seek(TimeSpan position)
         {
             Current = position;
@@ -177,29 +145,6 @@ namespace Evvinor.Core
         public void ResetMediaPlayControl()
         {
             Current = TimeSpan.Zero;
-        }
-
-        private void MoveTo(int step)
-        {
-            if (PlayListProvider == null)
-            {
-                return;
-            }
-
-            int index = PlayListProvider.CurrentIndex + step;
-            if (index < PlayListProvider.FirstIndex || index > PlayListProvider.LastIndex)
-            {
-                return;
-            }
-
-            PlayListProvider.CurrentIndex = index;
-            Source = PlayListProvider.Current;
-            Current = TimeSpan.Zero;
-            CurrentPlayState = PlayStates.Playing;
-            if (step > 0)
-                NextItemPlayed?.Invoke(this, Source);
-            else
-                PrevItemPlayed?.Invoke(this, Source);
         }
     }
 }

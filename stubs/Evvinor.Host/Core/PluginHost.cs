@@ -57,7 +57,7 @@ namespace Evvinor.Core
         public IPodcastDB PodcastDB { get; private set; }
         public IPluginTree PluginTree { get; private set; }
         public IMainMenu MainMenu { get; private set; }
-        public IDeviceCenter DeviceCenter { get; set; }
+        public IDeviceCenter DeviceCenter { get; private set; }
         public IProgressManager ProgressManager { get; private set; }
         public ILogger EvvinorLogger { get; private set; }
         public IEnvironVar EnvironVar { get; private set; }
@@ -184,11 +184,6 @@ namespace Evvinor.Core
         {
             Entry(category, header).IsVisible = false;
             Sync(category, header);
-        }
-
-        public ICommand GetMenuCommand(string category, string header)
-        {
-            return Entry(category, header).Command;
         }
 
         private MenuEntry Entry(string category, string header)
