@@ -1184,8 +1184,10 @@ namespace Evvinor.Plugin.Podcaster.View
             PodcasterMainVM vm = this.DataContext as PodcasterMainVM;
             if (null != vm)
             {
-                // The Opened handler turns the item into Pause for the row playing now.
-                if ((sender as MenuItem).Header.ToString().Equals(Res.MNU_Pause))
+                // The Opened handler turns the item into Pause for the row playing now. A
+                // double-click comes without a menu item and plays.
+                MenuItem mi = sender as MenuItem;
+                if (null != mi && mi.Header.ToString().Equals(Res.MNU_Pause))
                     vm.PlayThumbnaiPauseCommand.Execute(this.ui_lsvPost.SelectedItem);
                 else
                     vm.PlayThumbnailPlayCommand.Execute(this.ui_lsvPost.SelectedItem);

@@ -79,11 +79,13 @@ namespace Evvinor.Plugin.Podcaster.View
            vm = this.DataContext as PodcasterMainVM;
            if(vm != null)
             {
-               // On the first load the page type is Empty, so the list view is forced and the
-               // plugin name is set. On a later load, a Detail page falls back to Thumbnail.
+               // On the first load the page type is Empty, so the plugin name is set and, when
+               // there are channels, the list view is forced; without channels the default page
+               // stays. On a later load, a Detail page falls back to Thumbnail.
                if (vm.CurrentPageType == PageType.Empty)
                {
-                   vm.ViewChangeCommand.Execute(PageType.List);
+                   if (vm.ChannelTable != null && vm.ChannelTable.Rows.Count > 0)
+                       vm.ViewChangeCommand.Execute(PageType.List);
                    vm.PluginName = Podcaster.Plugin.PluginName;
                }
                else if (vm.CurrentPageType == PageType.Detail)

@@ -239,9 +239,9 @@ namespace Evvinor.Plugin.Podcaster.View
             {
                 foreach (object removeItem in this.removeItems)
                 {
-                    // Rows that have been deleted are skipped. Reading child rows from a deleted
-                    // DataRow throws.
-                    if (((DataRowView)removeItem).Row.RowState.Equals(obj: DataRowState.Deleted))
+                    // Rows that have been deleted or removed are skipped. Reading child rows from
+                    // such a DataRow throws.
+                    if (((DataRowView)removeItem).Row.RowState.Equals(obj: DataRowState.Deleted) || ((DataRowView)removeItem).Row.RowState.Equals(obj: DataRowState.Detached))
                     {
                         continue;
                     }
@@ -670,7 +670,8 @@ namespace Evvinor.Plugin.Podcaster.View
                     }
                     else if (mi.Header.ToString().Equals(value: Evvinor.Locale.Resources.Res.MNU_CnacelSubscriber))
                     {
-                        mainVM.SubscriptionCancelCommand.Execute(parameter: this.ui_lsvChannels.SelectedItems);
+                        // A copy, because the command first clears this selection.
+                        mainVM.SubscriptionCancelCommand.Execute(parameter: this.ui_lsvChannels.SelectedItems.Cast<object>().ToList());
                     }
                 }
             }

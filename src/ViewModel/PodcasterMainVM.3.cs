@@ -435,11 +435,13 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             DataRowView row = param as DataRowView;
             if (row != null)
             {
-                // The folder is assumed to be named after the channel title, placed under the
-                // default podcast folder.
+                // The folder is named after the channel title the way downloads name it, placed
+                // under the default podcast folder.
+                string folderName = ConvertAvailableFileName(row["Title"].ToString());
+                if (folderName.Length > MaxPathNameLength) folderName = folderName.Substring(0, MaxPathNameLength);
                 string folderPath =
                     string.Format("{0}\\{1}", Podcaster.Plugin.PluginHost.EnvironVar.DefaultPodcastFolder,
-                        row["Title"].ToString());
+                        folderName.Trim().TrimEnd('.'));
                 if (!string.IsNullOrEmpty(folderPath))
                 {
                     // Quotes are stripped from the channel title, because a title containing a

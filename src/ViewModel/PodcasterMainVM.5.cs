@@ -454,6 +454,10 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             ci.SubscriptChannel = isSubscript;
             _podcastDB.AddChannel(ci);
 
+            // The first channel leaves the default page for the page the view radios name.
+            if (CurrentPageType == PageType.Empty)
+                ListViewTypeChangeCommand_Execute(CurrentListViewType);
+
             _feedManager.Request(
                 channelURL,
                 _pluginHost.EnvironVar.DefaultFolder + DefaultFolderName,

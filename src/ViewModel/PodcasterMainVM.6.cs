@@ -802,6 +802,10 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             SetSideTreeNewCount();
 
+            // Without channels the default page shows again.
+            if (_channelTable.Rows.Count == 0)
+                SetPage(PageType.Empty);
+
             return ret;
         }
 

@@ -589,6 +589,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 }
 
                 channelList.SelectedItems.Clear();
+                SelectedItems.Clear();
             }
             else if (CurrentPageType == PageType.Detail)
             {
