@@ -862,8 +862,9 @@ namespace Evvinor.Plugin.Podcaster.Util
             {
                 if (_player.CurrentPlayState != PlayStates.Playing)
                 {
-                    string filePath = ((DataRowView[])playList.Source)[playIndex][PodcastMedias.FilePath].ToString();
-                    playList.GetDataView(filePath);
+                    // The played handler reads the playlist's current entry, so it is pointed at
+                    // the asked-for one.
+                    playList.CurrentIndex = playIndex;
                     
                     _player.Play();
                 }

@@ -1265,10 +1265,7 @@ namespace Evvinor.Plugin.Podcaster.View
                 // The Opened handler turns the item into Cancel for a row being downloaded.
                 if ((sender as MenuItem).Header.ToString().Equals(Res.MNU_CancleGetAll))
                 {
-                    foreach (object row in new System.Collections.ArrayList(this.ui_lsvPost.SelectedItems))
-                    {
-                        vm.CancelDownloadCommand.Execute(row);
-                    }
+                    vm.CancelDownloadCommand.Execute(new System.Collections.ArrayList(this.ui_lsvPost.SelectedItems));
                 }
                 else
                 {

@@ -811,6 +811,20 @@ namespace Evvinor.Plugin.Podcaster.View
                                 }
                             }
 
+                            // Rows being downloaded turn the Download item into Cancel, as on the
+                            // Detail page. It stands before the subscription item, which ends
+                            // the loop.
+                            if (Res.MNU_DownloadPodcast == item.Header.ToString() || Res.MNU_CancleGetAll == item.Header.ToString())
+                            {
+                                bool isDownloading = false;
+                                foreach (DataRow data in this.SelectedItems)
+                                {
+                                    if (data["Status"] as string == PodcastPostItemStatus.Downloading.ToString() || data["Status"] as string == PodcastPostItemStatus.WaitForDownloading.ToString())
+                                        isDownloading = true;
+                                }
+                                item.Header = isDownloading ? Res.MNU_CancleGetAll : Res.MNU_DownloadPodcast;
+                            }
+
                             if (Res.MNU_PodcastSubscription == item.Header.ToString() || Res.MNU_CnacelSubscriber == item.Header.ToString())
                             {
                                 bool isSubscript = true;

@@ -652,10 +652,12 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             int count = 0;
             // Selected items are treated as DataRows here. The command is enabled when at least
-            // one row has the NotDownloaded status.
+            // one row can be downloaded, or cancelled while it is being downloaded.
             foreach (DataRow row in SelectedItems)
             {
-                if (row["Status"] as string == PodcastPostItemStatus.NotDownloaded.ToString())
+                if (row["Status"] as string == PodcastPostItemStatus.NotDownloaded.ToString() ||
+                    row["Status"] as string == PodcastPostItemStatus.Downloading.ToString() ||
+                    row["Status"] as string == PodcastPostItemStatus.WaitForDownloading.ToString())
                 {
                     count++;
                 }

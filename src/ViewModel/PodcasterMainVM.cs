@@ -889,6 +889,13 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             if (result.Equals(MessageBoxResult.OK))
             {
                 DataRowView drv = param as DataRowView;
+                // A list of episode rows (the Detail page's selection) is cancelled under the one
+                // question; rows not being downloaded are left as they are.
+                if (param is System.Collections.IList)
+                {
+                    foreach (DataRowView rowView in (System.Collections.IList)param)
+                        EpisodeDownloadCancel(rowView.Row);
+                }
                 if (drv == null)
                     return;
 

@@ -157,10 +157,6 @@ namespace Evvinor.Core
                 file.Tag.Year = (uint)Math.Max(0, metadata.Year);
                 file.Tag.Genres = string.IsNullOrEmpty(metadata.Genre) ? new string[0] : new[] { metadata.Genre };
                 file.Tag.Comment = metadata.Comment;
-                if (!keepImage)
-                {
-                    file.Tag.Pictures = new TagLib.IPicture[0];
-                }
 
                 PodcastTags.Set(file, metadata.QuavilorPodcastURL, metadata.QuavilorEpisodeURL);
                 file.Save();
@@ -235,7 +231,7 @@ namespace Evvinor.Core
             if (id3 != null)
             {
                 TagLib.Id3v2.UrlLinkFrame frame = TagLib.Id3v2.UrlLinkFrame.Get(id3, FeedFrame, false);
-                return frame == null ? null : frame.Text.FirstOrDefault();
+                return frame == null ? null : frame.Text.FirstOrDefault(text => !string.IsNullOrEmpty(text));
             }
 
             TagLib.Mpeg4.AppleTag apple = (TagLib.Mpeg4.AppleTag)file.GetTag(TagLib.TagTypes.Apple, false);
