@@ -669,13 +669,11 @@ namespace Evvinor.Plugin.Podcaster.View
 
                         if (mi.Header.ToString().Equals(Res.MNU_Paste))
                         {
-                            // Paste is enabled only while the clipboard holds data in the
-                            // "Evvinor.Podcast" format.
+                            // Paste is enabled only while the clipboard holds files that the paste
+                            // takes in: files from outside, not the "Evvinor.Podcast" data of this
+                            // plug-in.
                             object clipbaordData = Clipboard.GetData("Evvinor.Podcast");
-                            if (clipbaordData == null)
-                            {
-                                mi.IsEnabled = false;
-                            }
+                            mi.IsEnabled = clipbaordData == null && Clipboard.ContainsFileDropList();
                         }
 
                         if(mi.Header.ToString() == Res.MNU_PodcastCopyURL)

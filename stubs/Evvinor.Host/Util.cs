@@ -47,11 +47,28 @@ namespace Evvinor.Common.Util
     public static class RegistryManager
     {
         /// <summary>
-        /// The two-letter region of this machine.
+        /// The host's key under the current user, where it keeps its region.
+        /// </summary>
+        private const string HostKey = "Software\\Quavilor\\Evvinor2.0";
+
+        /// <summary>
+        /// The region that the host wrote when it started; this machine's before that.
         /// </summary>
         public static string GetRegionTwoLetter()
         {
-            return System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(HostKey))
+            {
+                string region = key == null ? null : key.GetValue("Region") as string;
+                return region ?? System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
+            }
+        }
+
+        internal static void SetRegion(string region)
+        {
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(HostKey))
+            {
+                key.SetValue("Region", region);
+            }
         }
     }
 }

@@ -60,10 +60,46 @@ namespace Evvinor.UI.Controls
         {
             return new MultiDragListViewItem();
         }
+
+        /// <summary>
+        /// The selected item pressed last; it is selected alone when the button is released
+        /// over it without a drag, before the list's own mouse-up handlers run.
+        /// </summary>
+        internal MultiDragListViewItem PressedSelectedItem { get; set; }
+
+        protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            if (PressedSelectedItem != null && PressedSelectedItem.IsMouseOver)
+            {
+                SelectedItem = ItemContainerGenerator.ItemFromContainer(PressedSelectedItem);
+            }
+
+            PressedSelectedItem = null;
+            base.OnPreviewMouseLeftButtonUp(e);
+        }
     }
 
     public class MultiDragListViewItem : ListViewItem
     {
+        /// <summary>
+        /// A press on a selected item keeps the selection, so that all of it can be dragged.
+        /// Any press goes on to the item's own handlers.
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            bool keepSelection = IsSelected && Keyboard.Modifiers == ModifierKeys.None;
+            MultiDragListView list = ItemsControl.ItemsControlFromItemContainer(this) as MultiDragListView;
+            if (list != null)
+            {
+                list.PressedSelectedItem = keepSelection ? this : null;
+            }
+
+            if (!keepSelection)
+            {
+                base.OnMouseLeftButtonDown(e);
+                e.Handled = false;
+            }
+        }
     }
 
     /// <summary>
@@ -276,6 +312,8 @@ namespace Evvinor.UI.Controls
             DefaultStyleKeyProperty.OverrideMetadata(typeof(TreeListViewItem), new FrameworkPropertyMetadata(typeof(TreeListViewItem)));
         }
 
+        private bool _clickOnRelease;
+
         /// <summary>
         /// Set by the view when the user, not code, clicked the row.
         /// </summary>
@@ -298,15 +336,44 @@ namespace Evvinor.UI.Controls
             }
         }
 
+        /// <summary>
+        /// Clicked when pressed; a press on a row of the selection, for which the view stops the
+        /// mouse's range selection, keeps the selection so that all of it can be dragged, and
+        /// clicks the row when the button is released without a drag.
+        /// </summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
+            _clickOnRelease = false;
             if (!e.Handled)
             {
-                RaiseEvent(new RoutedEventArgs(ClickEvent, this));
+                ItemsControl list = ItemsControl.ItemsControlFromItemContainer(this);
+                while (list is TreeListViewItem)
+                {
+                    list = ItemsControl.ItemsControlFromItemContainer(list);
+                }
+
+                _clickOnRelease = list is TreeListView && ((TreeListView)list).IsMouseSelectDragStop;
+                if (!_clickOnRelease)
+                {
+                    RaiseEvent(new RoutedEventArgs(ClickEvent, this));
+                }
+
                 e.Handled = true;
             }
 
             base.OnMouseLeftButtonDown(e);
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            if (_clickOnRelease && !e.Handled)
+            {
+                _clickOnRelease = false;
+                RaiseEvent(new RoutedEventArgs(ClickEvent, this));
+                e.Handled = true;
+            }
+
+            base.OnMouseLeftButtonUp(e);
         }
 
         public event RoutedEventHandler Click

@@ -41,6 +41,7 @@ namespace Evvinor.Core
         public PluginHost(string defaultFolder, string region, string podcastDBPath)
         {
             EnvironVar = new EnvironVar(defaultFolder, region);
+            Evvinor.Common.Util.RegistryManager.SetRegion(region);
             PodcastDB = new PodcastDB(podcastDBPath);
             FileFormatManager = new FileFormatManager();
             MetadataManager = new MetadataManager();

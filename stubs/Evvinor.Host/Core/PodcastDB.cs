@@ -71,6 +71,30 @@ namespace Evvinor.Core
                     table.Columns["NID"].AutoIncrementSeed = max + 1;
                 }
 
+                // A state that only a running refresh, download, player or selection holds goes
+                // back to the state at rest.
+                foreach (DataRow channel in channels.Rows)
+                {
+                    if (channel["Status"] as string == ChannelStatus.Connecting.ToString() || channel["Status"] as string == ChannelStatus.Downloading.ToString())
+                        channel["Status"] = ChannelStatus.Normal.ToString();
+                }
+
+                foreach (DataRow post in posts.Rows)
+                {
+                    if (post["Status"] as string == PodcastPostItemStatus.Downloading.ToString() || post["Status"] as string == PodcastPostItemStatus.WaitForDownloading.ToString())
+                        post["Status"] = PodcastPostItemStatus.NotDownloaded.ToString();
+                }
+
+                foreach (DataTable table in new[] { channels, posts })
+                {
+                    foreach (DataRow row in table.Rows)
+                    {
+                        if (row["PlayStatus"] as string == PostPlayStatus.Play.ToString() || row["PlayStatus"] as string == PostPlayStatus.PausePlay.ToString())
+                            row["PlayStatus"] = PostPlayStatus.Default.ToString();
+                        row["IsSelected"] = false;
+                    }
+                }
+
                 _dataSet.AcceptChanges();
             }
         }
@@ -124,10 +148,18 @@ namespace Evvinor.Core
                 return AddChannel(channel);
             }
 
-            WriteChannel(row, channel);
             if (channel.ChannelState == ChannelStatus.Normal)
             {
+                WriteChannel(row, channel);
                 row["LastUpdateDate"] = DateTime.UtcNow.ToString("r");
+            }
+            else
+            {
+                // A feed that was not read gives only its address, title and state, so the
+                // stored text, image and dates stay.
+                row["Title"] = channel.Title;
+                row["Status"] = channel.ChannelState.ToString();
+                row["SubscriptChannel"] = channel.SubscriptChannel;
             }
 
             return true;
