@@ -272,10 +272,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             }
             job.JobResult = FeedFailReason.None;
 
-            if (job.JobType == FeedJobType.AddChannel)
-                newChannel.ChannelState = ChannelStatus.Normal;
-            else
-                newChannel.ChannelState = ChannelStatus.Normal;
+            newChannel.ChannelState = ChannelStatus.Normal;
 
 
             Log(string.Format("LoadXML - SUCCESS"));

@@ -2275,9 +2275,10 @@ namespace Evvinor.Plugin.Podcaster.View
                 return;
             }
 
-            if (this.DataContext is PodcasterMainVM)
+            var vm = this.DataContext as PodcasterMainVM;
+            if (vm != null)
             {
-                (this.DataContext as PodcasterMainVM).SelectedItem = item;
+                vm.SelectedItem = item;
             }
             
             if (!this.ui_tlvMainListView.IsCtrlKeyPressed)
@@ -2348,9 +2349,10 @@ namespace Evvinor.Plugin.Podcaster.View
             if (item == null)
                 return;
 
-            if (this.DataContext is PodcasterMainVM)
+            var vm = this.DataContext as PodcasterMainVM;
+            if (vm != null)
             {
-                (this.DataContext as PodcasterMainVM).SelectedItem = item;
+                vm.SelectedItem = item;
             }
 
             item.IsClickedByUser = true;

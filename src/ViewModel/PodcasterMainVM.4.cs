@@ -62,10 +62,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
                     foreach (DataRow sourceRow in ChannelTable.Rows)
                     {
-                        // Channels already updating, with or without the image, are skipped so a
-                        // refresh is not started twice.
+                        // Channels already updating are skipped so a refresh is not started twice.
                         if ((bool)sourceRow[PodcastChannel.COLUMN_NAME_SUBSCRIPTCHANNEL]
-                            && sourceRow[PodcastChannel.COLUMN_NAME_STATUS].ToString() != ChannelStatus.Connecting.ToString()
                             && sourceRow[PodcastChannel.COLUMN_NAME_STATUS].ToString() != ChannelStatus.Connecting.ToString())
                         {
                             UpdateChannel(sourceRow, true);

@@ -37,12 +37,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return AddResult.Unknown;
             }
 
-            // Only channels that have finished a previous update or download, or are still
-            // updating or downloading, may be refreshed. A channel already in Connecting is
+            // Only channels at rest, whose last update or download failed, or that are still
+            // downloading, may be refreshed. A channel already in Connecting is
             // reported as InUpdating, and any other status returns Unknown without touching the
             // row.
             if (channelRow["Status"].ToString() != ChannelStatus.UpdateFail.ToString() &&
-                channelRow["Status"].ToString() != ChannelStatus.Normal.ToString() &&
                 channelRow["Status"].ToString() != ChannelStatus.Normal.ToString() &&
                 channelRow["Status"].ToString() != ChannelStatus.ConnectionFail.ToString() &&
                 channelRow["Status"].ToString() != ChannelStatus.DownloadFail.ToString() &&

@@ -673,8 +673,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return;
 
             UpdateSettingPopup settingPopup = new UpdateSettingPopup(_channelTable.Rows);
-            if (EvvinorPopupFrame.Show(Application.Current.MainWindow, settingPopup, Res.MNU_PodcastSettingUpdate, true))
-                _podcastDB.UpdateChannelsTable();
+            EvvinorPopupFrame.Show(Application.Current.MainWindow, settingPopup, Res.MNU_PodcastSettingUpdate, true);
 
             // The database table is refreshed only when the dialog reports success. The popup
             // receives the live row collection of the channel table.

@@ -72,7 +72,6 @@ namespace Evvinor.Interface.Database
         public const string PostGuid = "PostGuid";
         public const string FilePath = "FilePath";
         public const string Type = "Type";
-        public const string Status = "Status";
         public const string PlayStatus = "PlayStatus";
         public const string LastPlayDate = "LastPlayDate";
     }

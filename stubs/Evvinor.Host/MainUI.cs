@@ -40,12 +40,18 @@ namespace Evvinor.Interface.MainUI
 
         void ITaskProvider.Complete()
         {
-            Completed?.Invoke(this);
+            if (Completed != null)
+            {
+                Completed(this);
+            }
         }
 
         void ITaskProvider.Abort()
         {
-            Aborted?.Invoke(this);
+            if (Aborted != null)
+            {
+                Aborted(this);
+            }
         }
     }
 

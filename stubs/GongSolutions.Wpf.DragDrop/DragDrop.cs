@@ -120,7 +120,7 @@ namespace GongSolutions.Wpf.DragDrop
             }
 
             element.SetValue(StartPointProperty, null);
-            IDragSource handler = GetDragHandler(element) ?? (element as FrameworkElement)?.DataContext as IDragSource;
+            IDragSource handler = GetDragHandler(element) ?? DataContextOf(element) as IDragSource;
             if (handler == null)
             {
                 return;
@@ -137,7 +137,13 @@ namespace GongSolutions.Wpf.DragDrop
         private static IDropTarget DropHandlerOf(object sender)
         {
             UIElement element = (UIElement)sender;
-            return GetDropHandler(element) ?? (element as FrameworkElement)?.DataContext as IDropTarget;
+            return GetDropHandler(element) ?? DataContextOf(element) as IDropTarget;
+        }
+
+        private static object DataContextOf(UIElement element)
+        {
+            FrameworkElement frameworkElement = element as FrameworkElement;
+            return frameworkElement == null ? null : frameworkElement.DataContext;
         }
 
         private static void OnDragOver(object sender, DragEventArgs e)

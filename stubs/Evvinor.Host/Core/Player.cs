@@ -72,10 +72,16 @@ namespace Evvinor.Core
             CurrentPlayState = PlayStates.Playing;
             if (starting)
             {
-                PlayStarted?.Invoke(this);
+                if (PlayStarted != null)
+                {
+                    PlayStarted(this);
+                }
             }
 
-            Played?.Invoke(this);
+            if (Played != null)
+            {
+                Played(this);
+            }
         }
 
         public bool PlayAt(int index, IPlugin owner)
@@ -105,13 +111,19 @@ namespace Evvinor.Core
             Source = PlayListProvider.Current;
             Current = TimeSpan.Zero;
             CurrentPlayState = PlayStates.Playing;
-            NextItemPlayed?.Invoke(this, Source);
+            if (NextItemPlayed != null)
+            {
+                NextItemPlayed(this, Source);
+            }
         }
 
         public void Pause()
         {
             CurrentPlayState = PlayStates.PAUSE;
-            Paused?.Invoke(this);
+            if (Paused != null)
+            {
+                Paused(this);
+            }
         }
 
         public void Stop()
@@ -121,10 +133,16 @@ namespace Evvinor.Core
                 return;
             }
 
-            PlayStopped?.Invoke(this);
+            if (PlayStopped != null)
+            {
+                PlayStopped(this);
+            }
             CurrentPlayState = PlayStates.STOP;
             Current = TimeSpan.Zero;
-            Stopped?.Invoke(this);
+            if (Stopped != null)
+            {
+                Stopped(this);
+            }
         }
 
         public void Seek(TimeSpan position)

@@ -1,7 +1,9 @@
 // Stands in for the host program: the IPluginHost that Evvinor hands a plug-in, with the
-// services behind it. Only the podcast database, the format and metadata services and the
-// settings do real work; menu, tree, player, devices, progress and log keep what they are given
-// and raise the events that plug-ins listen to.
+// services behind it. The podcast database, the format and metadata services, the settings and
+// the folder device do real work; the menu shows the commands a plug-in sets, the sidebar tree
+// its entry and counts, the player keeps its playlist and position and raises its play, pause,
+// next and stop events without playing sound, the progress list keeps the tasks and the log
+// writes to the trace.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -134,7 +136,12 @@ namespace Evvinor.Core
     /// </summary>
     public class ProgressManager : IProgressManager
     {
-        public ObservableCollection<ITaskProvider> Tasks { get; } = new ObservableCollection<ITaskProvider>();
+        private readonly ObservableCollection<ITaskProvider> _tasks = new ObservableCollection<ITaskProvider>();
+
+        public ObservableCollection<ITaskProvider> Tasks
+        {
+            get { return _tasks; }
+        }
 
         public void RegisterTask(ITaskProvider task)
         {
@@ -177,14 +184,25 @@ namespace Evvinor.Core
 
         public void ShowMenuCommand(string category, string header)
         {
-            Entry(category, header).IsVisible = true;
-            Sync(category, header);
+            SetVisible(category, header, true);
         }
 
         public void HideMenuCommand(string category, string header)
         {
-            Entry(category, header).IsVisible = false;
-            Sync(category, header);
+            SetVisible(category, header, false);
+        }
+
+        /// <summary>
+        /// Shows or hides an entry that exists; creates none.
+        /// </summary>
+        private void SetVisible(string category, string header, bool isVisible)
+        {
+            MenuEntry entry = _entries.Find(e => e.Category == category && e.Header == header);
+            if (entry != null)
+            {
+                entry.IsVisible = isVisible;
+                Sync(category, header);
+            }
         }
 
         private MenuEntry Entry(string category, string header)
@@ -295,7 +313,12 @@ namespace Evvinor.Core
     /// </summary>
     public class PluginTree : IPluginTree
     {
-        public ObservableCollection<PluginTreeItem> Items { get; } = new ObservableCollection<PluginTreeItem>();
+        private readonly ObservableCollection<PluginTreeItem> _items = new ObservableCollection<PluginTreeItem>();
+
+        public ObservableCollection<PluginTreeItem> Items
+        {
+            get { return _items; }
+        }
 
         public IPlugin CurrentPlugin { get; set; }
 
