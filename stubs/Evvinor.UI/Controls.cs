@@ -83,10 +83,15 @@ namespace Evvinor.UI.Controls
     {
         /// <summary>
         /// A press on a selected item keeps the selection, so that all of it can be dragged.
-        /// Any press goes on to the item's own handlers.
+        /// Any press that a control in the item did not take goes on to the item's own handlers.
         /// </summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
+            if (e.Handled)
+            {
+                return;
+            }
+
             bool keepSelection = IsSelected && Keyboard.Modifiers == ModifierKeys.None;
             MultiDragListView list = ItemsControl.ItemsControlFromItemContainer(this) as MultiDragListView;
             if (list != null)
