@@ -238,9 +238,10 @@ namespace Evvinor.Plugin.Podcaster.Common
 
             string convertedTitle = ConvertAvailableFileName(Title);
             // The cut happens before the trim, so a title of 50 characters or more can end up
-            // shorter than 50 after trailing spaces are removed.
+            // shorter than 50 after trailing spaces are removed. Trailing dots go as the download
+            // folder's do, so a title of dots stays inside the root.
             convertedTitle = (convertedTitle.Length > 50) ? convertedTitle.Substring(0, 50) : convertedTitle;
-            convertedTitle = convertedTitle.Trim();
+            convertedTitle = convertedTitle.Trim().TrimEnd('.');
             NotDevidedDownloadRootFolder = NotDevidedDownloadRootFolder + "\\" + convertedTitle + "\\";
             #region download xml
             if (xmlDocu != null)
@@ -304,11 +305,10 @@ namespace Evvinor.Plugin.Podcaster.Common
                             try
                             {
                                 // If the download fails, the bundled default thumbnail is written
-                                // as "channel.png". The encoder used is a BMP encoder, so the file
-                                // holds bitmap data under a .png name.
+                                // as "channel.png".
                                 using (FileStream stream = new FileStream(NotDevidedDownloadRootFolder + fileName + ".png", FileMode.Create))
                                 {
-                                    BmpBitmapEncoder encoder = new BmpBitmapEncoder();
+                                    PngBitmapEncoder encoder = new PngBitmapEncoder();
                                     Uri uri = new Uri("pack://application:,,,/Evvinor.Theme;Component/Images/Podcast/podcast_thumbnail_default.png");
                                     encoder.Frames.Add(BitmapFrame.Create(uri));
                                     encoder.Save(stream);
@@ -321,9 +321,8 @@ namespace Evvinor.Plugin.Podcaster.Common
                         }
                     }
                 }
-                // LocalImagePath is set to the downloaded name even when the download failed and
-                // only the ".png" fallback exists.
-                LocalImagePath = NotDevidedDownloadRootFolder + fileName + extension;
+                // LocalImagePath names the ".png" fallback when the downloaded image is missing.
+                LocalImagePath = NotDevidedDownloadRootFolder + fileName + (File.Exists(NotDevidedDownloadRootFolder + fileName + extension) ? extension : ".png");
             }
             #endregion
         }

@@ -222,6 +222,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                             catch (Exception e)
                             {
                                 Evvinor.Common.Util.THNRLogger.Log(e.ToString());
+                                metadataSuccess = false;
                             }
                             // LastIndexOf matches only the final "_copy", the one SetDownloadPath
                             // added just before the extension. For example "Talk
@@ -284,6 +285,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                         }
                         catch
                         {
+                            metadataSuccess = false;
                         }
                         tempMediaInfo.Duration = TimeSpan.FromSeconds(tempMetadata.Duration);
 
@@ -343,9 +345,9 @@ namespace Evvinor.Plugin.Podcaster.Util
             destFile += @"\" + podcastFolderName + @"\";
 
             // If the title is empty, the URL's file name without its extension is used. Otherwise
-            // the trimmed title is cleaned of illegal characters. Either way the result is cut to
+            // the trimmed title is used. Either way it is cleaned of illegal characters and cut to
             // 50 characters.
-            string filename = string.IsNullOrEmpty(title) ? Path.GetFileNameWithoutExtension(DownloadURL).Length > 50 ? Path.GetFileNameWithoutExtension(DownloadURL).Substring(0, 50) : Path.GetFileNameWithoutExtension(DownloadURL) : ConvertAvailableFileName(title.Trim()).Length > 50 ? ConvertAvailableFileName(title.Trim()).Substring(0, 50) : ConvertAvailableFileName(title.Trim());
+            string filename = string.IsNullOrEmpty(title) ? ConvertAvailableFileName(Path.GetFileNameWithoutExtension(DownloadURL)).Length > 50 ? ConvertAvailableFileName(Path.GetFileNameWithoutExtension(DownloadURL)).Substring(0, 50) : ConvertAvailableFileName(Path.GetFileNameWithoutExtension(DownloadURL)) : ConvertAvailableFileName(title.Trim()).Length > 50 ? ConvertAvailableFileName(title.Trim()).Substring(0, 50) : ConvertAvailableFileName(title.Trim());
 
             string pubDate = DateTime.Now.ToString("yyyy_MM_dd");
             string extention = Path.GetExtension(DownloadURL);

@@ -478,13 +478,21 @@ namespace Evvinor.Plugin.Podcaster.Util
 						Dispatcher dispatcher2 = Application.Current.Dispatcher;
 						DispatcherPriority priority2 = DispatcherPriority.Normal;
 						// Starts on the dispatcher, not inside the client's completion event, so
-						// the client is no longer busy when DownloadFileAsync is called.
+						// the client is no longer busy when DownloadFileAsync is called. A URL
+						// that throws runs the completion path by hand, as the first job's does.
 						Action startNextDownload = delegate
 						{
 							_currentJob.Start();
-							_webClient.DownloadFileAsync(new Uri(_currentJob.DownloadURL), _currentJob.DownloadPath);
-							_endTimer.Stop();
-							_endTimer.Start();
+							try
+							{
+								_webClient.DownloadFileAsync(new Uri(_currentJob.DownloadURL), _currentJob.DownloadPath);
+								_endTimer.Stop();
+								_endTimer.Start();
+							}
+							catch (Exception innerException)
+							{
+								DownloadFileCompleted(null, new AsyncCompletedEventArgs(innerException, cancelled: true, null));
+							}
 						};
 						dispatcher2.BeginInvoke(priority2, startNextDownload);
 					}

@@ -203,7 +203,16 @@ namespace Evvinor.Plugin.Podcaster.Util
             if (job == null)
                 return;
 
-            this.RequestAddChannel(job);
+            try
+            {
+                this.RequestAddChannel(job);
+            }
+            catch (Exception ex)
+            {
+                // A job that throws still ends, as an unknown failure.
+                Log(string.Format("RequestAddChannel - {0}", ex.ToString()));
+                job.JobResult = FeedFailReason.Unknown;
+            }
             e.Result = job;
         }
 
@@ -296,6 +305,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                         {
                             XmlDocument doc = new XmlDocument();
                             doc.LoadXml(data);
+                            result = FeedFailReason.None;
                             break;
                         }
                         catch (Exception ex)
@@ -365,6 +375,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                             catch (Exception ex)
                             {
                                 Log(string.Format("ReadRemoteRSS - {0}", ex.ToString()));
+                                result = FeedFailReason.Unknown;
                                 break;
                             }
                         }
@@ -499,7 +510,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                     {
                         int charSetStartPos = data.IndexOfAny(new char[] { ' ', '\"', ';', '\'', '?' }, charSetEndPos + 1);
                         string NewCharSet = data.Substring(charSetEndPos + 1, charSetStartPos - charSetEndPos - 1);
-                        if (NewCharSet.ToUpper() != charSet.ToUpperInvariant() && NewCharSet != Encoding.Default.ToString())
+                        if (NewCharSet.ToUpper() != (charSet ?? string.Empty).ToUpperInvariant() && !NewCharSet.Equals(Encoding.Default.WebName, StringComparison.OrdinalIgnoreCase))
                         {
                             try
                             {

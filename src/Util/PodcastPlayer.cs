@@ -226,12 +226,12 @@ namespace Evvinor.Plugin.Podcaster.Util
 
                                 if (rows != null && rows.Length > 0)
                                 {
-                                    // This assumes the media table's DefaultView and the posts
-                                    // table's row order line up, so a post's row index selects its
-                                    // media view. Sorting or filtering either view breaks that
-                                    // mapping.
-                                    DataRowView media = _podcastMediaTable.DefaultView[_podcastPostsTable.Rows.IndexOf(rows[0])];
-                                    _player.PlayListProvider.CurrentIndex = _playListProvider.GetIndexOf(media);
+                                    // The post's own media row is found in the playlist by its
+                                    // file; a post that is not there leaves the index as it is.
+                                    DataRow[] medias = rows[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
+                                    DataRowView media = medias.Length > 0 ? _playListProvider.GetDataView(medias[0][PodcastMedias.FilePath].ToString()) : null;
+                                    if (media != null)
+                                        _player.PlayListProvider.CurrentIndex = _playListProvider.GetIndexOf(media);
                                 }
                             }
                             else if (drv != null && drv.Row.RowState != DataRowState.Deleted && drv.Row.RowState != DataRowState.Detached && drv.Row.Table == _podcastMediaTable)
@@ -470,6 +470,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                             }
                         };
                         process.Start();
+                        process.Dispose();
                         
 
                         // Opening a PDF counts as reading it, so a "New" post becomes "Default"; a
@@ -490,7 +491,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                 }
             }
 
-            // Same row-index-to-DefaultView mapping as in Player_Played, so it depends on an
+            // The media row's table index selects its DefaultView entry, so it depends on an
             // unsorted media DefaultView.
             DataRowView mediaData = _podcastMediaTable.DefaultView[_podcastMediaTable.Rows.IndexOf(mediaRows[0])];
             

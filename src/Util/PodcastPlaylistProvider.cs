@@ -28,15 +28,14 @@ namespace Evvinor.Plugin.Podcaster.Util
         }
 
         /// <summary>
-        /// With isCopy true the view is flattened into a new table, so later filtering or sorting
-        /// of the caller's view does not change this playlist.
+        /// With isCopy true the view's rows are copied into an array, so later filtering or sorting
+        /// of the caller's view does not change this playlist, and each entry keeps its relations.
         /// </summary>
         public PodcastPlaylistProvider(DataView dataView, bool isCopy)
         {
             if (isCopy)
             {
-                var table = dataView.ToTable();
-                Source = table.DefaultView;
+                Source = dataView.Cast<DataRowView>().ToArray();
             }
             else
             {
@@ -82,10 +81,10 @@ namespace Evvinor.Plugin.Podcaster.Util
             {
                 foreach (DataRowView elem in Source.Cast<DataRowView>())
                 {
-                    // A post is matched through its first child media row, so a post with no media
-                    // throws here.
+                    // A post is matched through its first child media row; a post with no media
+                    // matches nothing.
                     DataRow[] media = item.Row.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
-                    if (elem["FilePath"].ToString() == media[0]["FilePath"].ToString())
+                    if (media.Length > 0 && elem["FilePath"].ToString() == media[0]["FilePath"].ToString())
                         return cnt;
                     cnt++;
                 }

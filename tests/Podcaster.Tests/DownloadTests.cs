@@ -60,6 +60,10 @@ namespace Podcaster.Tests
                     Assert.Equal("DownloadFail", second["Status"]);
                     Assert.Null(completed);
                     Assert.DoesNotContain(queued, ((ProgressManager)host.ProgressManager).Tasks);
+
+                    DataRow untitled = AddEpisode(host, "g3", string.Empty, server.Url + "get?file=a.b.mp3");
+                    DownloadMediaJob named = new DownloadMediaJob(untitled.GetChildRows("MediaInEpisode")[0], root, (media, from) => { }, JobFrom.PC);
+                    Assert.Equal("get_file=a.b (" + date + ").mp3", Path.GetFileName(named.DownloadPath.Replace('\\', Path.DirectorySeparatorChar)));
                 }
                 finally
                 {
