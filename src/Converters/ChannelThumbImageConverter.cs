@@ -23,7 +23,7 @@ namespace Evvinor.Plugin.Podcaster.Converters
                 }
                 else
                 {
-                    var thumbanilUri = new Uri(thumbanailValue);
+                    var thumbanilUri = new Uri(thumbanailValue, UriKind.RelativeOrAbsolute);
                     // Well-formed URIs, such as http addresses, are returned unchanged.
                     if (!thumbanilUri.IsWellFormedOriginalString())
                     {
@@ -35,6 +35,7 @@ namespace Evvinor.Plugin.Podcaster.Converters
                                 {
                                     return thumbanailValue;
                                 }
+                                thumbanailValue = null;
                             }
                         }
                         else

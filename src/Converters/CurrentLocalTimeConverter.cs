@@ -29,10 +29,10 @@ namespace Evvinor.Plugin.Podcaster.Converters
                     }
                     else
                     {
-                        // The offset is added to the parsed value, treating it as UTC; for UTC+9 a
-                        // time of 20:00 moves to the next day.
+                        // A value without a zone is taken as UTC and the offset added; for UTC+9 a
+                        // time of 20:00 moves to the next day. One with a zone is already local.
                         timeSpan = System.TimeZone.CurrentTimeZone.GetUtcOffset(date);
-                        DateTime pcLocalTime = date + timeSpan;
+                        DateTime pcLocalTime = (date.Kind == DateTimeKind.Local) ? date : date + timeSpan;
                         return pcLocalTime.ToShortDateString();
                     }
 

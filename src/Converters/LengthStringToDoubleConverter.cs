@@ -20,8 +20,15 @@ namespace Evvinor.Plugin.Podcaster.Converters
             if (value != null
                 && (value is string || value is int || value is double || value is long || value is long))
             {
-                // A non-numeric string throws FormatException here and is not caught.
-                doubleValue = System.Convert.ToDouble(value);
+                // A non-numeric string maps to zero, shown as empty text.
+                try
+                {
+                    doubleValue = System.Convert.ToDouble(value);
+                }
+                catch (FormatException)
+                {
+                    return "0" + EXT[0];
+                }
                 foreach (string ext in EXT)
                 {
                     if (doubleValue < 1024
@@ -54,7 +61,7 @@ namespace Evvinor.Plugin.Podcaster.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return new NotSupportedException();
+            throw new NotSupportedException();
         }
     }
 

@@ -41,10 +41,10 @@ namespace Evvinor.Plugin.Podcaster.Converters
                 max = System.Math.Round(max, 2);
                 checkMax = paramter * max;
             }
-            // Both operands are truncated to int; checkMax below 1 divides by zero and throws
-            // DivideByZeroException, and a zero count makes the next line yield infinity or NaN.
-            int count = (int)valu / (int)checkMax;
-            double checkvalu = valu / count;
+            // Both operands are truncated to int. A checkMax below 1 or a value below it gives a
+            // zero count, and the value is then returned as it is.
+            int count = ((int)checkMax > 0) ? (int)valu / (int)checkMax : 0;
+            double checkvalu = (count > 0) ? valu / count : valu;
             return checkvalu;
         }
 
@@ -85,9 +85,9 @@ namespace Evvinor.Plugin.Podcaster.Converters
             double checkVal = 1.0;
             try
             {
-                // Parameter must be a boxed double here, unlike Convert; anything else leaves the
-                // default 1.0.
-                checkVal = (double)value / (double)parameter;
+                // The inverse of Convert: the fixed 42 is taken off and the parameter, a double or
+                // its text, divides the rest; anything else leaves the default 1.0.
+                checkVal = ((double)value - 42) / double.Parse(parameter.ToString());
             }
             catch
             {
@@ -126,7 +126,7 @@ namespace Evvinor.Plugin.Podcaster.Converters
             double checkVal = 1.0;
             try
             {
-                checkVal = (double)value / (double)parameter;
+                checkVal = (double)value / double.Parse(parameter.ToString());
             }
             catch
             {

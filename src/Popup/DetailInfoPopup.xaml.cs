@@ -244,9 +244,9 @@ namespace Evvinor.Plugin.Podcaster.Popup
             this.ui_tbkDRM.Text = (drmProperty == EMediaProperty.ALLOW.ToString()) ? Locale.Resources.Res.MNU_NotUse : drmProperty;
 
             DataRow channelRow = mediaInfo.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
-            // The indexer returns DBNull rather than null for an empty cell, so this check does
-            // not catch DBNull and Convert.ToBoolean would throw on it.
-            if (channelRow["IsLastPlayedContinue"] != null)
+            // A missing episode row or an empty cell, which the indexer returns as DBNull, shows
+            // resume off.
+            if (channelRow != null && !(channelRow["IsLastPlayedContinue"] is DBNull))
             {
                 this.ui_chkLastPlayedContinue.IsChecked = Convert.ToBoolean(channelRow["IsLastPlayedContinue"]);
             }
@@ -306,8 +306,8 @@ namespace Evvinor.Plugin.Podcaster.Popup
                 Title = _mediaMetaData.Title;
                 Publisher = (_mediaMetaData as AudioMetadata).Artist;
                 PodcastName = (_mediaMetaData as AudioMetadata).Album;
-                // Reads _channelInfo, which is null when the episode had no channel parent.
-                Category = _channelInfo["Category"] as string;
+                // _channelInfo is null when the episode had no channel parent.
+                Category = (_channelInfo != null) ? _channelInfo["Category"] as string : null;
                 this.ui_tbCategory.IsReadOnly = true;
                 DateReleased = (_mediaMetaData as AudioMetadata).Year.ToString();
                 Comment = (_mediaMetaData as AudioMetadata).Comment;
@@ -346,12 +346,13 @@ namespace Evvinor.Plugin.Podcaster.Popup
                     Title = episodeRow["Title"].ToString();
                     Publisher = episodeRow["Author"].ToString();
                     DataRow podcastRootRow = episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
-                    PodcastName = podcastRootRow["Title"].ToString();
-                    Category = podcastRootRow["Category"].ToString();
+                    PodcastName = (podcastRootRow != null) ? podcastRootRow["Title"].ToString() : string.Empty;
+                    Category = (podcastRootRow != null) ? podcastRootRow["Category"].ToString() : string.Empty;
                     DateTime publishDate = DateTime.Now;
                     // TryParse resets publishDate to MinValue on failure, so an unparsable date
-                    // shows year 1 and not the current year.
-                    DateTime.TryParse(episodeRow["PublishDate"] as string, out publishDate);
+                    // falls back to the current year.
+                    if (!DateTime.TryParse(episodeRow["PublishDate"] as string, out publishDate))
+                        publishDate = DateTime.Now;
                     DateReleased = publishDate.Year.ToString();
                     Comment = episodeRow["Description"].ToString();
              

@@ -101,10 +101,10 @@ namespace Evvinor.Plugin.Podcaster.Popup
                 fileSize += tempFileSize;
 
                 // The type check is a substring test, so a value such as "audio/mpeg" counts as
-                // audio; a null type would throw here.
-                if (childRows[0].Field<string>("Type").Contains("audio"))
+                // audio; a missing type counts as unknown.
+                if ((childRows[0].Field<string>("Type") ?? string.Empty).Contains("audio"))
                     audioCount++;
-                else if (childRows[0].Field<string>("Type").Contains("video"))
+                else if ((childRows[0].Field<string>("Type") ?? string.Empty).Contains("video"))
                     videoCount++;
                 else
                     unknownCount++;
@@ -114,8 +114,9 @@ namespace Evvinor.Plugin.Podcaster.Popup
                  
                 totalLength += itemLength;
 
-                // playContinue counts rows whose resume flag is false, not rows that resume.
-                if (item["IsLastPlayedContinue"] != null &&
+                // playContinue counts rows whose resume flag is false or unset (DBNull), not rows
+                // that resume.
+                if (item["IsLastPlayedContinue"] is DBNull ||
                     Convert.ToBoolean(item["IsLastPlayedContinue"]) == false)
                     playContinue++;
             }

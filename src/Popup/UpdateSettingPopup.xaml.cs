@@ -42,7 +42,8 @@ namespace Evvinor.Plugin.Podcaster.Popup
         void UpdateSettingPopup_Loaded(object sender, RoutedEventArgs e)
         {
             // Item order must match the index mapping in both switches below: 0→1, 1→3, 2→5, 3→10
-            // episodes.
+            // episodes. A second load lists them afresh.
+            ui_cbDefaultUpdate.Items.Clear();
             ui_cbDefaultUpdate.Items.Add(string.Format(Res.MSG_NewesEpisode));
             ui_cbDefaultUpdate.Items.Add(string.Format(Res.MSG_NewesEpisode_Multi, 3));
             ui_cbDefaultUpdate.Items.Add(string.Format(Res.MSG_NewesEpisode_Multi, 5));

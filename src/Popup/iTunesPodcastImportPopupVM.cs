@@ -137,9 +137,9 @@ namespace Evvinor.Plugin.Podcaster.Popup
             // STA is set before Start, since the apartment state cannot change after the thread
             // has started.
             ListingiTunesPodcastThread.SetApartmentState(System.Threading.ApartmentState.STA);
-            ListingiTunesPodcastThread.Start(iTunesHelper);
-
+            // Set before the worker starts, since a worker that ends at once clears it.
             ShowLoadingAnimation = true;
+            ListingiTunesPodcastThread.Start(iTunesHelper);
         }
 
         private void ImportiTunesPodcastWorker(Object helper)

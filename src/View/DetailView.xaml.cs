@@ -1430,7 +1430,7 @@ namespace Evvinor.Plugin.Podcaster.View
                 if (null != vm)
                 {
                     // IndexOf returns -1 when the current channel is not in the list, which
-                    // reaches the last branch and enables both buttons.
+                    // leaves both buttons disabled.
                     int idx = this.ThumbnailList.IndexOf(vm.DetailVIewSelectedItem);                    
 
                     if (idx == 0)
@@ -1445,7 +1445,7 @@ namespace Evvinor.Plugin.Podcaster.View
                         this.ui_btnNext.IsEnabled = false;
                         return;
                     }
-                    else
+                    else if (idx > 0)
                     {
                         this.ui_btnPreviouse.IsEnabled = true;
                         this.ui_btnNext.IsEnabled = true;

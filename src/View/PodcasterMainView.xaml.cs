@@ -110,8 +110,9 @@ namespace Evvinor.Plugin.Podcaster.View
         /// </summary>
         public void SettingRadioButtonChecked()
         {
-            // The buttons are synced only when neither is checked and the default panel is hidden.
-            if (ui_rbtnList.IsChecked == false && ui_rbtnThumbnail.IsChecked == false && ui_grdDefault.Visibility != Visibility.Visible)
+            // The buttons are synced only when neither is checked and the default panel is hidden,
+            // and only with the view model in place.
+            if (vm != null && ui_rbtnList.IsChecked == false && ui_rbtnThumbnail.IsChecked == false && ui_grdDefault.Visibility != Visibility.Visible)
             {
                 //Player 처음 실행 시 
                 if(vm.CurrentPageType == PageType.List)

@@ -139,6 +139,9 @@ namespace Evvinor.Plugin.Podcaster.View
             // have loaded first.
             this.mainView = Podcaster.Plugin.MainView as PodcasterMainView;
 
+            // The Unloaded handler detaches itself, so each load attaches it again, once.
+            this.Unloaded -= this.ThumbnailView_UnLoaded;
+            this.Unloaded += this.ThumbnailView_UnLoaded;
             this.IsVisibleChanged += this.ThumbnailView_IsVisibleChanged;
             this.ui_lsvChannels.SelectionChanged += this.ui_lsvChannels_SelectionChanged;
             this.ui_lsvChannels.PreviewMouseUp += this.ui_lsvChannels_PreviewMouseUp;
