@@ -326,43 +326,48 @@ namespace Evvinor.Plugin.Podcaster
                     Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaderSize = new ArrayList();
                 }
 
-                // The saved lists are rebuilt from scratch each time, so headers and widths stay
-                // the same length and keep the same index order.
-                Evvinor.Plugin.Podcaster.Properties.Settings.Default.PodcastViewColumnHeader.Clear();
-                Evvinor.Plugin.Podcaster.Properties.Settings.Default.PodcastViewColumnHeaderSize.Clear();
-
-                Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaders.Clear();
-                Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaderSize.Clear();
-
-                System.Collections.ObjectModel.ObservableCollection<System.Windows.Controls.GridViewColumn> points =
-                    ((MainView as PodcasterMainView).ListTypeView.ui_tlvMainListView).Columns;
-                foreach (SortableGridViewColumn column in points)
+                // The column lists are kept only while the main view exists; a plug-in that was
+                // never opened, or was unloaded, leaves the stored ones as they are.
+                if (MainView != null)
                 {
-                    // Columns with no header info are skipped in both lists together, which keeps
-                    // header name i paired with width i.
-                    if (!string.IsNullOrEmpty(column.HeaderInfo))
-                    {
-                        Evvinor.Plugin.Podcaster.Properties.Settings.Default.PodcastViewColumnHeader.Add(((MainView as
-                            PodcasterMainView).ListTypeView).GetResourceName(column.HeaderInfo));
-                        Evvinor.Plugin.Podcaster.Properties.Settings.Default.PodcastViewColumnHeaderSize.Add(column.
-                            ActualWidth.ToString());
-                    }
-                }
+                    // The saved lists are rebuilt from scratch each time, so headers and widths stay
+                    // the same length and keep the same index order.
+                    Evvinor.Plugin.Podcaster.Properties.Settings.Default.PodcastViewColumnHeader.Clear();
+                    Evvinor.Plugin.Podcaster.Properties.Settings.Default.PodcastViewColumnHeaderSize.Clear();
 
-                points =
-                    (((MainView as PodcasterMainView).DetailView.ui_lsvPost.View as GridView).Columns);
+                    Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaders.Clear();
+                    Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaderSize.Clear();
 
-                if (points != null)
-                {
+                    System.Collections.ObjectModel.ObservableCollection<System.Windows.Controls.GridViewColumn> points =
+                        ((MainView as PodcasterMainView).ListTypeView.ui_tlvMainListView).Columns;
                     foreach (SortableGridViewColumn column in points)
                     {
-                        if (!string.IsNullOrEmpty((column as SortableGridViewColumn).HeaderInfo))
+                        // Columns with no header info are skipped in both lists together, which keeps
+                        // header name i paired with width i.
+                        if (!string.IsNullOrEmpty(column.HeaderInfo))
                         {
-                            Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaders.Add(((MainView as
-                                PodcasterMainView).DetailView).GetResourceName((column as SortableGridViewColumn).
-                                HeaderInfo));
-                            Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaderSize.Add(column.
+                            Evvinor.Plugin.Podcaster.Properties.Settings.Default.PodcastViewColumnHeader.Add(((MainView as
+                                PodcasterMainView).ListTypeView).GetResourceName(column.HeaderInfo));
+                            Evvinor.Plugin.Podcaster.Properties.Settings.Default.PodcastViewColumnHeaderSize.Add(column.
                                 ActualWidth.ToString());
+                        }
+                    }
+
+                    points =
+                        (((MainView as PodcasterMainView).DetailView.ui_lsvPost.View as GridView).Columns);
+
+                    if (points != null)
+                    {
+                        foreach (SortableGridViewColumn column in points)
+                        {
+                            if (!string.IsNullOrEmpty((column as SortableGridViewColumn).HeaderInfo))
+                            {
+                                Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaders.Add(((MainView as
+                                    PodcasterMainView).DetailView).GetResourceName((column as SortableGridViewColumn).
+                                    HeaderInfo));
+                                Evvinor.Plugin.Podcaster.Properties.Settings.Default.EpisodeViewColumnHeaderSize.Add(column.
+                                    ActualWidth.ToString());
+                            }
                         }
                     }
                 }

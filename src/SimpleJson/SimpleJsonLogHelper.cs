@@ -53,10 +53,9 @@ namespace SimpleJson
         /// </summary>
         public SimpleJsonLogData()
         {
-            // This is null when no Ethernet adapter exists, and EncryptToSHA1 would then fail on
-            // Encoding.ASCII.GetBytes(null).
+            // This is null when no Ethernet adapter exists, and is then hashed as empty text.
             string macOfNetworkCard = SimpleJsonLogHelper.MacAddrOfNetworkCard;
-            this.ClientGUID = SimpleJsonLogHelper.EncryptToSHA1(macOfNetworkCard);
+            this.ClientGUID = SimpleJsonLogHelper.EncryptToSHA1(macOfNetworkCard ?? string.Empty);
             this.ClientOS = Environment.OSVersion.Platform.ToString();
             this.ClientProduct = "Evvinor 2.0";
             this.RecordItems = new List<T>();
@@ -383,10 +382,8 @@ namespace SimpleJson
             string ret = string.Empty;
             switch (c.ToString())
             {
-                // This case is the two-character text backslash-t, which a single character never
-                // equals, so tabs fall to the default.
-                case "\\t":
-                    ret = "%0";
+                case "\t":
+                    ret = "%09";
                     break;
                 case " ":
                     ret = "%20";

@@ -893,11 +893,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     // Multi Selected!
                     if (this.SelectedItems.Count > 1)
                     {
-                        // This assumes the first selected item is a DataRow. A channel row in that
-                        // position switches to the channel-versus-multi check below.
+                        // A channel row first in the selection switches to the channel-versus-multi
+                        // check below; any other first item shows the multi-item popup.
                         DataRow firstItemRow = this.SelectedItems[0] as DataRow;
 
-                        if (firstItemRow.RowState != DataRowState.Deleted && firstItemRow.RowState != DataRowState.Detached &&
+                        if (firstItemRow != null && firstItemRow.RowState != DataRowState.Deleted && firstItemRow.RowState != DataRowState.Detached &&
                             firstItemRow.Table == _channelTable)
                         {
                             // The channel row comes first in SelectedItems here, so Count - 1 is

@@ -232,10 +232,10 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                         view = new MultiInfoPopup(rows, _podcastDB);
                         EvvinorPopupFrame.Show(Application.Current.MainWindow, view, Res.MNU_RippingInfo, true);
                     }
-                    else
+                    else if (list.Count == 1)
                     {
-                        // A single-item list is assumed to hold DataRowViews. An empty list
-                        // reaches this line, and indexing it throws.
+                        // A single-item list is assumed to hold DataRowViews. An empty list shows
+                        // nothing.
                         DataRow row = ((DataRowView) list[0]).Row;
 
                         if (row == null)
@@ -651,13 +651,15 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return false;
 
             int count = 0;
-            // Selected items are treated as DataRows here. The command is enabled when at least
-            // one row can be downloaded, or cancelled while it is being downloaded.
+            // Selected items are treated as DataRows here, and deleted or detached ones are skipped.
+            // The command is enabled when at least one row can be downloaded, or cancelled while
+            // it is being downloaded.
             foreach (DataRow row in SelectedItems)
             {
-                if (row["Status"] as string == PodcastPostItemStatus.NotDownloaded.ToString() ||
+                if (row.RowState != DataRowState.Deleted && row.RowState != DataRowState.Detached &&
+                    (row["Status"] as string == PodcastPostItemStatus.NotDownloaded.ToString() ||
                     row["Status"] as string == PodcastPostItemStatus.Downloading.ToString() ||
-                    row["Status"] as string == PodcastPostItemStatus.WaitForDownloading.ToString())
+                    row["Status"] as string == PodcastPostItemStatus.WaitForDownloading.ToString()))
                 {
                     count++;
                 }

@@ -258,7 +258,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
         public bool UnSelectAllCommand_forEditMenu_CanExecute(object sender)
         {
-            if (_mainView.ListTypeView.IsAllSelected == false)
+            if (_mainView == null || _mainView.ListTypeView == null || _mainView.ListTypeView.IsAllSelected == false)
                 return false;
             return true;
         }
@@ -396,8 +396,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             if (channelRow == null || channelRow.RowState == DataRowState.Deleted || channelRow.RowState == DataRowState.Detached)
                 return;
 
-            // Values are reset first so a channel whose episodes are all gone shows zero. On the
-            // early return below these reset values are not written through UpdateTable.
+            // Values are reset first so a channel whose episodes are all gone shows zero. The early
+            // return below saves them and recomputes the sidebar total too.
             channelRow["IsExistNotUpdatedPostItem"] = false;
             channelRow[PodcastUserChannel.COLUMN_NAME_ISPLAYENABLED] = false;
             channelRow[PodcastUserChannel.COLUMN_NAME_MAINTAINEDPOSTCOUNT] = 0;
@@ -406,7 +406,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             DataRow[] postRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
 
             if (postRows == null || postRows.Length == 0)
+            {
+                _podcastDB.UpdateTable(channelRow);
+                SetSideTreeNewCount();
                 return;
+            }
 
             long maintainedPostCount = 0;
             long totalUnreadCount = 0;
@@ -467,8 +471,9 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             if (_xmlItemToSendCount < 0)
                 _xmlItemToSendCount = 0;
 
-            // One pending unit per channel; ExecCallbackForXml subtracts one for each DONE
-            // callback and clears the busy indicator when the count reaches zero.
+            // One pending unit per channel, until the XML files are known; ExecCallbackForXml
+            // subtracts one for each DONE callback and clears the busy indicator when the count
+            // reaches zero.
             _xmlItemToSendCount += xmlItem.channelInfo.Count;
 
             IDeviceConnectionInfo deviceConInfo = xmlItem.conInfo;
@@ -476,11 +481,20 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             IDeviceHelper deviceHelper = _pluginHost.DeviceCenter.GetDeviceHelper(deviceConInfo.Parent);
             if (deviceHelper == null)
+            {
+                _xmlItemToSendCount -= xmlItem.channelInfo.Count;
                 return;
+            }
 
-            // May return a different number of files than there are channels. The counter is not
-            // adjusted to match, so ExecCallbackForXml also resets it to zero when it finishes.
+            // May return a different number of files than there are channels, so the counter is
+            // set to the files; with none to send, the busy indicator is cleared here.
             List<string> outputPath = deviceHelper.GetPodcastXmlFileList(deviceConInfo, channelMergeInfo, fromMDG);
+            _xmlItemToSendCount += outputPath.Count - xmlItem.channelInfo.Count;
+            if (_xmlItemToSendCount <= 0 && _callDevicePodcast != null)
+            {
+                _xmlItemToSendCount = 0;
+                _callDevicePodcast(false, deviceHelper.DeviceName);
+            }
 
             foreach (string opath in outputPath)
             {
@@ -698,7 +712,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
                     foreach (EpisodeInfo tmpItem in requestItems)
                     {
-                        if (tmpItem.ChannelTitle.Equals(channeltitle))
+                        if (channeltitle.Equals(tmpItem.ChannelTitle))
                         {
                             bool bAddflag = false;
 
@@ -921,6 +935,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 if (transferList.Count > 0)
                 {
                     deviceHelper.TransferToDevice(new TransferDeviceASyncParam(deviceConInfo, transferList.ToArray(), this.ExecCallback), TransferDeviceASyncFlag.ENABLE_RENAME);
+                }
+                else if (_callDevicePodcast != null)
+                {
+                    // Nothing to send, so no callback clears the busy indicator.
+                    _callDevicePodcast(false, deviceHelper.DeviceName);
                 }
             }
             #endregion

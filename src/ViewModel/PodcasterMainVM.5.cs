@@ -475,10 +475,10 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             // duplicate or empty URL does not leave a stale entry behind.
             if ((result = AddChannel(channelURL, isSubscript, JobFrom.ChannelService)) == AddResult.None)
             {
-                // The key is the untrimmed URL, but the callback looks it up by the trimmed
-                // ChannelURL. A URL with surrounding spaces will not match that lookup.
-                if(downloadAfterAdd != null && ! _downloadAfterAdded.ContainsKey(channelURL))
-                    _downloadAfterAdded.Add(channelURL, downloadAfterAdd);
+                // The key is the trimmed URL, as the callback looks it up by the trimmed
+                // ChannelURL.
+                if(downloadAfterAdd != null && ! _downloadAfterAdded.ContainsKey(channelURL.Trim()))
+                    _downloadAfterAdded.Add(channelURL.Trim(), downloadAfterAdd);
             }
 
             return result;
@@ -831,6 +831,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             }
             catch
             {
+            }
+            finally
+            {
+                if (key != null)
+                    key.Close();
             }
             if (string.IsNullOrEmpty(vendorCode))
             {

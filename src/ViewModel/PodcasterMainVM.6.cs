@@ -440,6 +440,8 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
             List<MediaDownloadResult> returnList = new List<MediaDownloadResult>();
             foreach (string eachURL in episodeMediaURLList)
             {
+                // A URL that no media row holds gives one WrongUrl.
+                int resultCount = returnList.Count;
                 foreach (DataRow mediaInfo in _mediaTable.Rows)
                 {
                     if (mediaInfo.RowState != DataRowState.Detached && mediaInfo.RowState != DataRowState.Deleted &&
@@ -457,10 +459,10 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                             returnList.Add(MediaDownloadResult.WrongUrl);
                         }
                     }
-                    else
-                    {
-                        returnList.Add(MediaDownloadResult.WrongUrl);
-                    }
+                }
+                if (returnList.Count == resultCount)
+                {
+                    returnList.Add(MediaDownloadResult.WrongUrl);
                 }
             }
 

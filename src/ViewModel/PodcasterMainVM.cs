@@ -936,13 +936,14 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             int count = 0;
             bool flag = false;
-            // Every selected item is cast to DataRow here, so a selection holding anything else
-            // throws instead of being skipped. The loop stops at the first row that is neither
-            // New nor Default.
-            foreach (DataRow dr in SelectedItems)
+            // The loop stops at the first item that is not a live row, New or Default; an item
+            // that is not a DataRow, or a deleted or detached row, stops it too.
+            foreach (object item in SelectedItems)
             {
-                if (dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.New.ToString() ||
-                    dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Default.ToString())
+                DataRow dr = item as DataRow;
+                if (dr != null && dr.RowState != DataRowState.Deleted && dr.RowState != DataRowState.Detached &&
+                    (dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.New.ToString() ||
+                    dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Default.ToString()))
                 {
                     count++;
                     flag = true;
