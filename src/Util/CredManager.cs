@@ -174,7 +174,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                     }
                 }
             }
-            catch (Exception ex)  { }
+            catch (Exception)  { }
 
             return encrypt;
         }
@@ -203,7 +203,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
 
             return Decrypt;
         }

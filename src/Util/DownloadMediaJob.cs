@@ -72,7 +72,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             SetDownloadPath(downloadRootFolder, _downloadTitle);
             _episodeRow[EpisodeProgressColumnName] = 0;
             _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.WaitForDownloading.ToString();
-            _channelRow[EpisodeStatusColumnName] = ChannelStatus.Downloading.ToString();
+            _channelRow[ChannelInfo.ChannelStatusColumnName] = ChannelStatus.Downloading.ToString();
             
             UnitFormat = "%";
             IsIndeterminate = true;
@@ -81,7 +81,7 @@ namespace Evvinor.Plugin.Podcaster.Util
 
         public void Start()
         {
-            _channelRow[EpisodeStatusColumnName] = ChannelStatus.Downloading.ToString();
+            _channelRow[ChannelInfo.ChannelStatusColumnName] = ChannelStatus.Downloading.ToString();
             _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.Downloading.ToString();
             IsIndeterminate = false;
             Title = string.Format(Res.MSG_ProcessDownload, _downloadTitle);
@@ -89,7 +89,7 @@ namespace Evvinor.Plugin.Podcaster.Util
 
         public void Success()
         {
-            _channelRow[EpisodeStatusColumnName] = ChannelStatus.Normal.ToString();
+            _channelRow[ChannelInfo.ChannelStatusColumnName] = ChannelStatus.Normal.ToString();
             _episodeRow[EpisodeStatusColumnName] = PodcastPostItemStatus.New.ToString();
             Title = string.Format("{0} - {1}", _downloadTitle, Res.MSG_DownloaderCompletion);
             OnComplete(ConvertRowToMediaInfo(), JobFrom);
@@ -102,7 +102,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             // been removed.
             if (_channelRow != null && _channelRow.RowState != DataRowState.Deleted && _channelRow.RowState != DataRowState.Detached)
             {
-                _channelRow[EpisodeStatusColumnName] = ChannelStatus.DownloadFail.ToString();
+                _channelRow[ChannelInfo.ChannelStatusColumnName] = ChannelStatus.DownloadFail.ToString();
             }
             
 
@@ -329,9 +329,9 @@ namespace Evvinor.Plugin.Podcaster.Util
 
         private void SetDownloadPath(string downloadRootFolder, string title)
         {
-            string destFile = Path.GetFullPath(downloadRootFolder);
-            DataRow _channelRow = _episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
-            string podcastFolderName = ConvertAvailableFileName(_channelRow["Title"] as string);
+            string destFolder = Path.GetFullPath(downloadRootFolder);
+            DataRow channelRow = _episodeRow.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
+            string podcastFolderName = ConvertAvailableFileName(channelRow["Title"] as string);
             // The folder name is capped at 50 characters. Trailing dots are trimmed because
             // Windows drops them from folder names, which would make the path here differ from the
             // folder on disk.
@@ -342,7 +342,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                 podcastFolderName = podcastFolderName.TrimEnd();
                 podcastFolderName = podcastFolderName.TrimEnd(new char[] { '.' });
             }
-            destFile += @"\" + podcastFolderName + @"\";
+            destFolder += @"\" + podcastFolderName + @"\";
 
             // If the title is empty, the URL's file name without its extension is used. Otherwise
             // the trimmed title is used. Either way it is cleaned of illegal characters and cut to
@@ -372,16 +372,16 @@ namespace Evvinor.Plugin.Podcaster.Util
                 if (extention.ToLower().Equals(".mp4"))
                 {
                     if (cnt == 0)
-                        downloadFile = String.Format("{0}{1} ({2}){3}{4}", destFile, filename, pubDate, "_copy", extention);
+                        downloadFile = String.Format("{0}{1} ({2}){3}{4}", destFolder, filename, pubDate, "_copy", extention);
                     else
-                        downloadFile = String.Format("{0}{1} ({2})_{3:000}{4}{5}", destFile, filename, pubDate, cnt, "_copy", extention);
+                        downloadFile = String.Format("{0}{1} ({2})_{3:000}{4}{5}", destFolder, filename, pubDate, cnt, "_copy", extention);
                 }
                 else
                 {
                     if (cnt == 0)
-                        downloadFile = String.Format("{0}{1} ({2}){3}", destFile, filename, pubDate, extention);
+                        downloadFile = String.Format("{0}{1} ({2}){3}", destFolder, filename, pubDate, extention);
                     else
-                        downloadFile = String.Format("{0}{1} ({2})_{3:000}{4}", destFile, filename, pubDate, cnt, extention);
+                        downloadFile = String.Format("{0}{1} ({2})_{3:000}{4}", destFolder, filename, pubDate, cnt, extention);
                 }
 
                 cnt++;
@@ -401,9 +401,9 @@ namespace Evvinor.Plugin.Podcaster.Util
 
             // The folder is created only after a name is chosen. While it does not exist,
             // File.Exists is false for every candidate, so the first one is taken.
-            if (!Directory.Exists(destFile))
+            if (!Directory.Exists(destFolder))
             {
-                Directory.CreateDirectory(destFile);
+                Directory.CreateDirectory(destFolder);
             }
             DownloadPath = downloadFile;
 

@@ -27,8 +27,7 @@ namespace Evvinor.Plugin.Podcaster.Util
 		public delegate void OnEndAllDownloadCallBack();
 
 		/// <summary>
-		/// Not read by the code; the stall timer below uses its own 30000 ms literal, so change
-		/// both together.
+		/// Milliseconds without progress after which the stall timer cancels the transfer.
 		/// </summary>
 		private const int _timeout = 30000;
 
@@ -63,7 +62,7 @@ namespace Evvinor.Plugin.Podcaster.Util
 			_mediaJobQueue = new Queue<DownloadMediaJob>();
 			// Stall timer: if no progress event arrives for 30 s, the handler cancels the
 			// transfer. Progress events restart it.
-			_endTimer = new Timer(30000.0);
+			_endTimer = new Timer(_timeout);
 			_endTimer.Elapsed += ElapsedEventHandler;
 		}
 
@@ -125,9 +124,9 @@ namespace Evvinor.Plugin.Podcaster.Util
 				Log("RequestDownloadMedia FAIL - " + ex.Status);
 				result = MediaDownloadResult.NetworkError;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Log("RequestDownloadMedia FAIL - " + ex2.Message);
+				Log("RequestDownloadMedia FAIL - " + ex.Message);
 				result = MediaDownloadResult.Unknown;
 			}
 			return result;
@@ -136,9 +135,8 @@ namespace Evvinor.Plugin.Podcaster.Util
 		private void Job_Completed(ITaskProvider obj)
 		{
 			obj.Completed -= Job_Completed;
-			if (obj is DownloadMediaJob)
+			if (obj is DownloadMediaJob downloadMediaJob)
 			{
-				DownloadMediaJob downloadMediaJob = obj as DownloadMediaJob;
 				downloadMediaJob.Success();
 			}
 		}
@@ -150,9 +148,8 @@ namespace Evvinor.Plugin.Podcaster.Util
 		private void Job_Aborted(ITaskProvider obj)
 		{
 			obj.Aborted -= Job_Aborted;
-			if (obj is DownloadMediaJob)
+			if (obj is DownloadMediaJob downloadMediaJob)
 			{
-				DownloadMediaJob downloadMediaJob = obj as DownloadMediaJob;
 				lock (_mediaJobQueue)
 				{
 					if (_currentJob == downloadMediaJob)
@@ -391,14 +388,14 @@ namespace Evvinor.Plugin.Podcaster.Util
 						CredManager.CredInfo credInfo = CredManager.Instance.GetCredInfo(_currentJob.DownloadURL);
 						if (credInfo == null)
 						{
-							credUIReturnCodes = PodcastFeedManager.AskCredit(new Uri(_currentJob.DownloadURL), ref userID, ref passwrd, ref isSaveCred);
+							credUIReturnCodes = PodcastFeedManager.AskCredential(new Uri(_currentJob.DownloadURL), ref userID, ref passwrd, ref isSaveCred);
 						}
 						else if (!string.IsNullOrEmpty(_webClient.CurrentFileCredID) && !string.IsNullOrEmpty(_webClient.CurrentFileCredPW))
 						{
 							_webClient.CurrentFileCredID = string.Empty;
 							_webClient.CurrentFileCredPW = string.Empty;
 							CredManager.Instance.RemoveCred(_currentJob.DownloadURL);
-							credUIReturnCodes = PodcastFeedManager.AskCredit(new Uri(_currentJob.DownloadURL), ref userID, ref passwrd, ref isSaveCred);
+							credUIReturnCodes = PodcastFeedManager.AskCredential(new Uri(_currentJob.DownloadURL), ref userID, ref passwrd, ref isSaveCred);
 						}
 						else
 						{
@@ -415,8 +412,6 @@ namespace Evvinor.Plugin.Podcaster.Util
 							// application the job stays current and the retry never runs.
 							if (Application.Current != null)
 							{
-								Dispatcher dispatcher = Application.Current.Dispatcher;
-								DispatcherPriority priority = DispatcherPriority.Normal;
 								Action retryDownload = delegate
 								{
 									_currentJob.Start();
@@ -424,7 +419,7 @@ namespace Evvinor.Plugin.Podcaster.Util
 									_endTimer.Stop();
 									_endTimer.Start();
 								};
-								dispatcher.BeginInvoke(priority, retryDownload);
+								Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, retryDownload);
 							}
 							return;
 						}
@@ -475,8 +470,6 @@ namespace Evvinor.Plugin.Podcaster.Util
 					}
 					if (_currentJob != null && Application.Current != null)
 					{
-						Dispatcher dispatcher2 = Application.Current.Dispatcher;
-						DispatcherPriority priority2 = DispatcherPriority.Normal;
 						// Starts on the dispatcher, not inside the client's completion event, so
 						// the client is no longer busy when DownloadFileAsync is called. A URL
 						// that throws runs the completion path by hand, as the first job's does.
@@ -494,7 +487,7 @@ namespace Evvinor.Plugin.Podcaster.Util
 								DownloadFileCompleted(null, new AsyncCompletedEventArgs(innerException, cancelled: true, null));
 							}
 						};
-						dispatcher2.BeginInvoke(priority2, startNextDownload);
+						Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, startNextDownload);
 					}
 				}
 				// Reached with null when the queue was empty or held only cancelled jobs; this is

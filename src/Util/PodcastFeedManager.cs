@@ -54,7 +54,7 @@ namespace Evvinor.Plugin.Podcaster.Util
         private static extern CredUIReturnCodes CredUIConfirmCredentials(string targetName, [MarshalAs(UnmanagedType.Bool)]bool confirm);
 
         [DllImport("credui.dll", CharSet = CharSet.Ansi)]
-        private static extern CredUIReturnCodes CredUIPromptForCredentials( ref CREDUI_INFO creditUR, string targetName, IntPtr reserved1, int iError, StringBuilder userName, int maxUserName, StringBuilder password, int maxPassword, [MarshalAs(UnmanagedType.Bool)]ref bool pfSave, CREDUI_FLAGS flags);
+        private static extern CredUIReturnCodes CredUIPromptForCredentials( ref CREDUI_INFO credUI, string targetName, IntPtr reserved1, int iError, StringBuilder userName, int maxUserName, StringBuilder password, int maxPassword, [MarshalAs(UnmanagedType.Bool)]ref bool pfSave, CREDUI_FLAGS flags);
 
         [Flags] public enum CREDUI_FLAGS { 
         INCORRECT_PASSWORD         = 0x1,
@@ -98,7 +98,7 @@ namespace Evvinor.Plugin.Podcaster.Util
         }
 
         private static CredUIReturnCodes PromptForCredentials(
-                                                ref CREDUI_INFO creditUI,
+                                                ref CREDUI_INFO credUI,
                                                 string targetName,
                                                 int netError,
                                                 ref string userName,
@@ -109,10 +109,10 @@ namespace Evvinor.Plugin.Podcaster.Util
             StringBuilder userNameBuf = new StringBuilder(100);
             StringBuilder passwordBuf = new StringBuilder(100);
 
-            creditUI.cbSize = Marshal.SizeOf(creditUI);
+            credUI.cbSize = Marshal.SizeOf(credUI);
 
             CredUIReturnCodes result = PodcastFeedManager.CredUIPromptForCredentials(
-                                                                    ref creditUI,
+                                                                    ref credUI,
                                                                     targetName,
                                                                     IntPtr.Zero,
                                                                     netError,
@@ -127,20 +127,20 @@ namespace Evvinor.Plugin.Podcaster.Util
             return result;
         }
 
-        public static CredUIReturnCodes AskCredit(Uri inputURL, ref string username, ref string password, ref bool isSaveCred)
+        public static CredUIReturnCodes AskCredential(Uri inputURL, ref string username, ref string password, ref bool isSaveCred)
         {
             string domain = inputURL.Host;
 
-            CREDUI_INFO creditUI = new CREDUI_INFO();
-            creditUI.hwndParent = PodcasterMainVM.WindowHandler;
-            creditUI.pszCaptionText = domain;
-            creditUI.pszMessageText = Evvinor.Locale.Resources.Res.MNU_ChannelAddress + " : " + domain;
+            CREDUI_INFO credUI = new CREDUI_INFO();
+            credUI.hwndParent = PodcasterMainVM.WindowHandler;
+            credUI.pszCaptionText = domain;
+            credUI.pszMessageText = Evvinor.Locale.Resources.Res.MNU_ChannelAddress + " : " + domain;
 
             CREDUI_FLAGS flags = CREDUI_FLAGS.ALWAYS_SHOW_UI
                         | CREDUI_FLAGS.EXPECT_CONFIRMATION
                         | CREDUI_FLAGS.GENERIC_CREDENTIALS;
 
-            CredUIReturnCodes result = PodcastFeedManager.PromptForCredentials( ref creditUI, domain, 0, ref username, ref password, ref isSaveCred, flags);
+            CredUIReturnCodes result = PodcastFeedManager.PromptForCredentials( ref credUI, domain, 0, ref username, ref password, ref isSaveCred, flags);
 
             return result;
         }
@@ -268,23 +268,23 @@ namespace Evvinor.Plugin.Podcaster.Util
 
             if (!newChannel.Init(job.URLPath, data, job.InitFolderPath))
             {
-                Log(string.Format("LoadXML - FAILED"));
+                Log("LoadXML - FAILED");
                 job.JobResult = FeedFailReason.InValid;
                 newChannel.ChannelState = ChannelStatus.ConnectionFail;
                 return;
             }
 
-            ImageMetadata data2 = new ImageMetadata();
-            if (this._metadataManager.GetImageMetadata(newChannel.LocalImagePath, ref data2))
+            ImageMetadata imageMetadata = new ImageMetadata();
+            if (this._metadataManager.GetImageMetadata(newChannel.LocalImagePath, ref imageMetadata))
             {
-                newChannel.ThumbnailImage = data2.Image;
+                newChannel.ThumbnailImage = imageMetadata.Image;
             }
             job.JobResult = FeedFailReason.None;
 
             newChannel.ChannelState = ChannelStatus.Normal;
 
 
-            Log(string.Format("LoadXML - SUCCESS"));
+            Log("LoadXML - SUCCESS");
         }
 
         private FeedFailReason ReadRemoteRSS(string URLPath, ref string data)
@@ -317,10 +317,10 @@ namespace Evvinor.Plugin.Podcaster.Util
                 }
                 catch (WebException webE)
                 {
-                    HttpWebResponse pException = webE.Response as HttpWebResponse;
+                    HttpWebResponse errorResponse = webE.Response as HttpWebResponse;
 
                     // Authentication error
-                    if (pException != null && pException.StatusCode == HttpStatusCode.Unauthorized && webE.Status == WebExceptionStatus.ProtocolError)
+                    if (errorResponse != null && errorResponse.StatusCode == HttpStatusCode.Unauthorized && webE.Status == WebExceptionStatus.ProtocolError)
                     {
                         while (true)
                         {
@@ -336,7 +336,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                                 if (credInfo == null)
                                 {
                                     Uri inputPath = new Uri(URLPath);
-                                    ret = AskCredit(inputPath, ref userID, ref userPW, ref isSave);
+                                    ret = AskCredential(inputPath, ref userID, ref userPW, ref isSave);
                                 }
                                 else
                                 {
@@ -388,7 +388,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             }
             catch (WebException Ex)
             {
-                Log(string.Format("{0}", Ex.ToString()));
+                Log(Ex.ToString());
                 Log(string.Format("WebException - {0}", Ex.Status.ToString()));
 
                 if (Ex.InnerException != null)
@@ -416,22 +416,22 @@ namespace Evvinor.Plugin.Podcaster.Util
                 }
                 else
                 {
-                    HttpWebResponse pException = Ex.Response as HttpWebResponse;
-                    Log(string.Format("Web Response - {0}", pException));
+                    HttpWebResponse errorResponse = Ex.Response as HttpWebResponse;
+                    Log(string.Format("Web Response - {0}", errorResponse));
 
-                    if (pException == null)
+                    if (errorResponse == null)
                     {
                         result = FeedFailReason.NetworkFail;
                     }
                     else
                     {
-                        if (pException.StatusCode == HttpStatusCode.BadGateway
-                            || pException.StatusCode == HttpStatusCode.GatewayTimeout
-                            || pException.StatusCode == HttpStatusCode.RequestTimeout)
+                        if (errorResponse.StatusCode == HttpStatusCode.BadGateway
+                            || errorResponse.StatusCode == HttpStatusCode.GatewayTimeout
+                            || errorResponse.StatusCode == HttpStatusCode.RequestTimeout)
                             result = FeedFailReason.NetworkFail;
-                        else if (pException.StatusCode == HttpStatusCode.NotFound)
+                        else if (errorResponse.StatusCode == HttpStatusCode.NotFound)
                             result = FeedFailReason.InValid;
-                        else if (pException.StatusCode == HttpStatusCode.Unauthorized && Ex.Status == WebExceptionStatus.ProtocolError)
+                        else if (errorResponse.StatusCode == HttpStatusCode.Unauthorized && Ex.Status == WebExceptionStatus.ProtocolError)
                             result = FeedFailReason.AuthFail;
                         else
                             result = FeedFailReason.NetworkFail;
@@ -488,7 +488,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                     using (System.IO.StreamReader readStream = new System.IO.StreamReader(receiveStream, encType))
                     {
                         data = readStream.ReadToEnd();
-                        Log(string.Format("XML Stream Read"));
+                        Log("XML Stream Read");
                     }
                 }
 
@@ -508,13 +508,13 @@ namespace Evvinor.Plugin.Podcaster.Util
 
                     if (charSetEndPos > 0)
                     {
-                        int charSetStartPos = data.IndexOfAny(new char[] { ' ', '\"', ';', '\'', '?' }, charSetEndPos + 1);
-                        string NewCharSet = data.Substring(charSetEndPos + 1, charSetStartPos - charSetEndPos - 1);
-                        if (NewCharSet.ToUpper() != (charSet ?? string.Empty).ToUpperInvariant() && !NewCharSet.Equals(Encoding.Default.WebName, StringComparison.OrdinalIgnoreCase))
+                        int charSetValueEndPos = data.IndexOfAny(new char[] { ' ', '\"', ';', '\'', '?' }, charSetEndPos + 1);
+                        string newCharSet = data.Substring(charSetEndPos + 1, charSetValueEndPos - charSetEndPos - 1);
+                        if (newCharSet.ToUpper() != (charSet ?? string.Empty).ToUpperInvariant() && !newCharSet.Equals(Encoding.Default.WebName, StringComparison.OrdinalIgnoreCase))
                         {
                             try
                             {
-                                Encoding.GetEncoding(NewCharSet); // Check Validity
+                                Encoding.GetEncoding(newCharSet); // Check Validity
 
                                 HttpWebRequest charSetReq = WebRequest.Create(URLPath) as HttpWebRequest;
                                 Log("WebRequest Create");
@@ -530,7 +530,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                                     Encoding encType = Encoding.Default;
                                     try
                                     {
-                                        encType = Encoding.GetEncoding(NewCharSet);
+                                        encType = Encoding.GetEncoding(newCharSet);
                                     }
                                     catch { } // do nothing
 
@@ -541,7 +541,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                                     using (System.IO.StreamReader readStream = new System.IO.StreamReader(receiveStream, encType))
                                     {
                                         data = readStream.ReadToEnd();
-                                        Log(string.Format("XML Stream Read"));
+                                        Log("XML Stream Read");
                                     }
                                 }
                             }

@@ -20,22 +20,22 @@ namespace Evvinor.Plugin.Podcaster.Util
 		/// </summary>
 		protected override WebRequest GetWebRequest(Uri address)
 		{
-			ICredentials credentialCache = CredentialCache.DefaultCredentials;
+			ICredentials credentials = CredentialCache.DefaultCredentials;
 			CredManager.CredInfo credInfo;
 			if ((credInfo = CredManager.Instance.GetCredInfo(address.ToString())) != null)
 			{
-				credentialCache = new NetworkCredential(credInfo.UserID, credInfo.UserPW);
+				credentials = new NetworkCredential(credInfo.UserID, credInfo.UserPW);
 				CurrentFileCredID = credInfo.UserID;
 				CurrentFileCredPW = credInfo.UserPW;
 			}
 			else if (!string.IsNullOrEmpty(CurrentFileCredID) && !string.IsNullOrEmpty(CurrentFileCredPW))
 			{
-				credentialCache = new NetworkCredential(CurrentFileCredID, CurrentFileCredPW);
+				credentials = new NetworkCredential(CurrentFileCredID, CurrentFileCredPW);
 			}
 			// The cast assumes an HTTP or HTTPS address; any other scheme throws here.
 			HttpWebRequest httpWebRequest = (HttpWebRequest)base.GetWebRequest(address);
 			httpWebRequest.UserAgent = "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 6.1; Trident/4.0; SLCC2; .NET CLR 2.0.50727; .NET CLR 3.5.30729; .NET CLR 3.0.30729; .NET4.0C; MS-RTC LM 8; Tablet PC 2.0)";
-			httpWebRequest.Credentials = credentialCache;
+			httpWebRequest.Credentials = credentials;
 			return httpWebRequest;
 		}
 	}
