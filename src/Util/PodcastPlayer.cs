@@ -305,15 +305,15 @@ namespace Evvinor.Plugin.Podcaster.Util
         /// treated as unplayable: the source is cleared and it is not marked played. For video,
         /// every non-empty path is marked played.
         /// </summary>
-        void PlayList_PrevItemPlayed(IPlayListControl arg1, string arg2)
+        void PlayList_PrevItemPlayed(IPlayListControl playList, string filePath)
         {
             if (_player.PlayListProvider == _playListProvider)
             {
                 if ((_player.MediaType & EMediaType.MusicPlayer) == EMediaType.MusicPlayer)
                 {
-                    if (_playListProvider != null && _player.PlayListProvider == _playListProvider && arg2 != null && arg2 != string.Empty)
+                    if (_playListProvider != null && _player.PlayListProvider == _playListProvider && filePath != null && filePath != string.Empty)
                     {
-                        DataRowView dtv = _playListProvider.GetDataView(arg2);
+                        DataRowView dtv = _playListProvider.GetDataView(filePath);
                                                                         
                         if (_player.Total > TimeSpan.FromMilliseconds(0.0))
                         {
@@ -332,9 +332,9 @@ namespace Evvinor.Plugin.Podcaster.Util
                 }
                 else if ((_player.MediaType & EMediaType.VideoPlayer) == EMediaType.VideoPlayer)
                 {
-                    if (_playListProvider != null && _player.PlayListProvider == _playListProvider && arg2 != null && arg2 != string.Empty)
+                    if (_playListProvider != null && _player.PlayListProvider == _playListProvider && filePath != null && filePath != string.Empty)
                     {
-                        DataRowView dtv = _playListProvider.GetDataView(arg2);
+                        DataRowView dtv = _playListProvider.GetDataView(filePath);
                         ShowDisplay(dtv);
                         this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Default);
                         this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Play);
@@ -343,20 +343,20 @@ namespace Evvinor.Plugin.Podcaster.Util
             }
             else if (_player.PlayListProvider != null && _player.PlayListProvider is PodcastPlaylistProvider)
             {
-                DataRowView row = (_player.PlayListProvider as PodcastPlaylistProvider).GetDataView(arg2);
+                DataRowView row = (_player.PlayListProvider as PodcastPlaylistProvider).GetDataView(filePath);
                 ShowDisplay(row);
             }
         }
 
-        void PlayList_NextItemPlayed(IPlayListControl arg1, string arg2)
+        void PlayList_NextItemPlayed(IPlayListControl playList, string filePath)
         {            
             if (_player.PlayListProvider == _playListProvider)
             {
                 if ((_player.MediaType & EMediaType.MusicPlayer) == EMediaType.MusicPlayer)
                 {
-                    if (_playListProvider != null && _player.PlayListProvider == _playListProvider && arg2 != null && arg2 != string.Empty)
+                    if (_playListProvider != null && _player.PlayListProvider == _playListProvider && filePath != null && filePath != string.Empty)
                     {
-                        DataRowView dtv = _playListProvider.GetDataView(arg2);
+                        DataRowView dtv = _playListProvider.GetDataView(filePath);
                         
                         if (_player.Total > TimeSpan.FromMilliseconds(0.0))
                         {
@@ -374,9 +374,9 @@ namespace Evvinor.Plugin.Podcaster.Util
                 }
                 else if ((_player.MediaType & EMediaType.VideoPlayer) == EMediaType.VideoPlayer)
                 {
-                    if (_playListProvider != null && _player.PlayListProvider == _playListProvider && arg2 != null && arg2 != string.Empty)
+                    if (_playListProvider != null && _player.PlayListProvider == _playListProvider && filePath != null && filePath != string.Empty)
                     {
-                        DataRowView dtv = _playListProvider.GetDataView(arg2);
+                        DataRowView dtv = _playListProvider.GetDataView(filePath);
                         ShowDisplay(dtv);
                         this.SetCurrentPlayedItemPostStatus(PodcastPostItemStatus.Default);
                         this.SetCurrentPlayedItemPlayStatus(PostPlayStatus.Play);
@@ -385,7 +385,7 @@ namespace Evvinor.Plugin.Podcaster.Util
             }
             else if (_player.PlayListProvider != null && _player.PlayListProvider is PodcastPlaylistProvider)
             {
-                DataRowView row = (_player.PlayListProvider as PodcastPlaylistProvider).GetDataView(arg2);
+                DataRowView row = (_player.PlayListProvider as PodcastPlaylistProvider).GetDataView(filePath);
                 ShowDisplay(row);
             }
         }
@@ -484,7 +484,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                     }
                     catch (Exception e)
                     {
-                        Log(string.Format("PDF File Open Failed!!!" + e.ToString()));
+                        Log("PDF File Open Failed!!!" + e.ToString());
                     }
 
                     return;
@@ -501,8 +501,8 @@ namespace Evvinor.Plugin.Podcaster.Util
             // to zero when the post does not resume from its last position.
             if (_player.CurrentPlayState == PlayStates.Playing && _player.Source == mediaRows[0][PodcastMedias.FilePath].ToString())
             {
-                DataRow pRow = mediaRows[0].GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
-                if (pRow != null && pRow[PodcastPosts.IsLastPlayedContinue].ToString() != "True")
+                DataRow postRow = mediaRows[0].GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
+                if (postRow != null && postRow[PodcastPosts.IsLastPlayedContinue].ToString() != "True")
                 {
                     _player.Seek(TimeSpan.Zero);
                 }
@@ -613,23 +613,23 @@ namespace Evvinor.Plugin.Podcaster.Util
                 {
                     if (mediaRow.RowState != DataRowState.Deleted && mediaRow.RowState != DataRowState.Detached && mediaRow[PodcastMedias.FilePath] as string == _player.PlayListProvider.Current)
                     {
-                        foreach (DataRow channelRow in _podcastDB.PostsTable.Rows)
+                        foreach (DataRow postRow in _podcastDB.PostsTable.Rows)
                         {
-                            if (channelRow.RowState != DataRowState.Deleted && channelRow.RowState != DataRowState.Detached)
+                            if (postRow.RowState != DataRowState.Deleted && postRow.RowState != DataRowState.Detached)
                             {
-                                if (channelRow[PodcastMedias.PlayStatus] as string == PostPlayStatus.Play.ToString())
+                                if (postRow[PodcastMedias.PlayStatus] as string == PostPlayStatus.Play.ToString())
                                 {
-                                    DataRow[] postRows = channelRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
+                                    DataRow[] mediaRows = postRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
-                                    foreach (DataRow postRow in postRows)
+                                    foreach (DataRow childMediaRow in mediaRows)
                                     {
-                                        if (postRow.RowState != DataRowState.Deleted && postRow.RowState != DataRowState.Detached)
+                                        if (childMediaRow.RowState != DataRowState.Deleted && childMediaRow.RowState != DataRowState.Detached)
                                         {
-                                            postRow[PodcastPosts.LastPlayDate] = DateTime.Now.ToString();
+                                            childMediaRow[PodcastPosts.LastPlayDate] = DateTime.Now.ToString();
                                         }
                                     }
                                 }
-                                channelRow[PodcastMedias.PlayStatus] = PostPlayStatus.Default.ToString();                                
+                                postRow[PodcastMedias.PlayStatus] = PostPlayStatus.Default.ToString();                                
                             }
                         }
 
@@ -641,11 +641,11 @@ namespace Evvinor.Plugin.Podcaster.Util
                             }
                         }
 
-                        DataRow[] postRows2 = mediaRow.GetParentRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
+                        DataRow[] postRows = mediaRow.GetParentRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
                         
-                        if (postRows2 != null && postRows2.Length > 0)
+                        if (postRows != null && postRows.Length > 0)
                         {
-                            foreach (DataRow postRow in postRows2)
+                            foreach (DataRow postRow in postRows)
                             {
                                 if (postRow.RowState != DataRowState.Deleted && postRow.RowState != DataRowState.Detached)
                                 {                         

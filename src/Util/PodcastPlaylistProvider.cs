@@ -77,23 +77,23 @@ namespace Evvinor.Plugin.Podcaster.Util
                 return -1;
 
             int cnt = 0;
-            if (item.Row.Table.TableName.ToString() == "PodcastPosts")
+            if (item.Row.Table.TableName == "PodcastPosts")
             {
                 foreach (DataRowView elem in Source.Cast<DataRowView>())
                 {
                     // A post is matched through its first child media row; a post with no media
                     // matches nothing.
                     DataRow[] media = item.Row.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
-                    if (media.Length > 0 && elem["FilePath"].ToString() == media[0]["FilePath"].ToString())
+                    if (media.Length > 0 && elem[FilePathColumn].ToString() == media[0][FilePathColumn].ToString())
                         return cnt;
                     cnt++;
                 }
             }
-            else if (item.Row.Table.TableName.ToString() == "PodcastMedias")
+            else if (item.Row.Table.TableName == "PodcastMedias")
             {
                 foreach (DataRowView elem in Source.Cast<DataRowView>())
                 {
-                    if (elem["FilePath"].ToString() == item["FilePath"].ToString())
+                    if (elem[FilePathColumn].ToString() == item[FilePathColumn].ToString())
                         return cnt;
                     cnt++;
                 }
