@@ -232,7 +232,7 @@ namespace Evvinor.Plugin.Podcaster.Common
         /// </summary>
         private void DownloadImageAndXml(string downloadRootFolder, XmlDocument xmlDocu)
         {
-            string NotDevidedDownloadRootFolder = Path.GetFullPath(downloadRootFolder);
+            string channelFolder = Path.GetFullPath(downloadRootFolder);
             if (string.IsNullOrEmpty(Title))
                 return;
 
@@ -242,23 +242,23 @@ namespace Evvinor.Plugin.Podcaster.Common
             // folder's do, so a title of dots stays inside the root.
             convertedTitle = (convertedTitle.Length > 50) ? convertedTitle.Substring(0, 50) : convertedTitle;
             convertedTitle = convertedTitle.Trim().TrimEnd('.');
-            NotDevidedDownloadRootFolder = NotDevidedDownloadRootFolder + "\\" + convertedTitle + "\\";
+            channelFolder = channelFolder + "\\" + convertedTitle + "\\";
             #region download xml
             if (xmlDocu != null)
             {
                 string fileName = ChannelNodeName;
                 string extension = ".xml";
-                if ((NotDevidedDownloadRootFolder.Length + fileName.Length + extension.Length) > MaxPathLength)
+                if ((channelFolder.Length + fileName.Length + extension.Length) > MaxPathLength)
                 {
-                    throw new Exception("Path length overflow!! -" + NotDevidedDownloadRootFolder + fileName + extension);
+                    throw new Exception("Path length overflow!! -" + channelFolder + fileName + extension);
                 }
                 else
                 {
-                    if (Directory.Exists(NotDevidedDownloadRootFolder) == false)
+                    if (Directory.Exists(channelFolder) == false)
                     {
-                        Directory.CreateDirectory(NotDevidedDownloadRootFolder);
+                        Directory.CreateDirectory(channelFolder);
                     }
-                    xmlDocu.Save(NotDevidedDownloadRootFolder + fileName + extension);
+                    xmlDocu.Save(channelFolder + fileName + extension);
                 }
             }
             #endregion
@@ -278,26 +278,26 @@ namespace Evvinor.Plugin.Podcaster.Common
                 {
                     extension = Path.GetExtension((ImageUrl));
                 }
-                if ((NotDevidedDownloadRootFolder.Length + fileName.Length + extension.Length) > MaxPathLength)
+                if ((channelFolder.Length + fileName.Length + extension.Length) > MaxPathLength)
                 {
-                    throw new Exception("Path length overflow!! -" + NotDevidedDownloadRootFolder + fileName + extension);
+                    throw new Exception("Path length overflow!! -" + channelFolder + fileName + extension);
                 }
                 else
                 {
-                    if (Directory.Exists(NotDevidedDownloadRootFolder) == false)
+                    if (Directory.Exists(channelFolder) == false)
                     {
-                        Directory.CreateDirectory(NotDevidedDownloadRootFolder);
+                        Directory.CreateDirectory(channelFolder);
                     }
                     // The download is skipped if either the real image or the fallback ".png"
                     // already exists. This means the fallback is never replaced by a later
                     // successful download.
-                    if ((File.Exists(NotDevidedDownloadRootFolder + fileName + extension) == false) &&
-                        (File.Exists(NotDevidedDownloadRootFolder + fileName + ".png") == false))
+                    if ((File.Exists(channelFolder + fileName + extension) == false) &&
+                        (File.Exists(channelFolder + fileName + ".png") == false))
                     {
                         try
                         {
                             PodcastWebClient wc = new PodcastWebClient();
-                            wc.DownloadFile(ImageUrl, NotDevidedDownloadRootFolder + fileName + extension);
+                            wc.DownloadFile(ImageUrl, channelFolder + fileName + extension);
                         }
                         catch (WebException)
                         {
@@ -306,7 +306,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                             {
                                 // If the download fails, the bundled default thumbnail is written
                                 // as "channel.png".
-                                using (FileStream stream = new FileStream(NotDevidedDownloadRootFolder + fileName + ".png", FileMode.Create))
+                                using (FileStream stream = new FileStream(channelFolder + fileName + ".png", FileMode.Create))
                                 {
                                     PngBitmapEncoder encoder = new PngBitmapEncoder();
                                     Uri uri = new Uri("pack://application:,,,/Evvinor.Theme;Component/Images/Podcast/podcast_thumbnail_default.png");
@@ -322,7 +322,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                     }
                 }
                 // LocalImagePath names the ".png" fallback when the downloaded image is missing.
-                LocalImagePath = NotDevidedDownloadRootFolder + fileName + (File.Exists(NotDevidedDownloadRootFolder + fileName + extension) ? extension : ".png");
+                LocalImagePath = channelFolder + fileName + (File.Exists(channelFolder + fileName + extension) ? extension : ".png");
             }
             #endregion
         }
@@ -634,7 +634,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                         Media.Length = 0;
                         if (rootNode.ChildNodes[i].Attributes["type"] != null)
                         {
-                            ((Media as MediaInfo)).SetMediaTypeString(rootNode.ChildNodes[i].Attributes["type"].Value, Media.URL);
+                            (Media as MediaInfo).SetMediaTypeString(rootNode.ChildNodes[i].Attributes["type"].Value, Media.URL);
                         }
                         else
                         {
@@ -817,7 +817,7 @@ namespace Evvinor.Plugin.Podcaster.Common
                 if (mediaRow["PostNID"] != null) PostNID = (int)((long)mediaRow["PostNID"]);
                 if (mediaRow["BitRate"] != null) BitRate = (int)((long)mediaRow["BitRate"]);
                 if (mediaRow["SamplingRate"] != null) SamplingRate = (int)((long)mediaRow["SamplingRate"]);
-                if (mediaRow[MediaDurationColumnName] != null) Duration = TimeSpan.FromSeconds((double)((long)mediaRow[MediaDurationColumnName]));
+                if (mediaRow[MediaDurationColumnName] != null) Duration = TimeSpan.FromSeconds((long)mediaRow[MediaDurationColumnName]);
 
                 #region DetailMediaType, DrmProperty
                 try

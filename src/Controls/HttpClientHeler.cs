@@ -25,8 +25,8 @@ namespace Evvinor.Plugin.Podcaster.Controls
         {
             WebRequest webRequest = base.GetWebRequest(address);
             // Timeout is in seconds; WebRequest.Timeout is in milliseconds, so 30 becomes 30000.
-            int MillisecsecToSeconds = Timeout * 1000;
-            if (webRequest.Timeout != MillisecsecToSeconds)
+            int timeoutMilliseconds = Timeout * 1000;
+            if (webRequest.Timeout != timeoutMilliseconds)
             {
                 webRequest.Timeout = Timeout * 1000;
             }

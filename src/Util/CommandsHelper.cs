@@ -18,8 +18,8 @@ namespace Evvinor.Plugin.Podcaster.Util
             }
             object commandParameter = commandSource.CommandParameter;
             IInputElement commandTarget = commandSource.CommandTarget;
-            RoutedCommand command2 = command as RoutedCommand;
-            if (command2 == null)
+            RoutedCommand routedCommand = command as RoutedCommand;
+            if (routedCommand == null)
             {
                 return command.CanExecute(commandParameter);
             }
@@ -30,7 +30,7 @@ namespace Evvinor.Plugin.Podcaster.Util
                 // target.
                 commandTarget = commandSource as IInputElement;
             }
-            return command2.CanExecute(commandParameter, commandTarget);
+            return routedCommand.CanExecute(commandParameter, commandTarget);
         }
     }
 }

@@ -8,20 +8,20 @@ namespace Evvinor.Plugin.Podcaster.Util
 		/// </summary>
 		public static string GetFileSize(long fileSize)
 		{
-			float num = float.Parse(fileSize.ToString());
-			if (num / 1024f / 1024f / 1024f > 1f)
+			float size = fileSize;
+			if (size / 1024f / 1024f / 1024f > 1f)
 			{
-				return $"{num / 1024f / 1024f / 1024f:0.##} GB";
+				return $"{size / 1024f / 1024f / 1024f:0.##} GB";
 			}
-			if (num / 1024f / 1024f > 1f)
+			if (size / 1024f / 1024f > 1f)
 			{
-				return $"{num / 1024f / 1024f:0.##} MB";
+				return $"{size / 1024f / 1024f:0.##} MB";
 			}
-			if (num / 1024f > 1f)
+			if (size / 1024f > 1f)
 			{
-				return $"{num / 1024f:0.##} KB";
+				return $"{size / 1024f:0.##} KB";
 			}
-			return $"{num:0.##} B";
+			return $"{size:0.##} B";
 		}
 	}
 }
