@@ -11,8 +11,8 @@ namespace Evvinor.Plugin.Podcaster.Converters
         {
             double min = 0.00;
             double max = 1.0;
-            double valu = 0.0;
-            double paramter = 0.0;
+            double sliderValue = 0.0;
+            double scale = 0.0;
             double checkMax = 0.0;
             if (values[0] != DependencyProperty.UnsetValue)
             {
@@ -22,30 +22,30 @@ namespace Evvinor.Plugin.Podcaster.Converters
             }
             if (values[1] != DependencyProperty.UnsetValue)
             {
-                valu = (double)values[1] - min;
+                sliderValue = (double)values[1] - min;
             }
             if (parameter != null)
             {
                 if (parameter.GetType().Equals(typeof(double)))
                 {
-                    paramter = (double)parameter;
+                    scale = (double)parameter;
                 }
                 else
                 {
                     // An unparsable parameter leaves it at 0.
-                    double.TryParse(parameter.ToString(), out paramter);
+                    double.TryParse(parameter.ToString(), out scale);
                 }
             }
             if (!double.IsNaN(max))
             {
                 max = System.Math.Round(max, 2);
-                checkMax = paramter * max;
+                checkMax = scale * max;
             }
             // Both operands are truncated to int. A checkMax below 1 or a value below it gives a
             // zero count, and the value is then returned as it is.
-            int count = ((int)checkMax > 0) ? (int)valu / (int)checkMax : 0;
-            double checkvalu = (count > 0) ? valu / count : valu;
-            return checkvalu;
+            int count = ((int)checkMax > 0) ? (int)sliderValue / (int)checkMax : 0;
+            double scaledValue = (count > 0) ? sliderValue / count : sliderValue;
+            return scaledValue;
         }
 
         public object[] ConvertBack(object value, System.Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
@@ -59,25 +59,25 @@ namespace Evvinor.Plugin.Podcaster.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Value must be a boxed double and parameter non-null; other inputs throw.
-            double valu = (double)value;
-            double retute = 0.0;
-            double msg = 0.0;
+            double sliderValue = (double)value;
+            double scale = 0.0;
+            double size = 0.0;
             if (parameter.GetType().Equals(typeof(double)))
             {
-                retute = (double)parameter;
+                scale = (double)parameter;
             }
             else
             {
-                retute = double.Parse(parameter.ToString());
+                scale = double.Parse(parameter.ToString());
             }
-            if (!double.IsNaN(valu))
+            if (!double.IsNaN(sliderValue))
             {
-                valu = Math.Round(valu, 2);
+                sliderValue = Math.Round(sliderValue, 2);
                 // Height is parameter times the value rounded to two places plus a fixed 42; e.g.
                 // 100 and 1.234 give 165.
-                msg = retute * valu + 42;
+                size = scale * sliderValue + 42;
             }
-            return msg;
+            return size;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -101,24 +101,24 @@ namespace Evvinor.Plugin.Podcaster.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
 
-            double valu = (double)value;
-            double retute = 0.0;
-            double msg = 0.0;
+            double sliderValue = (double)value;
+            double scale = 0.0;
+            double size = 0.0;
             if (parameter.GetType().Equals(typeof(double)))
             {
-                retute = (double)parameter;
+                scale = (double)parameter;
             }
             else
             {
-                retute = double.Parse(parameter.ToString());
+                scale = double.Parse(parameter.ToString());
             }
-            if (!double.IsNaN(valu))
+            if (!double.IsNaN(sliderValue))
             {
-                valu = Math.Round(valu, 2);
+                sliderValue = Math.Round(sliderValue, 2);
                 // Width has no fixed offset, unlike the height converter: 100 and 1.234 give 123.
-                msg = retute * valu;
+                size = scale * sliderValue;
             }
-            return msg;
+            return size;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -186,26 +186,26 @@ namespace Evvinor.Plugin.Podcaster.Converters
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            int cha = 0;
+            int index = 0;
             try
             {
                 int count = (int)values[0];
-                bool flag = (bool)values[1];
+                bool useDefaultSetting = (bool)values[1];
                 // True maps to slider index 0; otherwise 10 maps to 4 and other counts to count /
                 // 2 + 1, e.g. 1 gives 1, 3 gives 2, 5 gives 3.
-                if (flag == true)
+                if (useDefaultSetting == true)
                 {
-                    cha = 0;
+                    index = 0;
                 }
                 else
                 {
                     if (count == 10)
                     {
-                        cha = 4;
+                        index = 4;
                     }
                     else
                     {
-                        cha = (int)count / 2 + 1;
+                        index = count / 2 + 1;
                     }
                 }
 
@@ -213,57 +213,57 @@ namespace Evvinor.Plugin.Podcaster.Converters
             catch
             {
             }
-            return cha;
+            return index;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
-            object[] strArray = null;
+            object[] result = null;
             try
             {
-                int i = 0;
-                bool flg = false;
+                int count = 0;
+                bool useDefaultSetting = false;
                 // Inverse mapping of Convert: 0 gives (0, true) and 1 to 4 give counts 1, 3, 5, 10
                 // with false; other values give count 0.
-                int vel = (int)value;
-                if (vel == 0)
+                int index = (int)value;
+                if (index == 0)
                 {
-                    flg = true;
-                    i = 0;
+                    useDefaultSetting = true;
+                    count = 0;
                 }
                 else
                 {
-                    flg = false;
-                    if (vel == 1)
+                    useDefaultSetting = false;
+                    if (index == 1)
                     {
-                        i = 1;
+                        count = 1;
                     }
-                    else if (vel == 2)
+                    else if (index == 2)
                     {
-                        i = 3;
+                        count = 3;
                     }
-                    else if (vel == 3)
+                    else if (index == 3)
                     {
-                        i = 5;
+                        count = 5;
                     }
-                    else if (vel == 4)
+                    else if (index == 4)
                     {
-                        i = 10;
+                        count = 10;
                     }
                 }
 
-                strArray = new object[] { i, flg };
+                result = new object[] { count, useDefaultSetting };
             }
             catch
             {
-                // strArray is always null when this is reached, so an invalid cast value surfaces
+                // result is always null when this is reached, so an invalid cast value surfaces
                 // as NullReferenceException.
-                if (strArray == null)
+                if (result == null)
                 {
                     throw new System.NullReferenceException();
                 }
             }
-            return strArray;
+            return result;
         }
     }
 }
