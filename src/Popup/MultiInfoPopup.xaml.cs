@@ -129,14 +129,14 @@ namespace Evvinor.Plugin.Podcaster.Popup
             else
                 ui_chkLastPlayedContinue.IsChecked = true;
 
-            DetailText1 = string.Format("{0}", string.Format(Evvinor.Locale.Resources.Res.MNU_PodcastNumEpisod1_Multi, (videoCount + audioCount + unknownCount)));
-            DetailText2 = string.Format("{0}", string.Format(Evvinor.Locale.Resources.Res.MNU_PodcastMultiEpisodInfo, audioCount, videoCount));
+            DetailText1 = string.Format(Evvinor.Locale.Resources.Res.MNU_PodcastNumEpisod1_Multi, (videoCount + audioCount + unknownCount));
+            DetailText2 = string.Format(Evvinor.Locale.Resources.Res.MNU_PodcastMultiEpisodInfo, audioCount, videoCount);
             // Bytes are converted to binary megabytes with up to two decimals, e.g. 5,242,880
             // bytes gives "5 MB".
-            DetailText3 = string.Format("{0}", string.Format("{0:0.##} MB",
-                                (fileSize) / (1024 * 1024)));
+            DetailText3 = string.Format("{0:0.##} MB",
+                                (fileSize) / (1024 * 1024));
             // TimeSpan.ToString gives d.hh:mm:ss once the total passes a day, e.g. 1.02:00:00.
-            DetailText4 = string.Format("{0}", totalLength.ToString());
+            DetailText4 = totalLength.ToString();
         }
 
         public event Close Closed;

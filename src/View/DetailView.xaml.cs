@@ -655,8 +655,8 @@ namespace Evvinor.Plugin.Podcaster.View
                             }
                             else
                             {
-                                object gridavailblefalge = selectedRowView.Row["Status"];
-                                if (gridavailblefalge.Equals(PodcastPostItemStatus.Default.ToString()) || gridavailblefalge.Equals(PodcastPostItemStatus.New.ToString()))
+                                object episodeStatus = selectedRowView.Row["Status"];
+                                if (episodeStatus.Equals(PodcastPostItemStatus.Default.ToString()) || episodeStatus.Equals(PodcastPostItemStatus.New.ToString()))
                                 {
                                     mi.IsEnabled = true;
                                 }
@@ -1591,7 +1591,7 @@ namespace Evvinor.Plugin.Podcaster.View
                     }
                 }
 
-                string p_episodecount = theDisplayInfo.ChannelSumValue.ToString();
+                string channelCount = theDisplayInfo.ChannelSumValue.ToString();
 
                 // The "0,0" format pads single digits, so 5 would show as "05". Counts below 10
                 // use plain ToString, while 1234 shows as "1,234".
@@ -1603,7 +1603,7 @@ namespace Evvinor.Plugin.Podcaster.View
 
                 // The argument order matches the resource format: episode count, channel count,
                 // play time, size.
-                Podcaster.Plugin.StatusBarMessage = String.Format(Res.MNU_PodcastCont, EpisodeCount.ToString(), p_episodecount, Playtime.ToString(), fileLength.ToString());
+                Podcaster.Plugin.StatusBarMessage = String.Format(Res.MNU_PodcastCont, EpisodeCount.ToString(), channelCount, Playtime.ToString(), fileLength.ToString());
             }
             catch (Exception)
             {

@@ -186,11 +186,11 @@ namespace Evvinor.Plugin.Podcaster.View
                 foreach (string column in this.defaultColumns)
                 {
                     saveHeaders.Add(column);
-                    foreach (SortableGridViewColumn col2 in this._fullColumnList)
+                    foreach (SortableGridViewColumn gridColumn in this._fullColumnList)
                     {
-                        if (column.Equals(GetResourceName(col2.HeaderInfo)))
+                        if (column.Equals(GetResourceName(gridColumn.HeaderInfo)))
                         {
-                            saveHeaderWidths.Add(col2.Width);
+                            saveHeaderWidths.Add(gridColumn.Width);
                             break;
                         }
                     }
@@ -1288,40 +1288,40 @@ namespace Evvinor.Plugin.Podcaster.View
         private int GetTypeOfContextMenuType()
         {
             int menuType = 0;
-            List<DataRow> itemT1List = new List<DataRow>();
-            List<DataRow> itemT2List = new List<DataRow>();
+            List<DataRow> episodeList = new List<DataRow>();
+            List<DataRow> channelList = new List<DataRow>();
 
             foreach (DataRow item in SelectedItems)
             {
-                bool isChahhel = false;
+                bool isChannel = false;
                 DataRow channelRow = item.GetParentRow(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
                 if (channelRow == null)
                 {
-                    isChahhel = true;
+                    isChannel = true;
                 }
                 else
                 {
-                    isChahhel = false;
+                    isChannel = false;
                 }
 
-                if (isChahhel)
+                if (isChannel)
                 {
-                    itemT2List.Add(item);
+                    channelList.Add(item);
                 }
                 else
                 {
-                    itemT1List.Add(item);
+                    episodeList.Add(item);
                 }
             }
 
-            if (itemT1List.Count() > 0)
+            if (episodeList.Count() > 0)
             {
                 menuType = (int)ContextMenuType.ITEM_EPISODE;
-                if (itemT1List.Count == 1)
+                if (episodeList.Count == 1)
                 {
                     menuType = (int)ContextMenuType.ITEM_EPISODE_SELECT;
 
-                    var status = itemT1List[0]["Status"];
+                    var status = episodeList[0]["Status"];
                     if (status.Equals(PodcastPostItemStatus.Default.ToString()) || status.Equals(PodcastPostItemStatus.New.ToString()))
                     {
                         menuType = (int)ContextMenuType.ITEM_EPISODE_SELECT_DEFAULT_NEW;
@@ -1332,9 +1332,9 @@ namespace Evvinor.Plugin.Podcaster.View
                     }
                 }
 
-                if (itemT1List.Count() > 1)
+                if (episodeList.Count() > 1)
                 {
-                    foreach (DataRow item in itemT1List)
+                    foreach (DataRow item in episodeList)
                     {
                         var itemStatus = item["Status"];
                         if (itemStatus.Equals(PodcastPostItemStatus.Default.ToString()) || itemStatus.Equals(PodcastPostItemStatus.New.ToString()))
@@ -1351,15 +1351,15 @@ namespace Evvinor.Plugin.Podcaster.View
 
                 // When channels and episodes are mixed, the type depends only on the episode count
                 // and statuses.
-                if (itemT2List.Count() > 0)
+                if (channelList.Count() > 0)
                 {
-                    if (itemT1List.Count() > 1)
+                    if (episodeList.Count() > 1)
                     {
                         menuType = (int)ContextMenuType.ITEM_EPISODE_MELT_CHANNEL_MELT;
                     }
                     else
                     {
-                        foreach (DataRow item in itemT1List)
+                        foreach (DataRow item in episodeList)
                         {
                             var itemStatus = item["Status"];
                             if (itemStatus.Equals(PodcastPostItemStatus.Default.ToString()) || itemStatus.Equals(PodcastPostItemStatus.New.ToString()))
@@ -1375,15 +1375,15 @@ namespace Evvinor.Plugin.Podcaster.View
                     }
                 }
             }
-            else if (itemT2List.Count() > 0)
+            else if (channelList.Count() > 0)
             {
                 menuType = (int)ContextMenuType.ITEM_CHANNEL;
-                if (itemT2List.Count() == 1)
+                if (channelList.Count() == 1)
                 {
                     menuType = (int)ContextMenuType.ITEM_CHANNEL_SELECT;
                 }
             }
-            else if (itemT2List.Count() == 0)
+            else if (channelList.Count() == 0)
             {
                 menuType = (int)ContextMenuType.NONE;
             }
@@ -1634,24 +1634,24 @@ namespace Evvinor.Plugin.Podcaster.View
             // Episodes have no children through this relation, so recursion goes at most one level
             // below a channel.
             var childItems = parentItem.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
-            DataRow[] childItems2 = null;
+            DataRow[] sortedChildItems = null;
             var vm = this.DataContext as PodcasterMainVM;
             if (vm != null)
             {
                 if (vm.CurrentSortingDirection.Equals(ListSortDirection.Ascending))
                 {
-                    childItems2 = childItems.OrderBy(p => p.Field<object>("PublishDateFormat").ToString()).ToArray();
+                    sortedChildItems = childItems.OrderBy(p => p.Field<object>("PublishDateFormat").ToString()).ToArray();
                 }
                 else
                 {
-                    childItems2 = childItems.OrderByDescending(p => p.Field<object>("PublishDateFormat").ToString()).ToArray();
+                    sortedChildItems = childItems.OrderByDescending(p => p.Field<object>("PublishDateFormat").ToString()).ToArray();
                 }
 
             }
 
-            // childItems2 stays null when DataContext is not the main view model. In that case
+            // sortedChildItems stays null when DataContext is not the main view model. In that case
             // this foreach throws.
-            foreach (DataRow r in childItems2)
+            foreach (DataRow r in sortedChildItems)
             {
                 this.SelectRange(r, startItem, endItem, ref found, ref finish);
                 if (finish)
@@ -1682,10 +1682,10 @@ namespace Evvinor.Plugin.Podcaster.View
             foreach (DataRowView parentItem in ui_tlvMainListView.Items)
             {
                 var childItems = parentItem.Row.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.EPISODE_CHANNEL].RelationName);
-                DataRow[] childItems2 = null;
+                DataRow[] sortedChildItems = null;
 
                 // The children are sorted the same way the list shows them, so the walk meets
-                // episodes in on-screen order. Without a view model childItems2 stays null, and
+                // episodes in on-screen order. Without a view model sortedChildItems stays null, and
                 // the loops over it would throw.
                 var vm = this.DataContext as PodcasterMainVM;
                 if (vm != null)
@@ -1694,11 +1694,11 @@ namespace Evvinor.Plugin.Podcaster.View
                     {
                         // The sort compares the formatted date as a string, so order follows the
                         // text of PublishDateFormat, not a parsed date.
-                        childItems2 = childItems.OrderBy(p => p.Field<object>("PublishDateFormat").ToString()).ToArray();
+                        sortedChildItems = childItems.OrderBy(p => p.Field<object>("PublishDateFormat").ToString()).ToArray();
                     }
                     else
                     {
-                        childItems2 = childItems.OrderByDescending(p => p.Field<object>("PublishDateFormat").ToString()).ToArray();
+                        sortedChildItems = childItems.OrderByDescending(p => p.Field<object>("PublishDateFormat").ToString()).ToArray();
                     }
 
                 }
@@ -1749,7 +1749,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                         ShiftDragSelectedItems.Remove(parentItem.Row);
                                     }
                                     Select(parentItem.Row);
-                                    foreach (var r in childItems2)
+                                    foreach (var r in sortedChildItems)
                                     {
                                         Select(r);
                                     }
@@ -1765,7 +1765,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                         if ((bool)parentItem.Row["IsSelected"])
                                         {
                                             Deselect(parentItem.Row);
-                                            foreach (var r in childItems2)
+                                            foreach (var r in sortedChildItems)
                                             {
                                                 if (!CtrlDragSelectedItems.Contains(r))
                                                 {
@@ -1777,7 +1777,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                         else
                                         {
                                             Select(parentItem.Row);
-                                            foreach (var r in childItems2)
+                                            foreach (var r in sortedChildItems)
                                             {
                                                 Select(r);
                                             }
@@ -1786,7 +1786,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                     else
                                     {
                                         Select(parentItem.Row);
-                                        foreach (var r in childItems2)
+                                        foreach (var r in sortedChildItems)
                                         {
                                             Select(r);
                                         }
@@ -1795,7 +1795,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                 else
                                 {
                                     Select(parentItem.Row);
-                                    foreach (var r in childItems2)
+                                    foreach (var r in sortedChildItems)
                                     {
                                         Select(r);
                                     }
@@ -1824,7 +1824,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                         ShiftDragSelectedItems.Remove(parentItem.Row);
                                     }
                                     Select(parentItem.Row);
-                                    foreach (var r in childItems2)
+                                    foreach (var r in sortedChildItems)
                                     {
                                         Select(r);
                                     }
@@ -1836,7 +1836,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                         if ((bool)parentItem.Row["IsSelected"])
                                         {
                                             Deselect(parentItem.Row);
-                                            foreach (var r in childItems2)
+                                            foreach (var r in sortedChildItems)
                                             {
                                                 if (!CtrlDragSelectedItems.Contains(r))
                                                 {
@@ -1848,7 +1848,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                         else
                                         {
                                             Select(parentItem.Row);
-                                            foreach (var r in childItems2)
+                                            foreach (var r in sortedChildItems)
                                             {
                                                 Select(r);
                                             }
@@ -1857,7 +1857,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                     else
                                     {
                                         Select(parentItem.Row);
-                                        foreach (var r in childItems2)
+                                        foreach (var r in sortedChildItems)
                                         {
                                             Select(r);
                                         }
@@ -1866,7 +1866,7 @@ namespace Evvinor.Plugin.Podcaster.View
                                 else
                                 {
                                     Select(parentItem.Row);
-                                    foreach (var r in childItems2)
+                                    foreach (var r in sortedChildItems)
                                     {
                                         Select(r);
                                     }
@@ -1886,7 +1886,7 @@ namespace Evvinor.Plugin.Podcaster.View
                 if (!parentItem.Row["IsExpanded"].Equals(false) || !this.ui_tlvMainListView.IsCtrlKeyPressed)
                 {
                     #region Episode Select
-                    foreach (var r in childItems2)
+                    foreach (var r in sortedChildItems)
                     {
                         if (!found)
                         {
@@ -2012,12 +2012,12 @@ namespace Evvinor.Plugin.Podcaster.View
         }
 
         /// <summary>
-        /// Handles the list's range-by-mouse notification. A null arg1 and arg2 with a pressed item
-        /// means a single click with no drag. A null arg2 with a pressed item means a reverse Shift
-        /// drag. A null pressed item with a non-null arg2 means the drag scrolled to the bottom.
+        /// Handles the list's range-by-mouse notification. A null pressedItem and currentItem with a stored pressed item
+        /// means a single click with no drag. A null currentItem with a pressed item means a reverse Shift
+        /// drag. A null pressed item with a non-null currentItem means the drag scrolled to the bottom.
         /// Every other case goes to the final branch.
         /// </summary>
-        private void ui_tlvMainListView_ChangedSelectedItemRangeByMouse(object arg1, object arg2)
+        private void ui_tlvMainListView_ChangedSelectedItemRangeByMouse(object pressedItem, object currentItem)
         {
             TreeListViewItem downedItem = null;
             TreeListViewItem currentPositionItem = null;
@@ -2035,7 +2035,7 @@ namespace Evvinor.Plugin.Podcaster.View
 
             // Single click: a modifier click only replays its snapshot here. The per-item click
             // handlers do the actual toggling.
-            if (arg1 == null && arg2 == null && this._DownedItem != null)//한번만 선택됐을경우
+            if (pressedItem == null && currentItem == null && this._DownedItem != null)//한번만 선택됐을경우
             {
                 this.mainView.ui_btnDelChannel.IsEnabled = false;
                 if (this.ui_tlvMainListView.IsCtrlKeyPressed)
@@ -2049,7 +2049,7 @@ namespace Evvinor.Plugin.Podcaster.View
                 return;
             }
 
-            if (this._DownedItem != null && arg2 == null)//거꾸로 Shift 드래그 되는 경우
+            if (this._DownedItem != null && currentItem == null)//거꾸로 Shift 드래그 되는 경우
             {
                 downedItem = this._DownedItem;
                 if (this._FirstDownedItem != null)
@@ -2061,26 +2061,26 @@ namespace Evvinor.Plugin.Podcaster.View
                     currentPositionItem = null;
                 }
             }
-            else if (this._DownedItem == null && arg2 != null)//Drag 하는 도중에 스크롤이 최하단으로 이동하는 경우
+            else if (this._DownedItem == null && currentItem != null)//Drag 하는 도중에 스크롤이 최하단으로 이동하는 경우
             {
                 TreeListViewItem lastItem = this.ui_tlvMainListView.GetLastItem();
                 if (lastItem != null)
                 {
-                    FrameworkElement lastItemFrame = arg2 as FrameworkElement;
+                    FrameworkElement lastItemFrame = currentItem as FrameworkElement;
                     if (lastItemFrame != null && !lastItemFrame.IsVisible)
                     {
                         return;
                     }
                 }
-                currentPositionItem = arg2 as TreeListViewItem;
-                downedItem = arg2 as TreeListViewItem;
+                currentPositionItem = currentItem as TreeListViewItem;
+                downedItem = currentItem as TreeListViewItem;
                 // The item under the pointer becomes both ends of the range and the new anchor, so
                 // the next notification measures from it.
                 this._DownedItem = downedItem = currentPositionItem;
             }
             else
             {
-                FrameworkElement impossibleItemFrame = arg2 as FrameworkElement;
+                FrameworkElement impossibleItemFrame = currentItem as FrameworkElement;
                 // The reported item is not visible and there was no initial pressed item, so no
                 // usable range exists. Only the modifier snapshot is restored.
                 if (impossibleItemFrame != null && (!impossibleItemFrame.IsVisible && this._FirstDownedItem == null))
@@ -2112,7 +2112,7 @@ namespace Evvinor.Plugin.Podcaster.View
                 }
                 else
                 {
-                    currentPositionItem = arg2 as TreeListViewItem;
+                    currentPositionItem = currentItem as TreeListViewItem;
                 }
             }
 
@@ -2266,7 +2266,7 @@ namespace Evvinor.Plugin.Podcaster.View
         /// Click on an episode row. Without Ctrl, every other selected row is deselected first. The
         /// clicked row is kept, so a click on an already selected row does not flash off.
         /// </summary>
-        private void TreeViewItem_Click2(object sender, RoutedEventArgs e)
+        private void EpisodeItem_Click(object sender, RoutedEventArgs e)
         {
             this.isUseCheckBoxEvent = false;
             TreeListViewItem item = sender as TreeListViewItem;
@@ -2342,7 +2342,7 @@ namespace Evvinor.Plugin.Podcaster.View
         /// Click on a channel row. It marks the click as user-made and then applies channel
         /// selection.
         /// </summary>
-        private void TreeViewItem_Click(object sender, RoutedEventArgs e)
+        private void ChannelItem_Click(object sender, RoutedEventArgs e)
         {
             this.isUseCheckBoxEvent = false;
             TreeListViewItem item = sender as TreeListViewItem;

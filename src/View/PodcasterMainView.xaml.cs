@@ -145,18 +145,18 @@ namespace Evvinor.Plugin.Podcaster.View
         {
             double mid, offset;
             mid = offset = 0;
-            Slider obj = e.Source as Slider;
+            Slider slider = e.Source as Slider;
 
-            if (obj != null)
+            if (slider != null)
             {
                 // Snaps the slider to its midpoint when released nearby. For example, with Minimum
                 // 0 and Maximum 100, mid is 50 and offset is 4, so any value strictly between 46
                 // and 54 becomes 50. Setting Value to mid fires this handler again, but mid lies
                 // inside the band, so it settles there.
-                mid =Convert.ToDouble ((obj.Minimum + obj.Maximum)/2);
+                mid = (slider.Minimum + slider.Maximum) / 2;
                 offset = mid * 0.08;// this is for if the mid point bounces a little
                 if (e.NewValue < (mid + offset) && e.NewValue > (mid - offset))
-                    obj.Value = mid;
+                    slider.Value = mid;
             }
         }
         #endregion
