@@ -367,14 +367,12 @@ namespace SimpleJson
             {
                 throw new ArgumentNullException();
             }
-            string strTmp = url;
             StringBuilder buff = new StringBuilder();
-            foreach (char c in strTmp.ToCharArray())
+            foreach (char c in url.ToCharArray())
             {
                 buff.Append(SimpleJsonLogHelper.EncodeSpecialCharacter(c));
             }
-            strTmp = buff.ToString();
-            return strTmp;
+            return buff.ToString();
         }
 
         private static string EncodeSpecialCharacter(char c)

@@ -616,12 +616,12 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                                     dr[0]["Length"] = e.fileSize;
                                     dr[0]["DetailMediaType"] = e.mediaType;
 
-                                    DataRow[] mdr = dr[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName); ;
-                                    mdr[0]["FilePath"] = e.episodeFilepath;
-                                    mdr[0]["Duration"] = e.playtime;
-                                    mdr[0]["DownloadDate"] = DateTime.Now;
-                                    mdr[0]["Length"] = e.fileSize;
-                                    mdr[0]["DetailMediaType"] = e.mediaType;
+                                    DataRow[] mediaRows = dr[0].GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName); ;
+                                    mediaRows[0]["FilePath"] = e.episodeFilepath;
+                                    mediaRows[0]["Duration"] = e.playtime;
+                                    mediaRows[0]["DownloadDate"] = DateTime.Now;
+                                    mediaRows[0]["Length"] = e.fileSize;
+                                    mediaRows[0]["DetailMediaType"] = e.mediaType;
                                 }
                             }
                         }
@@ -652,15 +652,15 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 {
                     if (subChannel && result.JobResult == FeedFailReason.None)
                     {
-                        SimpleJsonLogData<ChannelRecord> _records = new SimpleJsonLogData<ChannelRecord>();
-                        _records.Add(new ChannelRecord()
+                        SimpleJsonLogData<ChannelRecord> channelRecords = new SimpleJsonLogData<ChannelRecord>();
+                        channelRecords.Add(new ChannelRecord()
                         {
                             ChannelID = null,
                             FeedUrl = newChannel.ChannelURL,
                         });
-                        string _javaoscript = SimpleJsonLogHelper.ParseToJson(_records);
+                        string json = SimpleJsonLogHelper.ParseToJson(channelRecords);
                         string sendData_Url = SimpleJsonLogHelper.GetUri(SendDataKinds.ChannelSubscripte);
-                        SimpleJsonLogHelper.SendDataToServer(sendData_Url, _javaoscript);
+                        SimpleJsonLogHelper.SendDataToServer(sendData_Url, json);
                     }
                 }
             }

@@ -726,11 +726,11 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                             else if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.NEUTRAL)
                             {
                                 // 미디어 구분을 통해서 보낸다.
-                                EMediaType ctype = FormatManager.RetrieveFileMediaType(tmpItem.Media.FilePath);
+                                EMediaType mediaType = FormatManager.RetrieveFileMediaType(tmpItem.Media.FilePath);
 
-                                if ((ctype & EMediaType.ET_POSITIVELY_VIDEO) == EMediaType.ET_POSITIVELY_VIDEO && bSupportedVideo == true)
+                                if ((mediaType & EMediaType.ET_POSITIVELY_VIDEO) == EMediaType.ET_POSITIVELY_VIDEO && bSupportedVideo == true)
                                     bAddflag = true;
-                                else if ((ctype & EMediaType.ET_POSITIVELY_PODCAST) == EMediaType.ET_POSITIVELY_PODCAST && bSupportPodcast == true)
+                                else if ((mediaType & EMediaType.ET_POSITIVELY_PODCAST) == EMediaType.ET_POSITIVELY_PODCAST && bSupportPodcast == true)
                                     bAddflag = true;
                             }
 
@@ -806,7 +806,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                         // before truncation, trimming and removal of trailing dots.
                         string fullDeviceFilePath = deviceHelper.GetDefaultFolderFromMediaType(deviceConInfo, EMediaType.ET_PODCAST_CHANNEL, VolumeInfo.PRIMARY) + "\\" + ConvertAvailableFileName(originalTitle.Length > MaxPathNameLength ? originalTitle.Substring(0, MaxPathNameLength) : originalTitle).Trim().TrimEnd('.');
                         // ENABLE_RENAME is passed for every episode transfer.
-                        TransferDeviceASyncFlag taFlag = TransferDeviceASyncFlag.ENABLE_RENAME;
+                        TransferDeviceASyncFlag transferFlag = TransferDeviceASyncFlag.ENABLE_RENAME;
 
                         // Only the last folder transfer gets a callback. That callback shows the
                         // not-enough-space popup and starts the XML send, so those happen once per
@@ -860,17 +860,17 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                                 return true;
                             };
 
-                            TransferDeviceASyncParam tparam = new TransferDeviceASyncParam(connectionInfo, transferforderObj, cb);
-                            tparam.SetTargetFolderPath(fullDeviceFilePath);
+                            TransferDeviceASyncParam transferParam = new TransferDeviceASyncParam(connectionInfo, transferforderObj, cb);
+                            transferParam.SetTargetFolderPath(fullDeviceFilePath);
 
-                            deviceHelper.TransferToDevice(tparam, taFlag);
+                            deviceHelper.TransferToDevice(transferParam, transferFlag);
                         }
                         else
                         {
-                            TransferDeviceASyncParam tparam = new TransferDeviceASyncParam(deviceConInfo, requestPostPath.ToArray(), null);
-                            tparam.SetTargetFolderPath(fullDeviceFilePath);
+                            TransferDeviceASyncParam transferParam = new TransferDeviceASyncParam(deviceConInfo, requestPostPath.ToArray(), null);
+                            transferParam.SetTargetFolderPath(fullDeviceFilePath);
 
-                            deviceHelper.TransferToDevice(tparam, taFlag);
+                            deviceHelper.TransferToDevice(transferParam, transferFlag);
                         }
                     }
 
@@ -904,7 +904,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 Log("The device does not support the Podcast!!");
                 List<string> transferList = new List<string>();
 
-                EMediaType ctype = EMediaType.ET_INVALID_TYPE;
+                EMediaType mediaType = EMediaType.ET_INVALID_TYPE;
                 foreach (EpisodeInfo tmpItem in requestItems)
                 {
                     if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.Audio && bSupportPodcast == true)
@@ -914,16 +914,16 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     else if (tmpItem.Media.MediaType == Evvinor.Interface.Multimedia.Podcast.MediaType.NEUTRAL)
                     {
                         //미디어 구분을 통해서 보낸다.
-                        ctype = FormatManager.RetrieveFileMediaType(tmpItem.Media.FilePath);
+                        mediaType = FormatManager.RetrieveFileMediaType(tmpItem.Media.FilePath);
                         // A NEUTRAL file can carry both the video and the podcast flags, and then
                         // it is added once for each supported flag.
-                        if ((ctype & EMediaType.ET_POSITIVELY_VIDEO) == EMediaType.ET_POSITIVELY_VIDEO)
+                        if ((mediaType & EMediaType.ET_POSITIVELY_VIDEO) == EMediaType.ET_POSITIVELY_VIDEO)
                         {
                             if (bSupportedVideo == true)
                                 transferList.Add(tmpItem.Media.FilePath);
                         }
 
-                        if ((ctype & EMediaType.ET_POSITIVELY_PODCAST) == EMediaType.ET_POSITIVELY_PODCAST)
+                        if ((mediaType & EMediaType.ET_POSITIVELY_PODCAST) == EMediaType.ET_POSITIVELY_PODCAST)
                         {
                             if (bSupportPodcast == true)
                                 transferList.Add(tmpItem.Media.FilePath);

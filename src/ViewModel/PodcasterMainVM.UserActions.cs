@@ -637,12 +637,12 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
 
             DataRow[] childRows = episodeRow.GetChildRows(PodcastTableRelation.RelationColumnName[PodcastRELATIONTYPE.POST_MEDIA].RelationName);
 
-            List<MediaDownloadResult> issueLists = new List<MediaDownloadResult>();
+            List<MediaDownloadResult> downloadResults = new List<MediaDownloadResult>();
             if (childRows != null && childRows.Length > 0)
             {
                 foreach (DataRow eachChild in childRows)
                 {
-                    issueLists.Add(_downloadManager.RequestDownloadMedia(eachChild, _pluginHost.EnvironVar.DefaultFolder + DefaultFolderName,
+                    downloadResults.Add(_downloadManager.RequestDownloadMedia(eachChild, _pluginHost.EnvironVar.DefaultFolder + DefaultFolderName,
                         OnMediaDownloadComplete, from));
                 }
             }
@@ -653,7 +653,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return MediaDownloadResult.NoMedia;
             }
 
-            foreach (MediaDownloadResult eachResult in issueLists)
+            foreach (MediaDownloadResult eachResult in downloadResults)
             {
                 if (eachResult != MediaDownloadResult.None)
                 {

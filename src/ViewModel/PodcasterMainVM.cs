@@ -935,7 +935,7 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                 return false;
 
             int count = 0;
-            bool flag = false;
+            bool allPlayable = false;
             // The loop stops at the first item that is not a live row, New or Default; an item
             // that is not a DataRow, or a deleted or detached row, stops it too.
             foreach (object item in SelectedItems)
@@ -946,21 +946,21 @@ namespace Evvinor.Plugin.Podcaster.ViewModel
                     dr[EpisodeStatusColumnName] as string == Evvinor.Interface.Multimedia.Podcast.PodcastPostItemStatus.Default.ToString()))
                 {
                     count++;
-                    flag = true;
+                    allPlayable = true;
                 }
                 else
                 {
-                    flag = false;
+                    allPlayable = false;
                     break;
                 }
             }
 
             // Play is enabled only when at least one row was checked and every row checked was
-            // Downloaded or Played. Example: Downloaded, Played gives true; Downloaded, then a row
-            // with another status gives false.
+            // New or Default. Example: New, Default gives true; New, then a row with another
+            // status gives false.
             if (count > 0)
             {
-                if (flag)
+                if (allPlayable)
                 {
                     return true;
                 }
